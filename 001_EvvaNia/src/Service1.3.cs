@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Data.Odbc;
 using Spire.Pdf;
 using Spire.Pdf.Graphics;
-using Spire.Pdf.Tables;
 using Spire.Pdf.Grid;
 using System.ServiceProcess;
 using System.Timers;

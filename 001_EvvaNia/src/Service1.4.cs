@@ -12,7 +12,6 @@ using System.Drawing;
 using Microsoft.Win32;
 using Spire.Pdf;
 using Spire.Pdf.Graphics;
-using Spire.Pdf.HtmlConverter;
 using System.Security.Principal;
 
 

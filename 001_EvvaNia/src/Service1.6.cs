@@ -7,11 +7,9 @@ using System.ServiceProcess;
 using System.Text;
 using System.Timers;
 using Spire.Pdf;
-using Spire.Pdf.Exporting.XPS.Schema;
 using Microsoft.Win32;
 using System.IO;
 using System.Web;
-using Spire.Pdf.Tables;
 using Spire.Pdf.Graphics;
 using System.Net.Mime;
 using System.Net.Security;
@@ -22,7 +20,6 @@ using System.Security.Principal;
 using System.Linq;
 using System.Xml.Serialization;
 using VG_REPORTING;
-using Spire.Pdf.General.Find;
 
 namespace EvvaNia
 {

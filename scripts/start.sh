@@ -1,0 +1,25 @@
+#!/bin/bash
+# Starts one part in the background: sql | smtp | ldap | service | web.  Stop it with scripts/stop.sh.
+. "$(dirname "$0")/env.sh"
+case "$1" in
+sql)
+    mono "$(exe stubs/SqlServer SqlServer.exe)" $SQLPORT "$RUN/sql" "$ROOT/database/schema.sql" > "$RUN/log/sql.out" 2>&1 &
+    echo $! > "$RUN/sql.pid"
+    for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$SQLPORT) 2>/dev/null && break; sleep 0.2; done ;;
+smtp)
+    mkdir -p "$RUN/mail"
+    python3 -m aiosmtpd -n -l 127.0.0.1:$SMTPPORT -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/log/smtp.out" 2>&1 &
+    echo $! > "$RUN/smtp.pid" ;;
+service)
+    mono-service -l:"$RUN/service.lock" -d:"$RUN" "$(exe 001_EvvaNia EvvaNia.exe)" ;;
+web)
+    mkdir -p "$RUN/nginx"
+    sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" "$ROOT/config/nginx.conf" > "$RUN/nginx/nginx.conf"
+    fastcgi-mono-server4 /applications=/:"$ROOT/002_ASP/src" /socket=tcp:127.0.0.1:9000 > "$RUN/log/fastcgi.out" 2>&1 &
+    echo $! > "$RUN/fastcgi.pid"
+    nginx -p "$RUN/nginx" -c "$RUN/nginx/nginx.conf" -e "$RUN/log/nginx-error.log" > "$RUN/log/nginx.out" 2>&1 &
+    echo $! > "$RUN/nginx.pid"
+    for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null && (echo > /dev/tcp/127.0.0.1/8080) 2>/dev/null && break; sleep 0.2; done ;;
+*)
+    echo "usage: scripts/start.sh sql|smtp|ldap|service|web"; exit 2 ;;
+esac
