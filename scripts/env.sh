@@ -1,8 +1,8 @@
 # Shared settings of the start and test commands: the run folder, the ports, and Mono's file
-# registry rendered from config/registry (placeholders @ROOT@ and @RUN@).
+# registry rendered from config/registry (placeholders @ROOT@, @RUN@, @SQLPORT@).
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN="${RUN:-/tmp/visualgroups}"
-SQLPORT=14330
+SQLPORT="${SQLPORT:-14330}"
 SMTPPORT=2525
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="$RUN/registry"
@@ -10,7 +10,7 @@ mkdir -p "$RUN/log" "$RUN/install/images" "$RUN/sql"
 if [ ! -d "$MONO_REGISTRY_PATH" ]; then
     (cd "$ROOT/config/registry" && find . -name values.xml) | while read -r f; do
         mkdir -p "$MONO_REGISTRY_PATH/$(dirname "$f")"
-        sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" "$ROOT/config/registry/$f" > "$MONO_REGISTRY_PATH/$f"
+        sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" -e "s#@SQLPORT@#$SQLPORT#g" "$ROOT/config/registry/$f" > "$MONO_REGISTRY_PATH/$f"
     done
 fi
 cp -n "$ROOT"/001_EvvaNia/images/*.png "$RUN/install/images/"

@@ -7,9 +7,16 @@ sql)
     echo $! > "$RUN/sql.pid"
     for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$SQLPORT) 2>/dev/null && break; sleep 0.2; done ;;
 smtp)
-    mkdir -p "$RUN/mail"
-    python3 -m aiosmtpd -n -l 127.0.0.1:$SMTPPORT -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/log/smtp.out" 2>&1 &
+    mkdir -p "$RUN/mail/tmp" "$RUN/mail/new" "$RUN/mail/cur"
+    /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:$SMTPPORT -c aiosmtpd.handlers.Mailbox "$RUN/mail" > "$RUN/log/smtp.out" 2>&1 &
     echo $! > "$RUN/smtp.pid" ;;
+ldap)
+    rm -rf "$RUN/ldap" && mkdir -p "$RUN/ldap/data"
+    sed -e "s#@RUN@#$RUN#g" "$ROOT/config/ldap/slapd.conf" > "$RUN/ldap/slapd.conf"
+    slapadd -f "$RUN/ldap/slapd.conf" -l "$ROOT/config/ldap/contacts.ldif" > "$RUN/log/ldap.out" 2>&1
+    slapd -d 0 -h ldap://127.0.0.1:3389/ -f "$RUN/ldap/slapd.conf" >> "$RUN/log/ldap.out" 2>&1 &
+    echo $! > "$RUN/ldap.pid"
+    for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/3389) 2>/dev/null && break; sleep 0.2; done ;;
 service)
     mono-service -l:"$RUN/service.lock" -d:"$RUN" "$(exe 001_EvvaNia EvvaNia.exe)" ;;
 web)

@@ -333,7 +333,8 @@ namespace EvvaNia
                                         }
                                         else
                                         {
-                                            client.UseDefaultCredentials = true;
+                                            // Mono's SmtpClient has no default credentials and refuses the setting.
+                                            try { client.UseDefaultCredentials = true; } catch (NotImplementedException) { }
                                             errorPosition = 11041;
                                         }
                                         errorPosition = 1038;

@@ -13,7 +13,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web.Script.Serialization;
 
-using IpPbxInterface;
 
 public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState 
 {

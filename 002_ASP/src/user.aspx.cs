@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Net.Sockets;
-using IPPBXComponentStandardisation;
 using System.Runtime.Serialization.Json;
 using System.Web.Script.Services;
 using System.Web.Services;

@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using IPPBX_DATA;
 using System.Net.Sockets;
 using System.Data.SqlClient;
 using System.Data;

@@ -8,8 +8,6 @@ using System.Data.SqlClient;
 
 using System.Web;
 using System.Web.Security;
-using CDS;
-using CDSMemberCRM;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Web.Profile;

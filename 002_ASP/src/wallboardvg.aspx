@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeFile="wallboardvg.aspx.cs" Inherits="wallboardvg" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="wallboardvg.aspx.cs" Inherits="wallboardvg" %>
 
 <!DOCTYPE html>
 
@@ -37,7 +37,7 @@
     <form id="form1" runat="server">
         <asp:scriptmanager runat="server" id="ScriptManager1" enablepagemethods="true">
         </asp:scriptmanager>
-        <asp:updatepanel id="UpdatePanel1" class="updatepan" runat="server">
+        <asp:updatepanel id="UpdatePanel1" runat="server">
                 <contenttemplate>
         <div ID="Wallboardcontent" runat="server" class="unseen">
          <div id="window_size_validator">

@@ -23,7 +23,6 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 
 
-using IpPbxBLOB32;
 
 using System.Security.Principal;
 using System.Security.AccessControl;
@@ -31,7 +30,7 @@ using System.Security.AccessControl;
 
 
 
-public partial class wallboardvg : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequiresSessionState
 {
     public static string[] english = new string[] { "longest waiting", "service level", "waiting time", "waiting", "busy", "speaking time", "missed", "answered", "total calls", "available", 
         "Welcome to VisualGroups", "Please log in with your VelvodexWare login data", "Username", "Password", "The login data provided is invalid or the user account does not have sufficient rights to access VisualGroups wallboards. Please verify your login data and try again.", "You are not sufficiently licensed to use this Velvodex VisualGroups functionality. Please upgrade to the Enhanced license and try again.", "Login","queues","summary" };
@@ -340,11 +339,6 @@ public partial class wallboardvg : System.Web.UI.Page, System.Web.SessionState.I
         Literal lit = new Literal();
         lit.Text = breaks;
         pan.Controls.Add(lit);
-    }
-
-    protected void UpdateTimer_Tick(object sender, EventArgs e)
-    {
-        // no timeout logic for wallboards
     }
 
     [WebMethod]

@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
-using IpPbxCDSClientLib;
 
 /// <summary>
 /// Drop-down list whose selection is never restored from posted form data; only what the server
@@ -102,7 +101,7 @@ namespace ASP
             // boxes exist only once the panel instantiates its template.
             UpdatePanel1.ContentTemplate = new CompiledTemplateBuilder(BuildPanelContent);
             UpdatePanel1.ID = "UpdatePanel1";
-            ((IAttributeAccessor)UpdatePanel1).SetAttribute("class", "updatepan");
+            ((object)UpdatePanel1 as IAttributeAccessor)?.SetAttribute("class", "updatepan");
             form.AddParsedSubObject(UpdatePanel1);
 
             form.AddParsedSubObject(new LiteralControl("\r\n        \r\n    \r\n    "));

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="ASP.adminvg_aspx" ClassName="adminvg_page" %>
