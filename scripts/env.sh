@@ -4,9 +4,10 @@ ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN="${RUN:-/tmp/visualgroups}"
 SQLPORT="${SQLPORT:-14330}"
 SMTPPORT=2525
+export WEBPORT="${WEBPORT:-8080}" FCGIPORT="${FCGIPORT:-9000}"
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="$RUN/registry"
-mkdir -p "$RUN/log" "$RUN/install/images" "$RUN/sql"
+mkdir -p "$RUN/log" "$RUN/install/images" "$RUN/install/iisfiles/avatars" "$RUN/sql"
 if [ ! -d "$MONO_REGISTRY_PATH" ]; then
     (cd "$ROOT/config/registry" && find . -name values.xml) | while read -r f; do
         mkdir -p "$MONO_REGISTRY_PATH/$(dirname "$f")"

@@ -21,12 +21,12 @@ service)
     mono-service -l:"$RUN/service.lock" -d:"$RUN" "$(exe 001_EvvaNia EvvaNia.exe)" ;;
 web)
     mkdir -p "$RUN/nginx"
-    sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" "$ROOT/config/nginx.conf" > "$RUN/nginx/nginx.conf"
-    fastcgi-mono-server4 /applications=/:"$ROOT/002_ASP/src" /socket=tcp:127.0.0.1:9000 > "$RUN/log/fastcgi.out" 2>&1 &
+    sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" -e "s#@WEBPORT@#$WEBPORT#g" -e "s#@FCGIPORT@#$FCGIPORT#g" "$ROOT/config/nginx.conf" > "$RUN/nginx/nginx.conf"
+    fastcgi-mono-server4 /applications=/:"$ROOT/002_ASP/src" /socket=tcp:127.0.0.1:$FCGIPORT > "$RUN/log/fastcgi.out" 2>&1 &
     echo $! > "$RUN/fastcgi.pid"
     nginx -p "$RUN/nginx" -c "$RUN/nginx/nginx.conf" -e "$RUN/log/nginx-error.log" > "$RUN/log/nginx.out" 2>&1 &
     echo $! > "$RUN/nginx.pid"
-    for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null && (echo > /dev/tcp/127.0.0.1/8080) 2>/dev/null && break; sleep 0.2; done ;;
+    for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$FCGIPORT) 2>/dev/null && (echo > /dev/tcp/127.0.0.1/$WEBPORT) 2>/dev/null && break; sleep 0.2; done ;;
 *)
     echo "usage: scripts/start.sh sql|smtp|ldap|service|web"; exit 2 ;;
 esac

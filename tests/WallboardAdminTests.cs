@@ -19,7 +19,7 @@ namespace VisualGroups.Tests
 
         public static string Send(string path, string contenttype, string body, CookieContainer cookies = null)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:8080/" + path);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + (Environment.GetEnvironmentVariable("WEBPORT") ?? "8080") + "/" + path);
             request.CookieContainer = cookies;
             request.Timeout = 60000;
             if (body != null)

@@ -290,6 +290,8 @@ public partial class apirest : System.Web.UI.Page
             // The thread abort from Response.End() also lands here and is logged with the current
             // pos as if it were an error.
             VGglobal.global_log_to_file("api", string.Format("Catch final error {0} on pos = {1}", ex.Message, pos), 3, 0);
+            // A refused PBX login throws before the role check: it answers 401 like a missing role.
+            if (corsflag && !(ex is System.Threading.ThreadAbortException)) Response.StatusCode = 401;
         }
     }
 

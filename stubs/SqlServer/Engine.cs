@@ -96,7 +96,7 @@ namespace SqlServerStandIn
             public void Error(SqlErr e) { }
         }
 
-        /// <summary>Column types of a table or view (null when there is none).</summary>
+        /// <summary>Column types of a table (null when there is none).</summary>
         public Dictionary<string, TT> Columns(string table)
         {
             lock (procs)
@@ -108,7 +108,7 @@ namespace SqlServerStandIn
                     using (var cmd = c.CreateCommand())
                     {
                         var names = new List<string>();
-                        cmd.CommandText = "SELECT name FROM sqlite_master WHERE type IN ('table', 'view')";
+                        cmd.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
                         using (var r = cmd.ExecuteReader()) while (r.Read()) names.Add(r.GetString(0));
                         foreach (var n in names)
                         {
@@ -431,7 +431,8 @@ namespace SqlServerStandIn
                     var v = V.Literal(P());
                     if (v == null) throw Syntax();
                     i++;
-                    p.Default = V.Coerce(neg ? V.Coerce(v, TT.Float) is double ? (object)(-(double)V.Coerce(v, TT.Float)) : v : v, p.T);
+                    if (neg) v = v is long ? (object)-(long)v : -(double)V.Coerce(v, TT.Float);
+                    p.Default = V.Coerce(v, p.T);
                     p.HasDefault = true;
                 }
                 if (P().W("output") || P().W("out")) { p.Out = true; i++; }
@@ -533,13 +534,11 @@ namespace SqlServerStandIn
             var f = new Frame { InProc = true };
             foreach (var pp in p.Params) f.Vars[pp.Name] = new Var { T = pp.T, Len = pp.Len, V = pp.Default };
             var given = new Dictionary<Param, PP>();
-            int pos = 0;
             foreach (var a in ps)
             {
                 string n = a.Name.Trim().ToLowerInvariant();
-                var pp = n.Length == 0 ? (pos < p.Params.Count ? p.Params[pos] : null) : p.Params.Find(x => x.Name == n);
-                pos++;
-                if (pp == null) throw new SqlErr(8145, (n.Length == 0 ? "Parameter " + pos : n) + " is not a parameter for procedure " + p.Name + ".") { Proc = p.Name };
+                var pp = p.Params.Find(x => x.Name == n);
+                if (pp == null) throw new SqlErr(8145, n + " is not a parameter for procedure " + p.Name + ".") { Proc = p.Name };
                 f.Vars[pp.Name].V = Fit(a.Value, f.Vars[pp.Name]);
                 given[a] = pp;
             }
@@ -621,16 +620,21 @@ namespace SqlServerStandIn
 
         Ctx Ctx(Frame f)
         {
-            return new Ctx { Db = db, VarType = n => { Var v; return f.Vars.TryGetValue(n, out v) ? v.T : n == "@_rowcount" ? TT.Int : TT.None; } };
+            return new Ctx { Db = db, VarType = n => { Var v; return f.Vars.TryGetValue(n, out v) ? v.T : TT.None; } };
         }
 
+        /// <summary>Translates once; a procedure's statements are shared by the connections.</summary>
         void Prep(Ex x, Frame f, bool select)
         {
-            if (x.Sql != null) return;
-            var c = Ctx(f);
-            x.Sql = Sql.Translate(x.T, c);
-            x.Vars = c.Vars;
-            if (select) x.Types = Sql.SelectTypes(x.T, c);
+            lock (x)
+            {
+                if (x.Sql != null) return;
+                var c = Ctx(f);
+                string sql = Sql.Translate(x.T, c);
+                x.Vars = c.Vars;
+                if (select) x.Types = Sql.SelectTypes(x.T, c);
+                x.Sql = sql;
+            }
         }
 
         SqliteCommand Command(Ex x, Frame f)
@@ -654,16 +658,11 @@ namespace SqlServerStandIn
             var k = x.Single;
             if (k != null)
             {
-                if (k.K == K.Num) return k.S.Contains(".") || k.S.Contains("e") || k.S.Contains("E") ? (object)double.Parse(k.S, System.Globalization.CultureInfo.InvariantCulture) : long.Parse(k.S);
-                if (k.K == K.Str) return V.NormText(k.S);
-                if (k.W("null")) return DBNull.Value;
-                if (k.K == K.Var && k.S != "@@identity")
-                {
-                    if (k.S == "@@rowcount") return f.RowCount;
-                    Var v;
-                    if (!f.Vars.TryGetValue(k.S, out v)) throw new SqlErr(137, "Must declare the scalar variable \"" + k.S + "\".");
-                    return v.V;
-                }
+                var lit = V.Literal(k);
+                Var v;
+                if (lit != null) return lit;
+                if (k.S == "@@rowcount") return f.RowCount;
+                if (k.K == K.Var && f.Vars.TryGetValue(k.S, out v)) return v.V;
             }
             Prep(x, f, false);
             using (var cmd = Command(x, f)) return V.FromDb(cmd.ExecuteScalar());
@@ -677,7 +676,6 @@ namespace SqlServerStandIn
         void RunSql(SqlSt q, Frame f)
         {
             Prep(q.E, f, q.Kind == "select");
-            if (q.E.Sql.Length == 0) return;
             if (q.Kind == "select")
             {
                 var r = Query(q.E, f);

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server: T-SQL tokens, value conversions, and the translation of the
-// T-SQL the code sends into SQLite SQL (names, TOP, date functions, CONVERT, UPDATE ... FROM, DDL).
+// T-SQL the code sends into SQLite SQL (names, TOP, date functions, CONVERT, UPDATE ... FROM, CREATE TABLE).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,6 +46,15 @@ namespace SqlServerStandIn
         static readonly string[] Formats = { "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyy-MM-dd HH:mm", "yyyy-MM-ddTHH:mm", "yyyy-MM-dd" };
 
         public static string Fmt(DateTime d) { return d.ToString(DateFormat, Inv); }
+
+        /// <summary>The value of a literal token (number, string, NULL), or null when it is none.</summary>
+        public static object Literal(Tok k)
+        {
+            long l;
+            if (k.K == K.Num) return long.TryParse(k.S, out l) ? (object)l : double.Parse(k.S, Inv);
+            if (k.K == K.Str) return NormText(k.S);
+            return k.W("null") ? DBNull.Value : null;
+        }
 
         public static bool IsDate(string s) { return Norm.IsMatch(s); }
 

@@ -82,7 +82,7 @@ namespace SqlServerStandIn
                             case 0x01: Batch(m); break;
                             case 0x03: Rpc(m); break;
                             case 0x06: Done(0xFD, 0x20, 0, 0); break;
-                            default: Error(new SqlErr(0, "TDS message type " + type + " is not supported.")); Done(0xFD, 2, 0, 0); break;
+                            default: Fail(new SqlErr(0, "TDS message type " + type + " is not supported.")); Done(0xFD, 2, 0, 0); break;
                         }
                         Flush();
                     }
@@ -201,18 +201,23 @@ namespace SqlServerStandIn
         void Batch(byte[] m)
         {
             int h = BitConverter.ToInt32(m, 0);
-            string sql = Encoding.Unicode.GetString(m, h, m.Length - h);
-            if (engine == null) { Error(new SqlErr(18456, "Login failed.", 14)); Done(0xFD, 2, 0, 0); return; }
             try
             {
-                engine.RunBatch(sql);
+                engine.RunBatch(Encoding.Unicode.GetString(m, h, m.Length - h));
                 Final(0xFD);
             }
-            catch (SqlErr e)
+            catch (Exception e)
             {
-                Error(e);
+                Fail(e);
                 Done(0xFD, 2, 0, 0);
             }
+        }
+
+        /// <summary>Sends an error to the client; a fault of the stand-in itself is also logged.</summary>
+        void Fail(Exception e)
+        {
+            if (!(e is SqlErr)) Console.Error.WriteLine(e);
+            Error(e as SqlErr ?? new SqlErr(50000, "SQL stand-in: " + e.Message));
         }
 
         void Rpc(byte[] m)
@@ -230,18 +235,18 @@ namespace SqlServerStandIn
                 name = Encoding.Unicode.GetString(m, p, len * 2); p += len * 2;
             }
             p += 2;
-            var ps = new List<Param>();
-            while (p < m.Length)
-            {
-                var a = new Param();
-                int n = m[p++];
-                a.Name = Encoding.Unicode.GetString(m, p, n * 2); p += n * 2;
-                a.Output = (m[p++] & 1) != 0;
-                a.Value = ReadValue(m, ref p, out a.Type);
-                ps.Add(a);
-            }
             try
             {
+                var ps = new List<Param>();
+                while (p < m.Length)
+                {
+                    var a = new Param();
+                    int n = m[p++];
+                    a.Name = Encoding.Unicode.GetString(m, p, n * 2); p += n * 2;
+                    a.Output = (m[p++] & 1) != 0;
+                    a.Value = ReadValue(m, ref p, out a.Type);
+                    ps.Add(a);
+                }
                 int status = engine.Call(name, ps);
                 w.Write((byte)0x79); w.Write(status);
                 for (int i = 0; i < ps.Count; i++)
@@ -254,9 +259,9 @@ namespace SqlServerStandIn
                 }
                 Done(0xFE, 0, 0, 0);
             }
-            catch (SqlErr e)
+            catch (Exception e)
             {
-                Error(e);
+                Fail(e);
                 Done(0xFE, 2, 0, 0);
             }
         }
