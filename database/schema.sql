@@ -646,9 +646,10 @@ BEGIN
     SELECT @t6 = CAST(settingvalue AS int) FROM dbo.svg_ta_globalsettings WHERE settingname = 'timecriterion6'
 
     SELECT @t2 AS queuenameid, '' AS queuename, @t3 AS mode, @t4 AS [priority], @t5 AS notifynrcrit, @t6 AS notifytimecrit,
-           NULL AS greencolourbg, NULL AS greencolourfg, NULL AS redcolourbg, NULL AS redcolourfg, NULL AS dashboard,
-           NULL AS missedcalls, NULL AS queuecolor, NULL AS notifyicon, NULL AS allowuserstochangepreferences,
-           NULL AS visualpriority, NULL AS skilllevel, NULL AS callstrategy, 0 AS sortkey
+           CAST(NULL AS int) AS greencolourbg, CAST(NULL AS int) AS greencolourfg, CAST(NULL AS int) AS redcolourbg,
+           CAST(NULL AS int) AS redcolourfg, CAST(NULL AS int) AS dashboard, CAST(NULL AS int) AS missedcalls,
+           CAST(NULL AS int) AS queuecolor, CAST(NULL AS int) AS notifyicon, CAST(NULL AS bit) AS allowuserstochangepreferences,
+           CAST(NULL AS int) AS visualpriority, CAST(NULL AS int) AS skilllevel, CAST(NULL AS int) AS callstrategy, 0 AS sortkey
     UNION ALL
     SELECT n.queuenameid, n.queuename, m.mode, m.[priority], m.notifynrcrit,
            CASE m.mode / 100 WHEN 2 THEN @t2 WHEN 3 THEN @t3 WHEN 4 THEN @t4 WHEN 5 THEN @t5 WHEN 6 THEN @t6 ELSE 0 END,

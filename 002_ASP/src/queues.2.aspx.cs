@@ -18,15 +18,20 @@ public partial class uservg : System.Web.UI.Page
     /// <summary>
     /// The queues.aspx change handlers find a row's sibling controls with Page.FindControl by their
     /// plain ID, but those controls sit in the grid rows (naming containers inside the master's
-    /// content), so what the page itself does not find is also looked for in the grid rows.
+    /// content), so what the page itself does not find is also looked for in the grid rows. A row
+    /// that lacks the id asks its naming containers up to this page again, so the rows are searched
+    /// with the grid put aside.
     /// </summary>
     public override Control FindControl(string id)
     {
         Control found = base.FindControl(id);
-        if (found == null && campaigngrid != null)
-            foreach (GridViewRow row in campaigngrid.Rows)
+        GridView grid = campaigngrid;
+        campaigngrid = null;
+        if (found == null && grid != null)
+            foreach (GridViewRow row in grid.Rows)
                 if ((found = row.FindControl(id)) != null)
                     break;
+        campaigngrid = grid;
         return found;
     }
 

@@ -957,9 +957,9 @@ public partial class uservg : Page, IRequiresSessionState
                             fulljailfirst.ImageUrl = "images\\Vink_AAN_500.png";
                         else
                             fulljailfirst.ImageUrl = "images\\Vink_UIT_500.png";
-                        // Checkmark IDs run tijd_1..tijd_6 for rows 0 to 5 and tijd_0 for row 6,
-                        // so the last row shares suffix 0 with the "ticked for 0 or 7" rule above.
-                        fulljailfirst.ID = "tijd_" + Convert.ToString((h1 == 6) ? 0 : (h1 + 1));
+                        // Checkmark IDs follow the button IDs: row 4 gets 0 (saved as 5 by
+                        // update_tijd), the last row 7.
+                        fulljailfirst.ID = "tijd_" + Convert.ToString((h1 == 4) ? 0 : (h1 + 1));
                         switch (h1 % 7)
                         {
                             case 0:
