@@ -1,4 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Web;
+using System.Web.UI;
 using Xunit;
 
 namespace VisualGroups.Tests
@@ -39,6 +45,36 @@ namespace VisualGroups.Tests
             int callid = NewId();
             Assert.Contains("<body><reason>NoLicense</reason></body>", Ecr("function=0&queuenameid=" + queue + "&callid=" + callid + "&calling=0201234567"));
             Assert.Equal(0, Convert.ToInt32(Site.Sql("SELECT count(*) FROM svg_ta_queue WHERE callid = @p0", callid)));
+        }
+
+        /// <summary>
+        /// Function 0 from behind its gate: the page runs in this process with the day's licence entry
+        /// in application state, as a granted check leaves it (no check runs then).
+        /// </summary>
+        [Fact]
+        public void E1_function_0_past_the_licence_gate_queues_the_call()
+        {
+            int queue = Site.Id("INSERT INTO svg_ta_queuenames (queuename, active, language, ringtime) VALUES (@p0, 1, 1, 30)", "ecr " + Guid.NewGuid());
+            int callid = NewId();
+            string query = "rid=" + Uri.EscapeDataString("<rid-secret>") + "&function=0&queuenameid=" + queue + "&callid=" + callid + "&calling=0201234567";
+            ASP.ecrvg_aspx page = new ASP.ecrvg_aspx();
+            StringWriter output = new StringWriter();
+            HttpContext context = new HttpContext(new HttpRequest("ecrvg.aspx", "http://127.0.0.1/ecrvg.aspx?" + query, query), new HttpResponse(output));
+            // what the host's ProcessRequest gives the page; web.config lets this page's query through unvalidated
+            foreach (var field in new[] { Tuple.Create("_context", (object)context), Tuple.Create("_request", (object)context.Request), Tuple.Create("_response", (object)context.Response), Tuple.Create("_application", (object)context.Application) })
+                typeof(Page).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, field.Item2);
+            Harness.Set(context.Request, "checked_query_string", true);
+            // the entry is not trusted at seconds 15, 21 and 45 of a minute
+            while (new[] { 14, 15, 20, 21, 44, 45 }.Contains(DateTime.Now.Second))
+                Thread.Sleep(500);
+            DateTime now = DateTime.Now;
+            context.Application["License_" + queue] = String.Format("{0}-{1}-{2}", now.Month, now.Year, now.Day);
+
+            Harness.Call(page, "Page_Load", null, EventArgs.Empty);
+            context.Response.Flush();
+
+            Assert.Contains("<body>OK<language>en-GB</language><ringtime>30</ringtime>", output.ToString());
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("SELECT count(*) FROM svg_ta_queue WHERE callid = @p0 AND queuenameid = @p1 AND calling = '0201234567'", callid, queue)));
         }
 
         [Fact]

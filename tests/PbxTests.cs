@@ -179,15 +179,17 @@ namespace VisualGroups.Tests
         }
 
         [Fact]
-        public void W1_page_load_copies_the_pbx_avatars_to_the_web_folder_and_the_users()
+        public void W1_page_load_shows_the_unlicensed_panel_and_copies_the_pbx_avatars_to_the_web_folder_and_the_users()
         {
             int withavatar = Site.Id("INSERT INTO svg_ta_users (name, swyxuserid) VALUES ('agent1', 3)");
             int without = Site.Id("INSERT INTO svg_ta_users (name, swyxuserid, avatar) VALUES ('supervisor', 2, 'old.png')");
             string copy = Path.Combine(Setting("installationpath"), "iisfiles", "avatars", "avatar_3.png");
             File.Delete(copy);
 
-            Site.Get("wallboardvg.aspx");
+            string page = Site.Get("wallboardvg.aspx");
 
+            // the licence server refuses: only the "not licensed" panel shows
+            Assert.Contains(wallboardvg.english[15], page);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Setting("swyxserver"), "avatar_3.png")), File.ReadAllBytes(copy));
             Assert.Equal("avatar_3.png", Site.Sql("SELECT avatar FROM svg_ta_users WHERE userid = @p0", withavatar));
             Assert.Equal(DBNull.Value, Site.Sql("SELECT avatar FROM svg_ta_users WHERE userid = @p0", without));
