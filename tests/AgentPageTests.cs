@@ -29,12 +29,6 @@ namespace VisualGroups.Tests
             return new Random(Guid.NewGuid().GetHashCode()).Next(300000000, 400000000);
         }
 
-        static string Setting(string name)
-        {
-            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups"))
-                return rk.GetValue(name).ToString();
-        }
-
         /// <summary>An agent (PBX user name) in the given queues, with the mode of each membership.</summary>
         static int AgentIn(string name, params int[] queuesandmodes)
         {
@@ -132,7 +126,7 @@ namespace VisualGroups.Tests
 
             string page = Site.Get("uservg.aspx", cookies);
             Assert.Contains("return func(5);", page);
-            page = Site.PostBack("uservg.aspx", page, cookies, "HiddenField0A", name, "HiddenField0B", Setting("swyxserver"), "HiddenField0C", "1");
+            page = Site.PostBack("uservg.aspx", page, cookies, "HiddenField0A", name, "HiddenField0B", Harness.Setting("swyxserver"), "HiddenField0C", "1");
 
             Assert.Contains("value=\"" + user + "\" name=\"HiddenField0D\"", page);
             Assert.Equal(1, Site.Sql("SELECT count(*) FROM svg_ta_userslog WHERE userid = @p0 AND queuenameid = 0 AND logout IS NULL", user));
@@ -155,12 +149,12 @@ namespace VisualGroups.Tests
             Assert.Contains("Velvodex server otherpbx not registered in visible queue environment or invalid session reason -1.", refused);
             Assert.Equal(0, Site.Sql("SELECT count(*) FROM svg_ta_userslog WHERE userid = @p0", user));
 
-            string query = "uservg.aspx?auto1server2=" + Uri.EscapeDataString(Setting("swyxserver"));
+            string query = "uservg.aspx?auto1server2=" + Uri.EscapeDataString(Harness.Setting("swyxserver"));
             string resolved = Site.PostBack(query, Site.Get(query, cookies), cookies, "HiddenField0A", name, "HiddenField0B", "otherpbx", "HiddenField0C", "1");
             Assert.Contains("value=\"" + user + "\" name=\"HiddenField0D\"", resolved);
             Assert.DoesNotContain("not registered", resolved);
 
-            string unknown = Site.PostBack("uservg.aspx", page, cookies, "HiddenField0A", Unique("nobody"), "HiddenField0B", Setting("swyxserver"), "HiddenField0C", "1");
+            string unknown = Site.PostBack("uservg.aspx", page, cookies, "HiddenField0A", Unique("nobody"), "HiddenField0B", Harness.Setting("swyxserver"), "HiddenField0C", "1");
             Assert.Contains("No visible queue agent.", unknown);
         }
 
@@ -584,7 +578,7 @@ namespace VisualGroups.Tests
 
             string page = Site.Get("queues.aspx", cookies);
             page = Site.Send("queues.aspx", "application/x-www-form-urlencoded",
-                             Form(page, prefix + "HiddenField0A", name, prefix + "HiddenField0B", Setting("swyxserver"), prefix + "HiddenField0C", "1"), cookies);
+                             Form(page, prefix + "HiddenField0A", name, prefix + "HiddenField0B", Harness.Setting("swyxserver"), prefix + "HiddenField0C", "1"), cookies);
             Assert.Contains(queuename, page);
             string dropp = Regex.Match(page, "name=\"([^\"]*\\$Dropp" + queue + ")\"").Groups[1].Value;
             Assert.Contains("<option selected=\"selected\" value=\"2\">", Regex.Match(page, "<select name=\"" + Regex.Escape(dropp) + "\".*?</select>", RegexOptions.Singleline).Value);

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -37,32 +36,17 @@ namespace VisualGroups.Tests
             }
         }
 
+        /// <summary>A value of HKLM\SOFTWARE\Velvodex\VisualGroups, where the programs read their settings.</summary>
+        public static string Setting(string name)
+        {
+            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups"))
+                return rk.GetValue(name).ToString();
+        }
+
         /// <summary>The general connection string of the registry, as every job reads it.</summary>
         public static string Connection
         {
-            get
-            {
-                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups"))
-                    return rk.GetValue("queuegeneralcon").ToString();
-            }
-        }
-
-        /// <summary>Runs SQL with parameters given as name, value pairs; returns the first column of the first row.</summary>
-        public static object Sql(string sql, params object[] args)
-        {
-            using (SqlConnection con = new SqlConnection(Connection))
-            using (SqlCommand cmd = new SqlCommand(sql, con))
-            {
-                for (int i = 0; i < args.Length; i += 2)
-                    cmd.Parameters.AddWithValue(args[i].ToString(), args[i + 1] ?? DBNull.Value);
-                con.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
-
-        public static int Int(string sql, params object[] args)
-        {
-            return Convert.ToInt32(Sql(sql, args));
+            get { return Setting("queuegeneralcon"); }
         }
 
         public static string ReadLog(string path)

@@ -5,7 +5,6 @@ using System.Net;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
-using Microsoft.Win32;
 using Xunit;
 
 namespace VisualGroups.Tests
@@ -44,12 +43,6 @@ namespace VisualGroups.Tests
             string body;
             Assert.Equal(200, Api(query, "agent2", "agent2", out body));
             return body;
-        }
-
-        static string Setting(string name)
-        {
-            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups"))
-                return rk.GetValue(name).ToString();
         }
 
         [Fact]
@@ -183,14 +176,14 @@ namespace VisualGroups.Tests
         {
             int withavatar = Site.Id("INSERT INTO svg_ta_users (name, swyxuserid) VALUES ('agent1', 3)");
             int without = Site.Id("INSERT INTO svg_ta_users (name, swyxuserid, avatar) VALUES ('supervisor', 2, 'old.png')");
-            string copy = Path.Combine(Setting("installationpath"), "iisfiles", "avatars", "avatar_3.png");
+            string copy = Path.Combine(Harness.Setting("installationpath"), "iisfiles", "avatars", "avatar_3.png");
             File.Delete(copy);
 
             string page = Site.Get("wallboardvg.aspx");
 
             // the licence server refuses: only the "not licensed" panel shows
             Assert.Contains(wallboardvg.english[15], page);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(Setting("swyxserver"), "avatar_3.png")), File.ReadAllBytes(copy));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Harness.Setting("swyxserver"), "avatar_3.png")), File.ReadAllBytes(copy));
             Assert.Equal("avatar_3.png", Site.Sql("SELECT avatar FROM svg_ta_users WHERE userid = @p0", withavatar));
             Assert.Equal(DBNull.Value, Site.Sql("SELECT avatar FROM svg_ta_users WHERE userid = @p0", without));
         }
@@ -209,7 +202,7 @@ namespace VisualGroups.Tests
 
         static bool Member(string group, int swyxuserid)
         {
-            return XDocument.Load(Path.Combine(Setting("swyxserver"), "pbx.xml")).Root.Elements("group")
+            return XDocument.Load(Path.Combine(Harness.Setting("swyxserver"), "pbx.xml")).Root.Elements("group")
                 .Single(g => (string)g.Attribute("name") == group).Elements("member").Any(m => (int)m.Attribute("id") == swyxuserid);
         }
 

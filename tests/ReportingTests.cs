@@ -16,7 +16,7 @@ namespace VisualGroups.Tests
         static Service1 Licensed()
         {
             Directory.CreateDirectory(Reports);
-            Harness.Sql("delete from svg_ta_globalsettings where settingname = 'reportbasepath'; insert into svg_ta_globalsettings (settingname, settingvalue) values ('reportbasepath', @p)", "@p", Reports);
+            Site.Sql("delete from svg_ta_globalsettings where settingname = 'reportbasepath'; insert into svg_ta_globalsettings (settingname, settingvalue) values ('reportbasepath', @p0)", Reports);
             Service1 service = new Service1();
             Harness.Set(service, "license_enhanced", true);
             return service;
@@ -26,18 +26,17 @@ namespace VisualGroups.Tests
         static string QueueWithCalls(DateTime day)
         {
             string name = "Sales" + DateTime.Now.Ticks % 100000;
-            int queue = Harness.Int("insert into svg_ta_queuenames (queuename, active) values (@n, 1); select cast(scope_identity() as int)", "@n", name);
+            int queue = Site.Id("insert into svg_ta_queuenames (queuename, active) values (@p0, 1)", name);
             DateTime start = day.Date.AddHours(10);
             foreach (int result in new[] { 20, 20, 11 })
-                Harness.Sql("insert into svg_ta_queue (queuenameid, callid, starttime, connectiontime, disconnectiontime, result) values (@q, 7, @s, @c, @d, @r)",
-                    "@q", queue, "@s", start, "@c", result == 20 ? (object)start.AddSeconds(30) : null, "@d", start.AddSeconds(90), "@r", result);
+                Site.Sql("insert into svg_ta_queue (queuenameid, callid, starttime, connectiontime, disconnectiontime, result) values (@p0, 7, @p1, @p2, @p3, @p4)", queue, start, result == 20 ? (object)start.AddSeconds(30) : null, start.AddSeconds(90), result);
             return name;
         }
 
         static int Definition(int daysofweek)
         {
-            return Harness.Int("insert into svg_ta_reportdefinitions (name, frequencytype, frequencydaysofweek, frequencyexecutiontime, reportdatetype, torecipients, subject, body, smtpconfigurationid, language, starttime_officehours, endtime_officehours, interval_in_minutes) "
-                + "values ('Daily', 0, @d, '2000-01-01T00:00:00', 1, 'boss@example.local', 'Report', 'See the attachments', 1, 1, '2000-01-01T08:00:00', '2000-01-01T18:00:00', 60); select cast(scope_identity() as int)", "@d", daysofweek);
+            return Site.Id("insert into svg_ta_reportdefinitions (name, frequencytype, frequencydaysofweek, frequencyexecutiontime, reportdatetype, torecipients, subject, body, smtpconfigurationid, language, starttime_officehours, endtime_officehours, interval_in_minutes) "
+                + "values ('Daily', 0, @p0, '2000-01-01T00:00:00', 1, 'boss@example.local', 'Report', 'See the attachments', 1, 1, '2000-01-01T08:00:00', '2000-01-01T18:00:00', 60)", daysofweek);
         }
 
         static string Text(string pdf)
@@ -67,12 +66,12 @@ namespace VisualGroups.Tests
             Assert.Contains(pdfs, f => Path.GetFileName(f).Contains("_Total_"));
             string overview = Text(pdfs.First(f => f.Contains("_Total_")));
             Assert.Matches(queue + @"\s+3\s+2\s+1\s+60\s+50\s+66%", overview);
-            string attachments = (string)Harness.Sql("select attachments from svg_ta_smtpmails where attachments like @a", "@a", "%_" + report + ".pdf%");
+            string attachments = (string)Site.Sql("select attachments from svg_ta_smtpmails where attachments like @p0", "%_" + report + ".pdf%");
             Assert.Equal(pdfs.OrderBy(f => f), attachments.Split(';').Where(a => a.Length > 0).Select(a => a.Replace('\\', '/')).OrderBy(f => f));
-            Assert.Equal(1, Harness.Int("select count(*) from svg_ta_reportlogs where reportid = @r", "@r", report));
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_reportlogs where reportid = @p0", report)));
 
             Harness.Call(service, "scheduling", Harness.Connection, "VisualGroups");
-            Assert.Equal(1, Harness.Int("select count(*) from svg_ta_reportlogs where reportid = @r", "@r", report));
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_reportlogs where reportid = @p0", report)));
         }
 
         [Fact]
@@ -82,19 +81,17 @@ namespace VisualGroups.Tests
             DateTime day = DateTime.Today.AddDays(-3);
             string queue = QueueWithCalls(day);
             int report = Definition(0);
-            int request = Harness.Int("insert into svg_ta_reportrequests (reportid, request) values (@r, @q); select cast(scope_identity() as int)",
-                "@r", report, "@q", string.Format("{0}-{1}-{2} - {3}-{4}-{5}", day.Day, day.Month, day.Year, day.AddDays(1).Day, day.AddDays(1).Month, day.AddDays(1).Year));
+            int request = Site.Id("insert into svg_ta_reportrequests (reportid, request) values (@p0, @p1)", report, string.Format("{0}-{1}-{2} - {3}-{4}-{5}", day.Day, day.Month, day.Year, day.AddDays(1).Day, day.AddDays(1).Month, day.AddDays(1).Year));
 
             Harness.Call(service, "requests", Harness.Connection, "VisualGroups");
 
             Assert.Contains(Pdfs(report), f => Path.GetFileName(f) == string.Format("VisualGroupsReporting_{0}_Day_{1:yyyy_MM_dd}_{2}.pdf", queue, day.AddDays(1), report));
-            Assert.Equal(1, Harness.Int("select count(*) from svg_ta_reportrequests where reportrequestid = @r and processed is not null", "@r", request));
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_reportrequests where reportrequestid = @p0 and processed is not null", request)));
         }
 
         static int Mail(int configuration, string attachment)
         {
-            return Harness.Int("insert into svg_ta_smtpmails (smtpconfigurationid, [to], subject, body, isbodyhtml, attachments) values (@c, 'boss@example.local', 'Report', 'Body', 1, @a); select cast(scope_identity() as int)",
-                "@c", configuration, "@a", attachment);
+            return Site.Id("insert into svg_ta_smtpmails (smtpconfigurationid, [to], subject, body, isbodyhtml, attachments) values (@p0, 'boss@example.local', 'Report', 'Body', 1, @p1)", configuration, attachment);
         }
 
         [Fact]
@@ -104,7 +101,7 @@ namespace VisualGroups.Tests
             string attachment = Reports + "\\VisualGroupsReporting_Mail_Day_2026_01_01_1.pdf";
             File.WriteAllText(attachment, "%PDF-1.4 test");
             int sent = Mail(1, attachment);
-            int refusing = Harness.Int("insert into svg_ta_smtpconfigurations (name, server, port, authorisation, [from]) values ('Refusing', '127.0.0.1', 2526, 0, 'reporting@localhost'); select cast(scope_identity() as int)");
+            int refusing = Site.Id("insert into svg_ta_smtpconfigurations (name, server, port, authorisation, [from]) values ('Refusing', '127.0.0.1', 2526, 0, 'reporting@localhost')");
             int refused = Mail(refusing, attachment);
             Process server = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:2526 --size 50") { UseShellExecute = false });
             try
@@ -117,8 +114,8 @@ namespace VisualGroups.Tests
                 server.Kill();
             }
 
-            Assert.Equal(10, Harness.Int("select status from svg_ta_smtpmails where smtpmailid = @m", "@m", sent));
-            Assert.Equal(12, Harness.Int("select status from svg_ta_smtpmails where smtpmailid = @m", "@m", refused));
+            Assert.Equal(10, Convert.ToInt32(Site.Sql("select status from svg_ta_smtpmails where smtpmailid = @p0", sent)));
+            Assert.Equal(12, Convert.ToInt32(Site.Sql("select status from svg_ta_smtpmails where smtpmailid = @p0", refused)));
             string mailbox = Path.Combine(Environment.GetEnvironmentVariable("RUN"), "mail", "new");
             Assert.Contains(Directory.GetFiles(mailbox), f => File.ReadAllText(f).Contains("filename=VisualGroupsReporting_Mail_Day_2026_01_01.pdf"));
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
 using Xunit;
 
 namespace VisualGroups.Tests
@@ -56,15 +55,12 @@ namespace VisualGroups.Tests
         /// <summary>Runs a statement on the pages' database (registry value queuegeneralcon); @p0, @p1... are the arguments.</summary>
         public static object Sql(string sql, params object[] args)
         {
-            string constring;
-            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups"))
-                constring = rk.GetValue("queuegeneralcon").ToString();
-            using (SqlConnection con = new SqlConnection(constring))
+            using (SqlConnection con = new SqlConnection(Harness.Connection))
             using (SqlCommand com = new SqlCommand(sql, con))
             {
                 con.Open();
                 for (int i = 0; i < args.Length; i++)
-                    com.Parameters.AddWithValue("@p" + i, args[i]);
+                    com.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
                 return com.ExecuteScalar();
             }
         }
