@@ -1,7 +1,7 @@
 // Stand-in for Spire.PDF (not served here), drawing through PDFsharp 6: PDFsharp finds no system
 // fonts on Mono/Linux, so every family name (Calibri, Calibri Light, Helvetica...) is served from
-// Debian's DejaVu Sans files (package fonts-dejavu-core), the condensed faces being closest in
-// width to Calibri.
+// Debian's DejaVu Sans files (package fonts-dejavu-extra, which holds the condensed and extra-light
+// faces read below), the condensed faces being closest in width to Calibri.
 using System.IO;
 using PdfSharp.Fonts;
 
