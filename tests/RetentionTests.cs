@@ -6,9 +6,10 @@ namespace VisualGroups.Tests
 {
     public class RetentionTests
     {
+        // A call in queue 0, which no test creates, so that no other test's queue counts it as waiting.
         static int Queue(int daysago)
         {
-            return Site.Id("insert into svg_ta_queue (queuenameid, callid, calling, callingname, starttime) values (1, 1, '0612345678', 'Caller', @p0)", DateTime.Now.AddDays(-daysago));
+            return Site.Id("insert into svg_ta_queue (queuenameid, callid, calling, callingname, starttime) values (0, 1, '0612345678', 'Caller', @p0)", DateTime.Now.AddDays(-daysago));
         }
 
         static int Calling(int queueid)
