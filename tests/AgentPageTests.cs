@@ -571,8 +571,9 @@ namespace VisualGroups.Tests
         {
             string queuename = Unique("grid");
             int queue = Queue(queuename);
+            int nocriterion = Queue(Unique("grid"));
             string name = Unique("agent");
-            int user = AgentIn(name, queue, 304);
+            int user = AgentIn(name, queue, 304, nocriterion, 0);
             CookieContainer cookies = new CookieContainer();
             string prefix = "ctl00$contentformaincenter$";
 
@@ -584,12 +585,16 @@ namespace VisualGroups.Tests
             Assert.Contains("<option selected=\"selected\" value=\"2\">", Regex.Match(page, "<select name=\"" + Regex.Escape(dropp) + "\".*?</select>", RegexOptions.Singleline).Value);
             foreach (string control in new[] { "Check", "Drppp", "Radio", "Notdr", "icont", "neuir", "redtb" })
                 Assert.Contains("$" + control + queue + "\"", page);
+            // Hundreds 0 is "no active time criterion", the last time row, as the preferences screen shows it.
+            string drppp = Regex.Match(page, "name=\"([^\"]*\\$Drppp" + nocriterion + ")\"").Groups[1].Value;
+            Assert.Contains("<option selected=\"selected\" value=\"6\">", Regex.Match(page, "<select name=\"" + Regex.Escape(drppp) + "\".*?</select>", RegexOptions.Singleline).Value);
 
             string icon = dropp.Replace("$Dropp", "$icont");
-            Site.Send("queues.aspx", "application/x-www-form-urlencoded", Form(page, dropp, "5", icon, "7", "__EVENTTARGET", dropp), cookies);
+            Site.Send("queues.aspx", "application/x-www-form-urlencoded", Form(page, dropp, "5", icon, "7", drppp.Replace("$Drppp", "$Dropp"), "5", "__EVENTTARGET", dropp), cookies);
 
             Assert.Equal(310, Member("mode", user, queue));
             Assert.Equal(7, Member("notifyicon", user, queue));
+            Assert.Equal(710, Member("mode", user, nocriterion));
         }
     }
 }

@@ -105,9 +105,9 @@ public partial class uservg : System.Web.UI.Page
     /// <summary>
     /// Gives each queue row the controls the change handlers look up by ID (prefix of five
     /// characters + queue id): Check (visible, even mode), Dropp (quantity choice = last two digits
-    /// of the mode / 2), Drppp and Radio (time choice = hundreds - 1), Notdr (notification count,
-    /// item 1), icont (notification icon, item 2) and the r/g/b boxes of the four colours
-    /// (items 3 to 6, stored as r*1000000 + g*1000 + b).
+    /// of the mode / 2), Drppp and Radio (time choice = hundreds - 1; hundreds 0, like 7, is the
+    /// last row, as in create_tijd), Notdr (notification count, item 1), icont (notification icon,
+    /// item 2) and the r/g/b boxes of the four colours (items 3 to 6, stored as r*1000000 + g*1000 + b).
     /// </summary>
     protected void campaigngridview_RowDataBound(object sender, GridViewRowEventArgs e)
     {
@@ -158,7 +158,7 @@ public partial class uservg : System.Web.UI.Page
             drppp.Items.Add(new ListItem(text, Convert.ToString(t)));
             radio.Items.Add(new ListItem(text, Convert.ToString(t)));
         }
-        drppp.SelectedIndex = Math.Max(0, Math.Min(mode / 100 - 1, 6));
+        drppp.SelectedIndex = (mode / 100 == 0) ? 6 : Math.Max(0, Math.Min(mode / 100 - 1, 6));
         radio.SelectedIndex = drppp.SelectedIndex;
         drppp.AutoPostBack = true;
         radio.AutoPostBack = true;
