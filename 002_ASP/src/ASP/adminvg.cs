@@ -24,6 +24,14 @@ namespace ASP
             }
         }
 
+        // After the events, so that a login or log-off of this request counts: while nobody is logged
+        // in, the client script asks for the login (also after each partial postback).
+        protected void Page_PreRender(object sender, EventArgs e)
+        {
+            if (Session["adminvg_user"] == null)
+                ScriptManager.RegisterStartupScript(this, typeof(adminvg), "askforlogin", "askforlogin();", true);
+        }
+
         // The chosen language lives in the session, so every request builds its controls in it.
         protected override void InitializeCulture()
         {
