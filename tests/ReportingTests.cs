@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using EvvaNia;
 using Xunit;
@@ -13,10 +15,11 @@ namespace VisualGroups.Tests
     {
         static readonly string Reports = Path.Combine(Path.GetTempPath(), "vg-reports-" + Process.GetCurrentProcess().Id) + "/";
 
-        static Service1 Licensed()
+        /// <summary>The service with its report base path set, by default with its closing backslash.</summary>
+        static Service1 Licensed(string basepath = null)
         {
             Directory.CreateDirectory(Reports);
-            Site.Sql("delete from svg_ta_globalsettings where settingname = 'reportbasepath'; insert into svg_ta_globalsettings (settingname, settingvalue) values ('reportbasepath', @p0)", Reports);
+            Site.Sql("delete from svg_ta_globalsettings where settingname = 'reportbasepath'; insert into svg_ta_globalsettings (settingname, settingvalue) values ('reportbasepath', @p0)", basepath ?? Reports.TrimEnd('/') + "\\");
             Service1 service = new Service1();
             Harness.Set(service, "license_enhanced", true);
             return service;
@@ -77,7 +80,7 @@ namespace VisualGroups.Tests
         [Fact]
         public void R4_pending_request_gives_pdfs_for_its_range_and_is_marked_processed()
         {
-            Service1 service = Licensed();
+            Service1 service = Licensed(Reports.TrimEnd('/'));
             DateTime day = DateTime.Today.AddDays(-3);
             string queue = QueueWithCalls(day);
             int report = Definition(0);
@@ -118,6 +121,20 @@ namespace VisualGroups.Tests
             Assert.Equal(12, Convert.ToInt32(Site.Sql("select status from svg_ta_smtpmails where smtpmailid = @p0", refused)));
             string mailbox = Path.Combine(Environment.GetEnvironmentVariable("RUN"), "mail", "new");
             Assert.Contains(Directory.GetFiles(mailbox), f => File.ReadAllText(f).Contains("filename=VisualGroupsReporting_Mail_Day_2026_01_01.pdf"));
+        }
+
+        [Fact]
+        public void R5_the_mail_servers_certificate_check_refuses_a_self_signed_certificate()
+        {
+            string key = Reports + "smtp.key", certificate = Reports + "smtp.crt";
+            Directory.CreateDirectory(Reports);
+            Process.Start(new ProcessStartInfo("openssl", string.Format("req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout {0} -out {1}", key, certificate)) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+            X509Certificate2 selfsigned = new X509Certificate2(certificate);
+            X509Chain chain = new X509Chain();
+            Assert.False(chain.Build(selfsigned));
+
+            Assert.False((bool)Harness.Call(new Service1(), "CertificateValidationCallBack", null, selfsigned, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            Assert.True((bool)Harness.Call(new Service1(), "CertificateValidationCallBack", null, selfsigned, chain, SslPolicyErrors.None));
         }
     }
 }

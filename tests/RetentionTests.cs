@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using EvvaNia;
 using Xunit;
 
@@ -29,6 +30,14 @@ namespace VisualGroups.Tests
             int waiting = Site.Id("insert into svg_ta_queuewaitingusers (userid) values (@p0)", 9000 + DateTime.Now.Second);
             int user = Convert.ToInt32(Site.Sql("select userid from svg_ta_queuewaitingusers where queuewaitinguserid = @p0", waiting));
             Site.Sql("insert into svg_ta_userslog (userid, login, heartbeat) values (@p0, @p1, @p1)", user, DateTime.Now.AddMinutes(-10));
+            // The report base path is set without its closing separator; its reports past the retention are removed.
+            string reports = Path.Combine(Path.GetTempPath(), tag), folder = Path.Combine(reports, "Velvodex/VisualGroups/reporting/2026/01/01");
+            Directory.CreateDirectory(folder);
+            string oldpdf = Path.Combine(folder, "old.pdf"), newpdf = Path.Combine(folder, "new.pdf");
+            File.WriteAllText(oldpdf, "%PDF");
+            File.WriteAllText(newpdf, "%PDF");
+            File.SetLastWriteTime(oldpdf, DateTime.Now.AddDays(-100));
+            Site.Sql("delete from svg_ta_globalsettings where settingname = 'reportbasepath'; insert into svg_ta_globalsettings (settingname, settingvalue) values ('reportbasepath', @p0)", reports);
 
             Harness.Call(new Service1(), "do_privacy_things");
 
@@ -41,6 +50,8 @@ namespace VisualGroups.Tests
             Assert.Equal(1, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_smtpmails where subject = @p0", tag + "newmail")));
             Assert.Equal(0, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_queuedaysummaries where yyyymmdd = 20000101")));
             Assert.Equal(1, Convert.ToInt32(Site.Sql("select count(*) from svg_ta_userslog where userid = @p0 and logout = heartbeat", user)));
+            Assert.False(File.Exists(oldpdf));
+            Assert.True(File.Exists(newpdf));
         }
     }
 }

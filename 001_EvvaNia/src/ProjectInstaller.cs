@@ -68,6 +68,8 @@ namespace EvvaNia
                     catch (Exception) { }
                 }
             }
+            Process.WaitForExit();
+            Process.Close();
             // A failed start is ignored, and the "started" trace below is still written.
             try
             {
@@ -188,9 +190,11 @@ namespace EvvaNia
                             path = logfile.Substring(0, logfile.LastIndexOf("\\"));
                             Directory.CreateDirectory(path);
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-                            logfile = string.Format("Error creating map {0}, {1}", logfile.Substring(0, logfile.LastIndexOf("\\")), e);
+                            // A folder that cannot be made clears logfile, so the rebuild below
+                            // fails into the outer catch and the fallback folder is used.
+                            logfile = string.Empty;
                         }
                         get_logfiletime(path, modulename, ref filetim);
                         // This rebuilds the name as <module>-YYMMDD-HHMMSS.log in the configured
@@ -239,11 +243,14 @@ namespace EvvaNia
                 {
                     serviceController.Stop();
                     serviceController.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 0, 25));
-                    serviceController.Close();    
                 }
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                serviceController.Close();
             }
         }
 
@@ -278,11 +285,14 @@ namespace EvvaNia
                 {
                     serviceController.Stop();
                     serviceController.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 0, 25));
-                    serviceController.Close();
                 }
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                serviceController.Close();
             }
             // Stopping comes first so the base uninstall removes a service that is not running.
             base.Uninstall(mySavedState);

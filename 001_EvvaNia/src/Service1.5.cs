@@ -20,7 +20,7 @@ namespace EvvaNia
         /// </summary>
         private void actual_send_email(String connectionstring, String database)
         {
-            int smtpmailid;
+            int smtpmailid = 0;
             String fromconf;
             String toconf;
             String ccconf;
@@ -36,7 +36,7 @@ namespace EvvaNia
             int tries;
             String attachments;
             String hiddenAttachments;
-            String name;
+            String name = string.Empty;
             String server;
             int port;
             int authorisation;
@@ -147,6 +147,10 @@ namespace EvvaNia
                                 errorPosition = 1008;
                                 do
                                 {
+                                    // The reads and the decryption are inside the per-mail try, so
+                                    // a failure there ends this mail only, not the whole batch.
+                                    try
+                                    {
                                     errorPosition = 1009;
                                     // A NULL id becomes 0, which is then the key for this row's
                                     // status updates.
@@ -294,8 +298,6 @@ namespace EvvaNia
                                     else
                                         bcc = rdr.GetString(23);
                                     errorPosition = 1033;
-                                    try
-                                    {
                                         SmtpClient client = new SmtpClient();
                                         errorPosition = 1034;
                                         client.Port = port;
@@ -823,19 +825,14 @@ namespace EvvaNia
                                             bool erroractionshouldnotstop = true;
                                             try
                                             {
-                                                // Dots are removed before scanning, so an enhanced
-                                                // code such as "5.7.1" becomes "571". Any
-                                                // three-digit run of 510 or more marks the failure
-                                                // as permanent. If parsing fails, the flag stays
-                                                // true and the mail is retried.
-                                                Match m = Regex.Match(ex.Message.Replace(".", ""), @"[0-9][0-9][0-9]");
-                                                while (m.Success)
-                                                {
-                                                    if (Convert.ToInt32(m.Value) >= 510)
-                                                        erroractionshouldnotstop = false;
-
-                                                    m = m.NextMatch();
-                                                }
+                                                // The server's reply code decides: 510 or more,
+                                                // such as 550 or 552, marks the failure as
+                                                // permanent. A failure without a reply, such as a
+                                                // refused or lost connection, has no code, so
+                                                // digits of an address or port in its text do not
+                                                // count and the mail is retried.
+                                                if (ex is SmtpException && (int)((SmtpException)ex).StatusCode >= 510)
+                                                    erroractionshouldnotstop = false;
                                             }
                                             catch (Exception ex2)
                                             {
@@ -845,11 +842,14 @@ namespace EvvaNia
                                             // Retries continue while the stored count is 0 to 4,
                                             // which gives six attempts at most before status 11.
                                             // Both branches push startdatetime one hour ahead.
-                                            // Status 12 marks a failure found by the code scan.
-                                            if (erroractionshouldnotstop)
+                                            // Status 12 marks a failure found by the reply code.
+                                            // Past 1063 Send went through and only the status 10
+                                            // update failed; query still holds that update and it
+                                            // is run again below, so the mail is not sent twice.
+                                            if (errorPosition == 1063 && erroractionshouldnotstop)
                                                 query = String.Format("update [dbo].[{1}] set status = case when tries < 5 then 0 else 11 end , tries = tries + 1, startdatetime = dateadd(hour, 1, getdate()) where smtpmailid = {2}",
                                                     w2asmtp.smtpmaildatabase, w2asmtp.smtpmailtable, smtpmailid);
-                                            else
+                                            else if (errorPosition == 1063)
                                                 query = String.Format("update [dbo].[{1}] set status = 12 , tries = tries + 1, startdatetime = dateadd(hour, 1, getdate()) where smtpmailid = {2}",
                                                     w2asmtp.smtpmaildatabase, w2asmtp.smtpmailtable, smtpmailid);
 
@@ -886,12 +886,15 @@ namespace EvvaNia
 
 
                                         }
+                                        finally
+                                        {
                                         errorPosition = 1064;
                                         try
                                         {
                                             errorPosition = 1065;
                                             // Disposing the attachments releases their open file
-                                            // streams whether the send succeeded or failed.
+                                            // streams whether the send succeeded or failed, also
+                                            // when the status update above throws.
                                             for (count = 0; count < msg.Attachments.Count; count++)
                                             {
                                                 msg.Attachments[count].Dispose();
@@ -900,16 +903,19 @@ namespace EvvaNia
                                         catch (Exception)
                                         {
                                         }
+                                        }
 
                                         errorPosition = 1066;
                                     }
                                     catch (Exception ex)
                                     {
-                                        // Any failure while building or sending the message is
+                                        // Any failure while reading, building or sending the message is
                                         // logged with the last errorPosition reached, and the loop
                                         // moves on to the next mail.
                                         global_log_to_file(String.Format("Error in smtp part position {0} reason: {1} inner {2}", errorPosition, ex.Message, ex.InnerException), 870, 0);
-                                        if (errorPosition <= 1014)
+                                        // Once this row's id is read (past 1009), the mail is put
+                                        // back for a later try.
+                                        if (errorPosition > 1009)
                                         {
                                             errorPosition = 2000;
                                             try

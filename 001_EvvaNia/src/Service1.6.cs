@@ -929,11 +929,9 @@ namespace EvvaNia
         }
 
         /// <summary>
-        /// Checks a TLS certificate. It is accepted when there are no policy errors at all. It is
-        /// also accepted when the only error kind is a chain error and every chain status entry is
-        /// UntrustedRoot, as with a self-signed certificate. Any other chain status is rejected.
-        /// Chain errors combined with a name mismatch or a missing certificate are rejected too,
-        /// because the flags are compared for equality.
+        /// Checks a TLS certificate. It is accepted only when there are no policy errors at all, so
+        /// the machine must trust its chain. A self-signed certificate, any other chain error, a
+        /// name mismatch or a missing certificate is rejected.
         /// </summary>
         private static bool CertificateValidationCallBack(
            object sender,
@@ -945,19 +943,7 @@ namespace EvvaNia
             {
                 return true;
             }
-            //self signed certificates are accepted, other certificate problems are not
-            if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors && chain != null)
-            {
-                foreach (X509ChainStatus chainstatus in chain.ChainStatus)
-                {
-                    if (chainstatus.Status != X509ChainStatusFlags.UntrustedRoot)
-                    {
-                        return false;
-                    }
-                }
-                // Also reached when ChainStatus is empty, and the certificate is then accepted.
-                return true;
-            }
+            //certificate problems, a self signed certificate among them, are not accepted
             return false;
         }
 
@@ -1100,13 +1086,13 @@ namespace EvvaNia
                     switch (globlanguage)
                     {
                         case 0:             //GERMAN
-                            result = "Geen tekst";
+                            result = "Keine text";
                             break;
                         case 1:             //ENGLISH
                             result = "No text";
                             break;
                         case 2:             //DUTCH
-                            result = "Keine text";
+                            result = "Geen tekst";
                             break;
                         default:
                             result = "No text";
@@ -1268,9 +1254,11 @@ namespace EvvaNia
                             //try to create the directory if it not already exists
                             System.IO.Directory.CreateDirectory(mapname);
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            logfile = string.Format("Error creating map {0}, {1}", logfile.Substring(0, logfile.LastIndexOf("\\")), e1);
+                            // A folder that cannot be made clears logfile, so the rebuild below
+                            // fails into the outer catch and the fallback folder is used.
+                            logfile = string.Empty;
                         }
                         //check if map exists and if file exists
                         get_logfiletime(mapname, logmodulename, ref toetstijd);

@@ -475,19 +475,17 @@ namespace EvvaNia
                         // service runs under. It is used when reportbasepath is empty, blank or
                         // does not exist.
                         destination = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                        if (!destination.EndsWith("\\"))
-                        {
-                            destination = destination + "\\";
-                        }
+                    }
+                    // Either base gets its closing backslash before the subfolder is added, as
+                    // where the reports are made.
+                    if (!destination.EndsWith("\\"))
+                    {
+                        destination = destination + "\\";
                     }
 
 
                     if (is_it_tcom() == false)
                     {
-                        // When reportbasepath is used, it is joined to the subfolder without
-                        // adding a separator, so the setting must end with a backslash for the
-                        // path to fall inside it. Only the ApplicationData fallback gets the
-                        // backslash added.
                         destination = destination + string.Format("Velvodex\\VisualGroups\\reporting");
                     }
                     else

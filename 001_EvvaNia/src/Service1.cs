@@ -120,7 +120,8 @@ namespace EvvaNia
             name = name.Replace("/", "_");
             name = name.Replace("?", "_");
             name = name.Replace(":", "_");
-            name = name.Replace(":", "_");
+            name = name.Replace("<", "_");
+            name = name.Replace(">", "_");
             name = name.Replace("*", "_");
             name = name.Replace("\"", "_");
             name = name.Replace(" ", "_");
@@ -162,9 +163,10 @@ namespace EvvaNia
                 if (standard_application_data)
                 {
                     path = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                    if (!path.EndsWith("\\"))
-                        path = path + "\\";
                 }
+                // Either base gets its closing backslash before the subfolder is added.
+                if (!path.EndsWith("\\"))
+                    path = path + "\\";
 
                 if (!is_it_milabex())
                 {
@@ -369,7 +371,11 @@ namespace EvvaNia
                             {
                                 // The queue name becomes part of the file name. create_filename
                                 // replaces path-unsafe characters in it.
-                                create_filename(schedstr.m_frequencytype, startdatetime_report, enddatetime_report, livi[queues].statqueuestring0, ref filename, schedstr.m_reportid);
+                                if (!create_filename(schedstr.m_frequencytype, startdatetime_report, enddatetime_report, livi[queues].statqueuestring0, ref filename, schedstr.m_reportid))
+                                {
+                                    global_log_to_file(String.Format("create_filename returned false."), 101, 0);
+                                    continue;
+                                }
                                 global_log_to_file(filename, 1003, 4);
                                 Spire.Pdf.PdfDocument doc = new Spire.Pdf.PdfDocument();
                                 Spire.Pdf.PdfPageBase page = doc.Pages.Add(Spire.Pdf.PdfPageSize.A4, margin);
