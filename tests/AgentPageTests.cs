@@ -4,6 +4,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.Win32;
@@ -216,6 +217,29 @@ namespace VisualGroups.Tests
             }
         }
 
+        [Fact]
+        public void U2_a_page_index_just_past_the_last_caller_shows_the_last_page()
+        {
+            int queue = Queue(Unique("long"));
+            string name = Unique("agent");
+            int user = AgentIn(name, queue, 0);
+            int first = CallId();
+            for (int i = 0; i < 14; i++)
+                Site.Sql("INSERT INTO svg_ta_queue (queuenameid, callid, result, starttime) VALUES (@p0, @p1, 0, dateadd(second, @p2, getdate()))", queue, first + i, i - 100);
+
+            // 14 callers at 7 rows a page: index 2 starts just past the last caller
+            uservg page = Agent(user, name);
+            Box(page, "wheelsum").Text = "2";
+            page.get_visible_queue();
+
+            int shown = 0;
+            for (int i = 0; i < 14; i++)
+                if (page.FindControl("trij" + (first + i)) != null)
+                    shown++;
+            Assert.Equal(7, shown);
+            Assert.Equal("1", Box(page, "wheelsum").Text);
+        }
+
         // ---- U3: queue filter ----
 
         [Fact]
@@ -366,6 +390,13 @@ namespace VisualGroups.Tests
             Assert.Equal("1", Box(page, "wheelsum").Text);
             page.create_coupled_campaigns();
             Assert.Contains(queuename, Shown(page));
+            // A view index past the last queue shows the last queue.
+            page = Agent(user, name);
+            Box(page, "Voorkeurchoice").Text = "1";
+            Box(page, "wheelsum").Text = "2";
+            page.create_coupled_campaigns();
+            Assert.Contains(queuename, Shown(page));
+            Assert.Equal("1", Box(page, "wheelsum").Text);
 
             page = Preference(user, name, 1000, queue);
             Harness.Call(page, "create_wachtenden", 1);
@@ -387,6 +418,19 @@ namespace VisualGroups.Tests
             Harness.Call(page, "create_visualpriority");
             Click(page, "vpri_2");
             Assert.Equal(2, Member("visualpriority", user, queue));
+
+            // a page asked for 12 rows draws the 10 waiting counts and the 10 priorities, no more
+            foreach (int function in new[] { 1000, 5000 })
+            {
+                page = Preference(user, name, function, queue);
+                typeof(Page).GetField("_request", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, new HttpRequest("uservg.aspx", "http://127.0.0.1/uservg.aspx?rows=12", "rows=12"));
+                if (function == 1000)
+                    Harness.Call(page, "create_wachtenden", 1);
+                else
+                    Harness.Call(page, "create_visualpriority");
+                Assert.NotNull(page.FindControl(function == 1000 ? "bedr_10" : "vpri_10"));
+                Assert.Null(page.FindControl(function == 1000 ? "bedr_11" : "vpri_11"));
+            }
         }
 
         [Fact]
@@ -541,7 +585,7 @@ namespace VisualGroups.Tests
             }
 
             int usercall = Convert.ToInt32(Site.Sql("SELECT id FROM svg_ta_usercalls WHERE userid = @p0 AND callid = @p1 AND wasconnected = 1 AND peersnumber = '0301'", user, callid));
-            string text = " (Jansen 0301, 4-3-2026 10:15)";
+            string text = "Categorize your call (Jansen 0301, 4-3-2026 10:15)";
             string expected = "H" + usercall + " " + text.Length + " " + text + "I" + support + " 7 SupportI" + sales + " 5 SalesF0 4 Save" +
                               "T0 " + (support + " 0").Length + " " + support + " 0N0 ";
             Assert.StartsWith(expected, question);

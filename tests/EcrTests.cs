@@ -97,6 +97,8 @@ namespace VisualGroups.Tests
             Assert.Contains("<body>OK</body>", Ecr("function=3&rejected=true&usercallstarttime=100&usercallendtime=115&phone=0201234567&" + call));
             Assert.Equal(13, Convert.ToInt32(Site.Sql("SELECT discreason FROM svg_ta_usercalls WHERE callid = @p0", callid)));
             Assert.Contains("<phone>second" + tag + "</phone>", Ecr("function=4&" + call));
+            // a reactivation the PBX sends without its "rejected" flag
+            Assert.Contains("<body>OK</body>", Ecr("function=3&" + call));
 
             Assert.Contains("<body>OK</body>", Ecr("function=2&connecteduserid=" + second + "&connectedusername=second" + tag + "&" + call));
             Assert.Equal(20, Convert.ToInt32(Site.Sql("SELECT result FROM svg_ta_queue WHERE callid = @p0", callid)));

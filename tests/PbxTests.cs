@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Web;
+using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
@@ -136,16 +138,22 @@ namespace VisualGroups.Tests
             Assert.Equal(403, Api("Vgfunction=agents", "supervisor", "super1", out body));
             Assert.Equal(400, Api("Vgfunction=calls&datetimefrom=2001-02-03&datetimeto=" + To, "supervisor", "super1", out body));
             Assert.Equal(404, Api("Vgfunction=users&userid=2000000000", "supervisor", "super1", out body));
+            Assert.Equal(400, Api("Vgfunction=queues&queuenameid=-1", "supervisor", "super1", out body));
+            Assert.Equal(400, Api("Vgfunction=users&userid=-1", "supervisor", "super1", out body));
         }
 
         /// <summary>
         /// The wallboard's login as its button runs it: the page's own login panel (built as for a
         /// licensed wallboard, past the licence gate of Page_Load), the typed credentials, a click.
-        /// Returns the error text shown, else "admitted" when the panel is hidden.
+        /// Returns the error text shown, else "admitted" when the panel is hidden. The login runs in a
+        /// session of its own, which stays the current one for the page methods called after it.
         /// </summary>
         static string WallboardLogin(int authorisation, string username, string password)
         {
+            HttpContext.Current = null;
             wallboardvg page = new wallboardvg();
+            HttpContext.Current = new HttpContext(new HttpRequest("wallboardvg.aspx", "http://127.0.0.1/wallboardvg.aspx", ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("wallboard", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             UpdatePanel panel = new UpdatePanel { ID = "UpdatePanel1", UpdateMode = UpdatePanelUpdateMode.Conditional };
             page.Controls.Add(panel);
             Harness.Set(page, "UpdatePanel1", panel);
@@ -162,13 +170,24 @@ namespace VisualGroups.Tests
         {
             Assert.Equal("admitted", WallboardLogin(2, "supervisor", "super1"));
             Assert.Equal(wallboardvg.english[14], WallboardLogin(2, "agent2", "agent2"));
+            HttpContext.Current = null;
         }
 
         [Fact]
         public void W2_authorisation_1_admits_any_valid_pbx_login()
         {
-            Assert.Equal("admitted", WallboardLogin(1, "agent1", "agent1"));
-            Assert.Equal(wallboardvg.english[14], WallboardLogin(1, "agent1", "wrong"));
+            int wallboard = Site.Id("INSERT INTO svg_ta_wallboardconfigurations (displayname, authorisation) VALUES ('Locked', 1)");
+            try
+            {
+                Assert.Equal(wallboardvg.english[14], WallboardLogin(1, "agent1", "wrong"));
+                Assert.DoesNotContain("Locked", wallboardvg.getwallboarddata(wallboard));
+                Assert.Equal("admitted", WallboardLogin(1, "agent1", "agent1"));
+                Assert.Contains("\"displayname\":\"Locked\"", wallboardvg.getwallboarddata(wallboard));
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         [Fact]

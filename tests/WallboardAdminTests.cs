@@ -98,6 +98,13 @@ namespace VisualGroups.Tests
                                               "\"sele_war\":\"2\"", "\"missed_war\":\"1\"", "\"blocktext7\":\"missed\"" })
                 Assert.Contains(figure, data);
             Assert.Matches("\"queues\":\\[\\{\"queuenameid\":\"" + queue + "\"", data);
+
+            // A wallboard that asks for a login keeps its figures from a session that has not logged in.
+            Site.Sql("UPDATE svg_ta_wallboardconfigurations SET authorisation = 1 WHERE wallboardid = @p0", wallboard);
+            data = Site.PageMethod("wallboardvg.aspx/getwallboarddata", "{\"wallboardid\":" + wallboard + "}");
+            Assert.Contains("\"authorisation\":\"1\"", data);
+            Assert.DoesNotContain("answered", data);
+            Assert.DoesNotContain("Hotline", data);
         }
 
         [Fact]

@@ -279,8 +279,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 				}
 
 				// wheelsum holds the view index from the client. Text that cannot be parsed leaves
-				// the all-queues view (0). Values above count+1 are clamped to count+1, and the
-				// clamped value is written back.
+				// the all-queues view (0). Values above count are clamped to count (the last queue)
+				// and negative values to 0, and the clamped value is written back.
 				wheelsetting = 0;
 				Int32 maxwheel = uvoorkeurenlist.Count;
 				if (wheelsum.Text.Length > 0)
@@ -288,9 +288,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 					try
 					{
 						Int32 hulp = Convert.ToInt32(wheelsum.Text);
-						if (hulp > maxwheel + 1)
+						if (hulp > maxwheel || hulp < 0)
 						{
-							hulp = maxwheel + 1;
+							hulp = (hulp < 0) ? 0 : maxwheel;
 							wheelsum.Text = Convert.ToString(hulp);
 							wheelsetting = hulp;
 						}

@@ -190,10 +190,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 try
                 {
                     int _topp = Convert.ToInt32(wheelsum.Text);
-                    // If the stored page lies past the end, it is moved to the last page. For
+                    // If the stored page starts at or past the end, it is moved to the last page. For
                     // example, 20 queues with 7 rows gives page (20-1)/7 = 2, which shows entries
                     // 14..19.
-                    if (sumrows < (_topp * rows))
+                    if (sumrows <= (_topp * rows))
                     {
                         _topp = (sumrows - 1) / rows;
                         wheelsum.Text = Convert.ToString(_topp);
@@ -271,8 +271,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0) ? true : false, (endpos < (_screenqueue.Count - 1)) ? true : false, (Int64)(-1), true , rows);
         
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            VGglobal.global_log_to_file("user", string.Format("Error in get_voorkeur_details {0}", ex.Message), 1034, 0);
         }
         UpdatePanel1.Update();
 
@@ -496,7 +497,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 try
                 {
                     int _topp = Convert.ToInt32(wheelsum.Text);
-                    if (sumrows < (_topp * rows))
+                    if (sumrows <= (_topp * rows))
                     {
                         _topp = (sumrows - 1) / rows;
                         wheelsum.Text = Convert.ToString(_topp);

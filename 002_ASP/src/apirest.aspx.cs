@@ -203,8 +203,7 @@ public partial class apirest : System.Web.UI.Page
 
                 pos = 1000;
                 // queuenameid is only validated where it is used. Non-numeric text, overflow and
-                // "0" all become 0 and are rejected. Negative numbers pass here, and getjsondata
-                // then treats them as "all queues".
+                // "0" all become 0 and are rejected, and so are negative numbers.
                 if ((string.Compare(vgfunction, "queues", true) == 0) ||
                    (string.Compare(vgfunction, "calls", true) == 0))
                     if (vgqueuenameid != string.Empty)
@@ -221,7 +220,7 @@ public partial class apirest : System.Web.UI.Page
                         {
                             s = 0;
                         }
-                        if (s == 0)
+                        if (s <= 0)
                         {
                             VGglobal.global_log_to_file("api", string.Format("Invalid queuenameid {0}  with vgfunction {1}", vgqueuenameid, vgfunction), 16, 0);
                             Response.StatusCode = 400;
@@ -232,8 +231,7 @@ public partial class apirest : System.Web.UI.Page
                     }
 
                 pos = 1100;
-                // Same rule as queuenameid: 0 and non-numeric text are rejected, negative numbers
-                // reach the query as "no user filter".
+                // Same rule as queuenameid: 0, negative numbers and non-numeric text are rejected.
                 if ((string.Compare(vgfunction, "users", true) == 0) ||
                     (string.Compare(vgfunction, "userattempts", true) == 0) ||
                     (string.Compare(vgfunction, "userslog", true) == 0) ||
@@ -249,7 +247,7 @@ public partial class apirest : System.Web.UI.Page
                         {
                             s = 0;
                         }
-                        if (s == 0)
+                        if (s <= 0)
                         {
                             VGglobal.global_log_to_file("api", string.Format("Invalid userid {0}  with vgfunction {1}", vguserid, vgfunction), 16, 0);
                             Response.StatusCode = 400;
@@ -334,7 +332,7 @@ public partial class apirest : System.Web.UI.Page
                 if (string.Compare(vgfunction, "queues", true) == 0)
                 {
 
-                    // Page_Load has already rejected 0 and non-numeric input, so this conversion
+                    // Page_Load has already rejected 0, negative and non-numeric input, so this conversion
                     // does not throw for requests that come through it.
                     if (vgqueuenameid != string.Empty) queuenameid = Convert.ToInt32(vgqueuenameid);
 

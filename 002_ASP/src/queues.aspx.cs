@@ -313,8 +313,9 @@ public partial class uservg : System.Web.UI.Page
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            VGglobal.global_log_to_file("user", string.Format("Error in update_inbound {0}", ex.Message), 1030, 0);
         }
     }
     #endregion

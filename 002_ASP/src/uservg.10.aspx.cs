@@ -107,10 +107,10 @@ public partial class uservg : System.Web.UI.Page
                 // 2, and 0 gives row 3. Exactly 5, or a negative value, gives row 0. This is the
                 // reverse of the actstatus mapping in the handlers, so 3 shows row 1 and 7 shows
                 // row 2.
-                if( campaignid != 0) { 
+                // A queue id that is non-zero but not found (page -1) ticks no row, and the
+                // guard below leaves out its level rows.
+                if( campaignid != 0 && page >= 0) { 
                 val = 0; 
-                   // With a queue id that is non-zero but not found, page is -1. Indexing then
-                   // throws and the outer catch ends the build before any control is added.
                    if( Measuretab[page].priority < 5 && Measuretab[page].priority > 0)  val = 1;
     	           if( Measuretab[page].priority > 5)  val = 2;
                    if( Measuretab[page].priority == 0)  val = 3;
@@ -279,7 +279,7 @@ public partial class uservg : System.Web.UI.Page
 
         }       
     
-        catch (System.Exception)  { }
+        catch (System.Exception exc)  { VGglobal.global_log_to_file("user", string.Format("Error in create_priority {0}", exc.Message), 1031, 0); }
     }
 
 /// <summary>

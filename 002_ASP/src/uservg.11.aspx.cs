@@ -349,11 +349,11 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         current_start = 1;
                     }
 
-                    // Current_start 0 draws rows 0..rows-1, labelled 1..rows; otherwise it draws
-                    // indexes rows..9, labelled rows+1..10. Because rows is never below 7, the
-                    // second page holds at most three entries (rows=7 gives priorities 8, 9 and
-                    // 10) and is empty once rows reaches 10.
-                    for (i = (current_start == 0 ? 0 : rows); i < (current_start == 0 ? rows : 10); i++)
+                    // Current_start 0 draws rows 0..rows-1, labelled 1..rows, at most the 10
+                    // priorities; otherwise it draws indexes rows..9, labelled rows+1..10. Because
+                    // rows is never below 7, the second page holds at most three entries (rows=7
+                    // gives priorities 8, 9 and 10) and is empty once rows reaches 10.
+                    for (i = (current_start == 0 ? 0 : rows); i < (current_start == 0 ? Math.Min(rows, 10) : 10); i++)
                     {
                         Label newlabel = new Label();
                         newlabel.Text = "";
@@ -443,8 +443,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
             }
         }
-        catch (Exception)
+        catch (Exception exc)
         {
+            VGglobal.global_log_to_file("user", string.Format("Error in create_visualpriority {0}", exc.Message), 1032, 0);
         }
 
 

@@ -259,7 +259,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     try
                     {
                         int totIndex = System.Convert.ToInt32(wheelsum.Text);
-                        if (rowcount < (totIndex * rows))
+                        if (rowcount <= (totIndex * rows))
                         {
                             totIndex = (rowcount - 1) / rows;
                             wheelsum.Text = System.Convert.ToString(totIndex);

@@ -114,7 +114,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     {
                         MyCommand.Parameters.AddWithValue("@userid", get_userid());
                         VGglobal.global_log_to_file("user", sqlmsg, 22344, 4);
-                        aftercalltime = (int)MyCommand.ExecuteScalar();
+                        // No waiting-user row gives null, which converts to 0.
+                        aftercalltime = Convert.ToInt32(MyCommand.ExecuteScalar());
                         if (aftercalltime < 0)
                             aftercalltime = 0;
                     }
@@ -302,7 +303,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                                 {
                                                     for (int i = 0; i < VQ.Count; i++)
                                                     {
-                                                        if (tmpcrit.notifytimecrit > 0) // wachttijd bepalend
+                                                        if ((tmpcrit.notifytimecrit > 0) && (VQ[i].campaignid == tmpcrit.campaignid)) // wachttijd bepalend
                                                         {
                                                             DateTime tnow = VQ[i].starttime;
                                                             if (tnow.AddSeconds((double)tmpcrit.notifytimecrit) < datnow)
@@ -352,7 +353,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 {
                                     int myfpos = Convert.ToInt32(wheelsum.Text);
                                     // lm1 = aantal kommen
-                                    if (maxcalls < myfpos * lm1)   // range is uit
+                                    if (maxcalls <= myfpos * lm1)   // range is uit
                                     {
                                         myfpos = (maxcalls - 1) / lm1;
                                         wheelsum.Text = Convert.ToString(myfpos);
@@ -715,7 +716,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception myException)
         {
-
+            VGglobal.global_log_to_file("user", string.Format("Error in link_Click {0}", myException.Message), 1033, 0);
         }
     }
 

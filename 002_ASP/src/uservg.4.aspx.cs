@@ -169,10 +169,10 @@ public partial class uservg : System.Web.UI.Page
                     try
                     {
                         int totIndex = System.Convert.ToInt32(wheelsum.Text);
-                        // A page index past the end is pulled back to the last page. With rows 7
+                        // A page index at or past the end is pulled back to the last page. With rows 7
                         // and 20 queues, an index of 3 gives 20 < 21, so it becomes (20-1)/7 = 2,
                         // showing queues 14 to 19.
-                        if (rowcount < (totIndex * rows))
+                        if (rowcount <= (totIndex * rows))
                         {
                             totIndex = (rowcount - 1) / rows;
                             wheelsum.Text = System.Convert.ToString(totIndex);

@@ -485,12 +485,12 @@ public partial class uservg : Page, IRequiresSessionState
                         }
                     }
 
-                    // First page draws option rows 0 to rowsactual-1; second page draws rowsactual
-                    // up to 9. With 7 rows that is 0..6 and then 7..9; with 10 or more rows the
-                    // second page draws nothing.
+                    // First page draws option rows 0 to rowsactual-1, at most the 10 options;
+                    // second page draws rowsactual up to 9. With 7 rows that is 0..6 and then
+                    // 7..9; with 10 or more rows the second page draws nothing.
                     ll = rowst == 0 ? 0 : rowsactual;
 
-                    while (ll < (rowst == 0 ? rowsactual : 10))
+                    while (ll < (rowst == 0 ? Math.Min(rowsactual, 10) : 10))
                     {
                         paddy = new Label();
                         paddy.Text = "";
@@ -644,6 +644,7 @@ public partial class uservg : Page, IRequiresSessionState
         }
         catch (Exception exc)
         {
+            VGglobal.global_log_to_file("user", string.Format("Error in create_wachtenden {0}", exc.Message), 1035, 0);
         }
     }
 
@@ -1000,6 +1001,7 @@ public partial class uservg : Page, IRequiresSessionState
         }
         catch (Exception exc)
         {
+            VGglobal.global_log_to_file("user", string.Format("Error in create_tijd {0}", exc.Message), 1036, 0);
         }
     }
     #endregion

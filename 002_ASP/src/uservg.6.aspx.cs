@@ -455,10 +455,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 try
                 {
                     int num = Convert.ToInt32(wheelsum.Text);
-                    // An index past the end is pulled back to the last page. For example, 20
+                    // An index at or past the end is pulled back to the last page. For example, 20
                     // queues with 7 rows and an index of 3: 20 < 21, so the index becomes 19 / 7 =
                     // 2 and shows queues 14 to 19.
-                    if (calc_total_rows < num * number_rows)
+                    if (calc_total_rows <= num * number_rows)
                     {
                         num = (calc_total_rows - 1) / number_rows;
                         wheelsum.Text = Convert.ToString(num);

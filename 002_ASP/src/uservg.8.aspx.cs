@@ -214,7 +214,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                     try
                                     {
                                         int nr = Convert.ToInt32(wheelsum.Text);
-                                        if (qsize < maxline * nr) // Q te kort verleg naar lager nr
+                                        if (qsize <= maxline * nr) // Q te kort verleg naar lager nr
                                         {
                                             nr = ((qsize - 1) / maxline);
                                             wheelsum.Text = Convert.ToString(nr);
@@ -322,9 +322,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         long bedeltijd = 0;
                                         try
                                         {
-                                            bedeltijd = (queue[qpos].disconnectiontime.Hour - queue[qpos].starttime.Hour) * 3600 +
-                                                (queue[qpos].disconnectiontime.Minute - queue[qpos].starttime.Minute) * 60 +
-                                                (queue[qpos].disconnectiontime.Second - queue[qpos].starttime.Second);
+                                            // The whole span counts, so a call over midnight keeps its length.
+                                            bedeltijd = (long)(queue[qpos].disconnectiontime - queue[qpos].starttime).TotalSeconds;
                                         }
                                         catch (Exception) { bedeltijd = 0;  }
                                         Button b2 = new Button();
@@ -367,7 +366,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         Label q6 = new Label();
                                         q6.Text = "";
                                         q6.EnableViewState = false;
-                                        if (qpos % 2 == 1) q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloreven , colorletterl";
+                                        if ((qpos - minl) % 2 == 1) q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloreven , colorletterl";
                                         else q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloroneven , colorletterl";
                                         UpdatePanel1.ContentTemplateContainer.Controls.Add(q6);
 

@@ -450,7 +450,7 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                     {
                         pos = 104;
                         
-                        string timestr = string.Format(" ({1} {2}, {3}-{4}-{5} {6}:{7:00})",
+                        string timestr = string.Format("{0} ({1} {2}, {3}-{4}-{5} {6}:{7:00})",
                             new object[] { get_static_tekst(94), callingnamestr, callingstr, finishedtime.Day, finishedtime.Month, finishedtime.Year, finishedtime.Hour, finishedtime.Minute });
                         returnstr = string.Format("H{2} {0} {1}", timestr.Length, timestr, usercallsid);
                         pos = MAXTEXT;

@@ -163,6 +163,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             }
         
         }
+        // Cleared so that one wheel event moves the counter only once, not again on the next timer
+        // postback, also when the page returns early below.
+        wheel.Text = "";
         
         
         
@@ -1129,9 +1132,6 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         
         
         
-        // Cleared so that one wheel event moves the counter only once, not again on the next timer
-        // postback.
-        wheel.Text = "";
 
         UpdatePanel1.Update();
         

@@ -203,8 +203,8 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                                                     using (FileStream f = File.OpenRead(filesFacade.GetIpPbxFile(FLE)))
                                                     {
                                                         byte[] buffer = new byte[1024];
-                                                        // Write to wallboard dir - creates file with this name
-                                                        using (FileStream f2 = File.OpenWrite(filedir + FLE.Name))
+                                                        // Write to wallboard dir - creates or empties the file with this name
+                                                        using (FileStream f2 = File.Create(filedir + FLE.Name))
                                                         {
                                                             int read;
                                                             while ((read = f.Read(buffer, 0, buffer.Length)) > 0)
@@ -341,7 +341,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
         pan.Controls.Add(lit);
     }
 
-    [WebMethod]
+    [WebMethod(EnableSession = true)]
     public static string getwallboarddata(int wallboardid)
     {
         string wallboardinfo = string.Empty;
@@ -484,6 +484,12 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     com.Parameters[22].Direction = ParameterDirection.Output;
                    
                     com.ExecuteNonQuery();
+
+                    // A wallboard that asks for a login gives its figures only to a session that
+                    // logged in at its level (cdslogin); others get the settings the login panel needs.
+                    object login = HttpContext.Current.Session == null ? null : HttpContext.Current.Session["wallboard_authorisation"];
+                    if (Convert.ToInt32(com.Parameters[21].Value) > 0 && (login == null || (int)login < Convert.ToInt32(com.Parameters[21].Value)))
+                        return string.Format("{{\"language\":\"{0}\",\"wallboardtype\":\"{1}\",\"authorisation\":\"{2}\"}}", com.Parameters[3].Value, com.Parameters[20].Value, com.Parameters[21].Value);
 
                     if (com.Parameters[0] != null)
                     {
@@ -727,6 +733,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                 }
 
                 // it seems we are in 
+                Session["wallboard_authorisation"] = authorisation;
                 System.Web.UI.WebControls.Panel Logpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
                 if (Logpanel != null)
                     Logpanel.Style.Add("display", "none");
@@ -748,6 +755,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                 {
                     if (VGglobal.check_velvodex_userlogin("wallboard", username, password))
                     {
+                        Session["wallboard_authorisation"] = authorisation;
                         System.Web.UI.WebControls.Panel Logpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
                         if (Logpanel != null)
                             Logpanel.Style.Add("display", "none");

@@ -70,24 +70,24 @@ public class ecrvg_aspx : System.Web.UI.Page
         // check if the correct secret on the webpage
         xrid = Request.QueryString["rid"];
         xfunction = Request.QueryString["function"];
-        function = Convert.ToInt32(xfunction);
+        int.TryParse(xfunction, out function);
         xvolgnr = Request.QueryString["volgnr"];
-        volgnr = Convert.ToInt32(xvolgnr);
+        int.TryParse(xvolgnr, out volgnr);
         xcallid = Request.QueryString["callid"];
-        callid = Convert.ToInt32(xcallid);
+        int.TryParse(xcallid, out callid);
         xcalled = Request.QueryString["called"];
         xqueuenameid = Request.QueryString["queuenameid"];
         xwantedphone = Request.QueryString["wantedphone"];
         xpriorityorderby = Request.QueryString["priority"];
-        priorityorderby = Convert.ToInt32(xpriorityorderby);
+        int.TryParse(xpriorityorderby, out priorityorderby);
         xcalling = Request.QueryString["calling"];
         xcallingpartyname = Request.QueryString["callingpartyname"];
         xresult = Request.QueryString["result"];
-        result = Convert.ToInt32(xresult);
+        int.TryParse(xresult, out result);
         xworkphone = Request.QueryString["tel"];
         xdeactivatemode = Request.QueryString["deactivatemode"];
         xconnecteduserid = Request.QueryString["connecteduserid"];
-        deactivatemode = Convert.ToInt32(xdeactivatemode);
+        int.TryParse(xdeactivatemode, out deactivatemode);
         try
         {
             xconnecteduserid = Request.QueryString["connecteduserid"];
@@ -399,7 +399,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                     {
                         string sprocedure = "svg_sp_reactivatefromtel";
                         bool rejected = false;
-                        if (Request.QueryString["rejected"].ToLower() == "true")
+                        if (string.Equals(Request.QueryString["rejected"], "true", StringComparison.OrdinalIgnoreCase))
                         {
                             rejected = true;
                             sprocedure = "svg_sp_reactivaterejectedfromtel";
@@ -765,6 +765,8 @@ public class ecrvg_aspx : System.Web.UI.Page
 
 
                                             VGglobal.global_log_to_file("ecr", String.Format("Resulting callingname from ldap: {0}", xcallingpartyname), 8234, 4);
+                                            Searcher.Dispose();
+                                            entry.Dispose();
                                         }
                                     }
                                     catch (Exception ldapexc)
