@@ -197,9 +197,11 @@ public static partial class VGglobal
                         //try to create the directory if it not already exists
                         System.IO.Directory.CreateDirectory(mapname);
                     }
-                    catch (Exception e1)
+                    catch (Exception)
                     {
-                        logfile = string.Format("Error creating map {0}, {1}", logfile.Substring(0, logfile.LastIndexOf("\\")), e1);
+                        // A folder that cannot be made clears logfile, so the rebuild below
+                        // fails into the outer catch and the fallback folder is used.
+                        logfile = string.Empty;
                     }
                     //check if map exists and if file exists
                     get_logfiletime(mapname, callingmodule, ref toetstijd);
