@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Mail;
 using System.ServiceProcess;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace EvvaNia
 {

@@ -488,7 +488,8 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     // A wallboard that asks for a login gives its figures only to a session that
                     // logged in at its level (cdslogin); others get the settings the login panel needs.
                     object login = HttpContext.Current.Session == null ? null : HttpContext.Current.Session["wallboard_authorisation"];
-                    if (Convert.ToInt32(com.Parameters[21].Value) > 0 && (login == null || (int)login < Convert.ToInt32(com.Parameters[21].Value)))
+                    int authorisation = Convert.ToInt32(com.Parameters[21].Value);
+                    if (authorisation > 0 && (login == null || (int)login < authorisation))
                         return string.Format("{{\"language\":\"{0}\",\"wallboardtype\":\"{1}\",\"authorisation\":\"{2}\"}}", com.Parameters[3].Value, com.Parameters[20].Value, com.Parameters[21].Value);
 
                     if (com.Parameters[0] != null)
