@@ -385,7 +385,7 @@ INSERT INTO dbo.svg_ta_globalsettings (settingname, settingvalue) VALUES ('timec
 INSERT INTO dbo.svg_ta_smtpconfigurations (name, server, port, authorisation, [from]) VALUES ('Local', '127.0.0.1', 2525, 0, 'reporting@localhost')
 GO
 
--- Service create_data (Service1.4.cs): one rowset per report type, row 0 the header texts.
+-- Service create_data (Service1.Scheduling.cs): one rowset per report type, row 0 the header texts.
 -- Type 1: queuenameid + 8 texts per queue, totals row last; types 2..6: texts in columns 0..7.
 -- Times are seconds; office hours limit the type-2 rows and give type 4's "closed".
 CREATE PROCEDURE dbo.svg_sp_queuepdfreport
