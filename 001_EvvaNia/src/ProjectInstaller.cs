@@ -35,7 +35,7 @@ namespace EvvaNia
 
             get_log_environment(ref logfile, ref loglevel, messageloglevel);
 
-            string exe = string.Format(string.Format(cmd, this.serviceInstaller1.ServiceName));
+            string exe = string.Format(cmd, this.serviceInstaller1.ServiceName);
             // Traces are written only when the registry level is 4 or above. log_to_file writes
             // regardless of level.
             if (loglevel >= 4)
@@ -43,23 +43,23 @@ namespace EvvaNia
                 try { StreamWriter wr = File.AppendText(logfile); wr.WriteLine("{0} {1}", DateTime.Now, exe); wr.Close(); }
                 catch (Exception) { }
             }
-            System.Diagnostics.ProcessStartInfo ProcessInfo;
-            System.Diagnostics.Process Process;
+            System.Diagnostics.ProcessStartInfo processinfo;
+            System.Diagnostics.Process process;
             // Running sc through cmd /c lets its output be captured. Redirecting output requires
             // UseShellExecute to be false.
-            ProcessInfo = new System.Diagnostics.ProcessStartInfo("cmd", string.Format(cmd, this.serviceInstaller1.ServiceName));
-            ProcessInfo.RedirectStandardOutput = true;
-            ProcessInfo.UseShellExecute = false;
-            ProcessInfo.CreateNoWindow = true;
-            Process = new System.Diagnostics.Process();
-            Process.StartInfo = ProcessInfo;
-            Process.Start();
+            processinfo = new System.Diagnostics.ProcessStartInfo("cmd", string.Format(cmd, this.serviceInstaller1.ServiceName));
+            processinfo.RedirectStandardOutput = true;
+            processinfo.UseShellExecute = false;
+            processinfo.CreateNoWindow = true;
+            process = new System.Diagnostics.Process();
+            process.StartInfo = processinfo;
+            process.Start();
             // Gets executables output
-            StringReader r = new StringReader(Process.StandardOutput.ReadToEnd());
+            StringReader outputreader = new StringReader(process.StandardOutput.ReadToEnd());
             while (true)
             {
                 // Read line from contents
-                string line = r.ReadLine();
+                string line = outputreader.ReadLine();
                 //End of the contents
                 if (null == line) break;
                 if (loglevel >= 4)
@@ -68,8 +68,8 @@ namespace EvvaNia
                     catch (Exception) { }
                 }
             }
-            Process.WaitForExit();
-            Process.Close();
+            process.WaitForExit();
+            process.Close();
             // A failed start is ignored, and the "started" trace below is still written.
             try
             {
@@ -124,10 +124,10 @@ namespace EvvaNia
                                 // The name ends in HHMMSS.log, so the two digits at 10, 8 and 6
                                 // characters from the end are hour, minute and second. A name
                                 // ending in -142530.log gives 14:25:30.
-                                int hu = Convert.ToInt32(file.Substring(file.Length-10, 2));
-                                int mi = Convert.ToInt32(file.Substring(file.Length-8, 2));
-                                int se = Convert.ToInt32(file.Substring(file.Length-6, 2));
-                                filetim = new DateTime(currtime.Year, currtime.Month, currtime.Day, hu, mi, se);
+                                int hour = Convert.ToInt32(file.Substring(file.Length-10, 2));
+                                int minute = Convert.ToInt32(file.Substring(file.Length-8, 2));
+                                int second = Convert.ToInt32(file.Substring(file.Length-6, 2));
+                                filetim = new DateTime(currtime.Year, currtime.Month, currtime.Day, hour, minute, second);
                             }
                         }
                         catch (Exception)
@@ -148,28 +148,28 @@ namespace EvvaNia
         {
             logfile = string.Empty;
             string path = string.Empty;
-            int last = 0;
+            int slash = 0;
             string modulename = string.Empty;
             DateTime filetim = DateTime.Now;
 
             try
             {
-                Microsoft.Win32.RegistryKey regKey_HKLM = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey velvodex_HKLM = regKey_HKLM.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey tracingkey = hklm.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                 try
                 {
-                    object obj_log = velvodex_HKLM.GetValue("logfile", string.Empty);
+                    object obj_log = tracingkey.GetValue("logfile", string.Empty);
                     logfile = obj_log.ToString();
                 }
                 catch (Exception) { }
                 try
                 {
-                    object obj_log = velvodex_HKLM.GetValue("reporting", string.Empty);
+                    object obj_log = tracingkey.GetValue("reporting", string.Empty);
                     loglevel = Convert.ToInt32(obj_log.ToString());
                 }
                 catch (Exception) { }
-                velvodex_HKLM.Close();
-                regKey_HKLM.Close();
+                tracingkey.Close();
+                hklm.Close();
                 // This returns with the raw registry value when the message level exceeds the
                 // configured level. The callers here always pass 0.
                 if (messageloglevel > loglevel)
@@ -183,10 +183,10 @@ namespace EvvaNia
                         path = string.Empty;
                         try
                         {
-                            last = logfile.LastIndexOf("\\");
+                            slash = logfile.LastIndexOf("\\");
                             // This strips the folder and the ".log" suffix. For C:\t\rep.log the
                             // length is 12 and last is 4, so Substring(5, 3) gives "rep".
-                            modulename = logfile.Substring(last + 1, logfile.Length - 5 - last);
+                            modulename = logfile.Substring(slash + 1, logfile.Length - 5 - slash);
                             path = logfile.Substring(0, logfile.LastIndexOf("\\"));
                             Directory.CreateDirectory(path);
                         }
@@ -199,7 +199,7 @@ namespace EvvaNia
                         get_logfiletime(path, modulename, ref filetim);
                         // This rebuilds the name as <module>-YYMMDD-HHMMSS.log in the configured
                         // folder, using the reused or current time.
-                        logfile = logfile.Substring(0, last) + string.Format("\\{6}-{0:00}{1:00}{2:00}-{3:00}{4:00}{5:00}.log", filetim.Year % 100, filetim.Month, filetim.Day, filetim.Hour, filetim.Minute, filetim.Second, modulename);
+                        logfile = logfile.Substring(0, slash) + string.Format("\\{6}-{0:00}{1:00}{2:00}-{3:00}{4:00}{5:00}.log", filetim.Year % 100, filetim.Month, filetim.Day, filetim.Hour, filetim.Minute, filetim.Second, modulename);
                     }
                 }
                 else
@@ -214,7 +214,7 @@ namespace EvvaNia
                 // is created and used.
                 if (logfile == string.Empty)
                 {
-                    bool Milabex = false;
+                    bool milabexdir = false;
                     path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\MilaBex\\Traces";
                     if (!Directory.Exists(path))
                     {
@@ -223,9 +223,9 @@ namespace EvvaNia
                         catch (Exception e) { logfile = string.Format("Error creating map {0}, {1}", path, e); }
                     }
                     else
-                        Milabex = true;
+                        milabexdir = true;
                     get_logfiletime(path, "reporting", ref filetim);
-                    logfile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + string.Format("\\{6}\\Traces\\visualgroups_reporting-{0:00}{1:00}{2:00}-{3:00}{4:00}{5:00}.log", filetim.Year % 100, filetim.Month, filetim.Day, filetim.Hour, filetim.Minute, filetim.Second, Milabex ? "MilaBex" : "Velvodex");
+                    logfile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + string.Format("\\{6}\\Traces\\visualgroups_reporting-{0:00}{1:00}{2:00}-{3:00}{4:00}{5:00}.log", filetim.Year % 100, filetim.Month, filetim.Day, filetim.Hour, filetim.Minute, filetim.Second, milabexdir ? "MilaBex" : "Velvodex");
                 }
             }
             catch (Exception) { }

@@ -562,7 +562,7 @@ namespace EvvaNia
         public static string decrypt_password(string callingmodule, SqlConnection con, byte[] password_to_decrypt, int passwordmode)
         {
             string sSql;
-            byte[] resultbin;
+            byte[] vgkey;
             // The result starts empty and stays empty on every failure, and also on the key path
             // when passwordmode is not 1.
             string password_decrypted = string.Empty;
@@ -582,11 +582,11 @@ namespace EvvaNia
                 // installation. A row whose settingbinvalue is NULL returns DBNull instead, which
                 // fails the byte[] cast and lands in the catch with pos 1.
                 using (SqlCommand cmd = new SqlCommand(sSql, con))
-                    resultbin = (byte[])cmd.ExecuteScalar();
+                    vgkey = (byte[])cmd.ExecuteScalar();
 
                 pos = 2;
                 //* old installation
-                if (resultbin == null)
+                if (vgkey == null)
                 {
                     // Without a stored key, the password was protected with the Data Protection
                     // API at LocalMachine scope, so only the same machine can unprotect it. On any
@@ -610,7 +610,7 @@ namespace EvvaNia
                     // Only mode 1 sets a result on this path, so any other mode returns the empty
                     // string, unlike the old-installation path.
                     if (passwordmode == 1)
-                        password_decrypted = DecryptStringFromBytes_Aes(password_to_decrypt, resultbin, smtp_entropy_reser);
+                        password_decrypted = DecryptStringFromBytes_Aes(password_to_decrypt, vgkey, smtp_entropy_reser);
                     pos = 7;
                 }
             }

@@ -33,24 +33,22 @@ namespace EvvaNia
                 PdfPen blackborder = new PdfPen(new PdfRGBColor(Color.Black), 0.2f);
                 PdfPen grayborder = new PdfPen(new PdfRGBColor(Color.DarkGray), 0.2f);
 
-                // This colour feeds the brush "blue" and the pen "blueborder". Names and values do
-                // not match, so go by the variable, not the name.
-                PdfRGBColor red = new PdfRGBColor(107, 176, 54);
+                PdfRGBColor green = new PdfRGBColor(107, 176, 54);
 
-                PdfSolidBrush blue = new PdfSolidBrush(red);
-                PdfPen blueborder = new PdfPen(red, 0.2f);
+                PdfSolidBrush greenbrush = new PdfSolidBrush(green);
+                PdfPen greenborder = new PdfPen(green, 0.2f);
 
                 PdfRGBColor red1 = new PdfRGBColor(244, 28, 84);
                 PdfSolidBrush red_1 = new PdfSolidBrush(red1);
                 PdfPen red1border = new PdfPen(red1, 0.2f);
 
-                PdfRGBColor red2 = new PdfRGBColor(168, 191, 18);
-                PdfSolidBrush red_2 = new PdfSolidBrush(red2);
-                PdfPen red2border = new PdfPen(red2, 0.2f);
+                PdfRGBColor olive = new PdfRGBColor(168, 191, 18);
+                PdfSolidBrush olivebrush = new PdfSolidBrush(olive);
+                PdfPen oliveborder = new PdfPen(olive, 0.2f);
 
-                PdfRGBColor red3 = new PdfRGBColor(255, 194, 0);
-                PdfSolidBrush red_3 = new PdfSolidBrush(red3);
-                PdfPen red3border = new PdfPen(red3, 0.2f);
+                PdfRGBColor amber = new PdfRGBColor(255, 194, 0);
+                PdfSolidBrush amberbrush = new PdfSolidBrush(amber);
+                PdfPen amberborder = new PdfPen(amber, 0.2f);
 
                 PdfRGBColor gray = new PdfRGBColor(229, 227, 233);
                 PdfSolidBrush whitish = new PdfSolidBrush(gray);
@@ -200,7 +198,7 @@ namespace EvvaNia
                     rowh.Cells[2].Style.Font = headerfont1;
                     rowh.Cells[2].Style.TextPen = whiteborder;
                     rowh.Cells[2].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[2].Style.BackgroundBrush = blue;
+                    rowh.Cells[2].Style.BackgroundBrush = greenbrush;
                     rowh.Cells[3].Style.Font = headerfont1;
                     rowh.Cells[3].Style.TextPen = whiteborder;
                     rowh.Cells[3].Style.TextBrush = PdfBrushes.White;
@@ -208,11 +206,11 @@ namespace EvvaNia
                     rowh.Cells[4].Style.Font = headerfont1;
                     rowh.Cells[4].Style.TextPen = whiteborder;
                     rowh.Cells[4].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[4].Style.BackgroundBrush = red_2;  //red2 = PdfRGBColor(168,191,18)
+                    rowh.Cells[4].Style.BackgroundBrush = olivebrush;
                     rowh.Cells[5].Style.Font = headerfont1;
                     rowh.Cells[5].Style.TextPen = whiteborder;
                     rowh.Cells[5].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[5].Style.BackgroundBrush = red_3; //red3 = PdfRGBColor(255,194,0)
+                    rowh.Cells[5].Style.BackgroundBrush = amberbrush;
                     rowh.Cells[6].Style.Font = headerfont1;
                     rowh.Cells[6].Style.TextPen = blackborder;
                     rowh.Cells[6].Style.TextBrush = PdfBrushes.Black;
@@ -220,10 +218,10 @@ namespace EvvaNia
 
                     rowh.Cells[0].Style.Borders.All = grayborder;
                     rowh.Cells[1].Style.Borders.All = blue1border;
-                    rowh.Cells[2].Style.Borders.All = blueborder;
+                    rowh.Cells[2].Style.Borders.All = greenborder;
                     rowh.Cells[3].Style.Borders.All = red1border;
-                    rowh.Cells[4].Style.Borders.All = red2border;
-                    rowh.Cells[5].Style.Borders.All = red3border;
+                    rowh.Cells[4].Style.Borders.All = oliveborder;
+                    rowh.Cells[5].Style.Borders.All = amberborder;
                     rowh.Cells[6].Style.Borders.All = whitishborder;
                 }
                 // Coloured cells 1, 3 and 5 alternate with whitish cells 2, 4 and 6. Text is black
@@ -238,7 +236,7 @@ namespace EvvaNia
                     rowh.Cells[1].Style.Font = headerfont1;
                     rowh.Cells[1].Style.TextPen = whiteborder;
                     rowh.Cells[1].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[1].Style.BackgroundBrush = blue;
+                    rowh.Cells[1].Style.BackgroundBrush = greenbrush;
                     rowh.Cells[2].Style.Font = headerfont1;
                     rowh.Cells[2].Style.TextPen = blackborder;
                     rowh.Cells[2].Style.TextBrush = PdfBrushes.Black;
@@ -254,18 +252,18 @@ namespace EvvaNia
                     rowh.Cells[5].Style.Font = headerfont1;
                     rowh.Cells[5].Style.TextPen = whiteborder;
                     rowh.Cells[5].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[5].Style.BackgroundBrush = red_2;  //red2 = PdfRGBColor(168,191,18)
+                    rowh.Cells[5].Style.BackgroundBrush = olivebrush;
                     rowh.Cells[6].Style.Font = headerfont1;
                     rowh.Cells[6].Style.TextPen = blackborder;
                     rowh.Cells[6].Style.TextBrush = PdfBrushes.Black;
                     rowh.Cells[6].Style.BackgroundBrush = whitish;  //gray = PdfRGBColor(229,227,233)
 
                     rowh.Cells[0].Style.Borders.All = grayborder;
-                    rowh.Cells[1].Style.Borders.All = blueborder;
+                    rowh.Cells[1].Style.Borders.All = greenborder;
                     rowh.Cells[2].Style.Borders.All = whitishborder;
                     rowh.Cells[3].Style.Borders.All = red1border;
                     rowh.Cells[4].Style.Borders.All = whitishborder;
-                    rowh.Cells[5].Style.Borders.All = red2border;
+                    rowh.Cells[5].Style.Borders.All = oliveborder;
                     rowh.Cells[6].Style.Borders.All = whitishborder;
                 }
 
@@ -344,14 +342,14 @@ namespace EvvaNia
                     rowh.Cells[1].Style.Font = headerfont1;
                     rowh.Cells[1].Style.TextPen = whiteborder;
                     rowh.Cells[1].Style.TextBrush = PdfBrushes.White;
-                    rowh.Cells[1].Style.BackgroundBrush = blue;
+                    rowh.Cells[1].Style.BackgroundBrush = greenbrush;
                     rowh.Cells[2].Style.Font = headerfont1;
                     rowh.Cells[2].Style.TextPen = blackborder;
                     rowh.Cells[2].Style.TextBrush = PdfBrushes.Black;
                     rowh.Cells[2].Style.BackgroundBrush = whitish;
 
                     rowh.Cells[0].Style.Borders.All = grayborder;
-                    rowh.Cells[1].Style.Borders.All = blueborder;
+                    rowh.Cells[1].Style.Borders.All = greenborder;
                     rowh.Cells[2].Style.Borders.All = whitishborder;
                 }
             }

@@ -20,19 +20,13 @@ namespace EvvaNia
         private void actual_send_email(String connectionstring, String database)
         {
             int smtpmailid = 0;
-            String fromconf;
-            String toconf;
-            String ccconf;
-            String bccconf;
-            String active_from;
-            String active_to;
-            String active_cc;
-            String active_bcc;
+            String mailfrom;
+            String mailto;
+            String mailcc;
+            String mailbcc;
             String subject;
             bool isbodyhtml;
             String body;
-            int status;
-            int tries;
             String attachments;
             String hiddenAttachments;
             String name = string.Empty;
@@ -42,15 +36,15 @@ namespace EvvaNia
             String username;
             String password = string.Empty;
             String certificate;
-            String from;
-            String to;
-            String cc;
-            String bcc;
+            String conffrom;
+            String confto;
+            String confcc;
+            String confbcc;
 
             // errorPosition records how far processing got. It appears in the error logs to show
             // where a failure happened.
             int errorPosition = 1000;
-            String temp = string.Empty;
+            String bytecharpassword = string.Empty;
             String query = string.Empty;
 
             SqlDataReader rdr;
@@ -58,26 +52,26 @@ namespace EvvaNia
             int a_pos;
             int b_pos;
             int count = 0;
-            String word;
-            String word2;
+            String attachmentfile;
+            String address;
             bool plainpasswordexists = false;
             int pwlength = 0;
             // A second try block follows, so a failure in the settings lookup does not stop
             // sending.
             if (license_enhanced)
             {
-                String query2 = string.Empty;
+                String settingquery = string.Empty;
                 try
                 {
                     using (SqlConnection dbConn = new SqlConnection(connectionstring))
                     {
                         dbConn.Open();
-                        query2 = string.Format("SELECT count(*) from svg_ta_globalsettings where settingname = 'smtpplainpassword'");
-                        global_log_to_file(query2, 8888, 4);
+                        settingquery = string.Format("SELECT count(*) from svg_ta_globalsettings where settingname = 'smtpplainpassword'");
+                        global_log_to_file(settingquery, 8888, 4);
                         {
-                            using (SqlCommand cmdDummy = new SqlCommand(query2, dbConn))
+                            using (SqlCommand command = new SqlCommand(settingquery, dbConn))
                             {
-                                count = Convert.ToInt32(cmdDummy.ExecuteScalar());
+                                count = Convert.ToInt32(command.ExecuteScalar());
                             }
                         }
                         // The flag is set only when exactly one smtpplainpassword row exists. If
@@ -88,7 +82,7 @@ namespace EvvaNia
                 }
                 catch (Exception ex)
                 {
-                    global_log_to_file(String.Format("Error in query: {0}: {1}", query2, ex.Message), 2399, 0);
+                    global_log_to_file(String.Format("Error in query: {0}: {1}", settingquery, ex.Message), 2399, 0);
                 }
 
                 try
@@ -162,24 +156,24 @@ namespace EvvaNia
                                         rdr.GetInt32(1);
                                     errorPosition = 1011;
                                     if (rdr.IsDBNull(2))
-                                        fromconf = string.Empty;
+                                        mailfrom = string.Empty;
                                     else
-                                        fromconf = rdr.GetString(2);
+                                        mailfrom = rdr.GetString(2);
                                     errorPosition = 1012;
                                     if (rdr.IsDBNull(3))
-                                        toconf = string.Empty;
+                                        mailto = string.Empty;
                                     else
-                                        toconf = rdr.GetString(3);
+                                        mailto = rdr.GetString(3);
                                     errorPosition = 1013;
                                     if (rdr.IsDBNull(4))
-                                        ccconf = string.Empty;
+                                        mailcc = string.Empty;
                                     else
-                                        ccconf = rdr.GetString(4);
+                                        mailcc = rdr.GetString(4);
                                     errorPosition = 1014;
                                     if (rdr.IsDBNull(5))
-                                        bccconf = string.Empty;
+                                        mailbcc = string.Empty;
                                     else
-                                        bccconf = rdr.GetString(5);
+                                        mailbcc = rdr.GetString(5);
                                     errorPosition = 1015;
                                     if (rdr.IsDBNull(6))
                                         subject = string.Empty;
@@ -249,16 +243,16 @@ namespace EvvaNia
                                         password = string.Empty;
                                     else
                                     {
-                                        byte[] b = new byte[pwlength];
+                                        byte[] passwordbytes = new byte[pwlength];
                                         // Copies exactly pwlength bytes of the varbinary password
                                         // into the buffer, starting at offset 0.
-                                        rdr.GetBytes(18, 0, b, 0, pwlength);
+                                        rdr.GetBytes(18, 0, passwordbytes, 0, pwlength);
                                         // The reader still holds dbConn open, so decryption needs
                                         // a connection of its own.
                                         using (SqlConnection dbConn2 = new SqlConnection(connectionstring))
                                         {
                                             dbConn2.Open();
-                                            password = decrypt_password("reporting", dbConn2, b, 1);
+                                            password = decrypt_password("reporting", dbConn2, passwordbytes, 1);
                                         }
                                         // Surrounding whitespace is trimmed after decryption, so
                                         // both credential forms below use the trimmed value.
@@ -267,7 +261,7 @@ namespace EvvaNia
                                         // passwords come through unchanged, but "é" (bytes 0xC3
                                         // 0xA9) becomes two chars. This byte-per-char form is what
                                         // is sent when the smtpplainpassword setting is absent.
-                                        temp = ToUTF8StringConvert(Encoding.UTF8.GetBytes(password));
+                                        bytecharpassword = ToUTF8StringConvert(Encoding.UTF8.GetBytes(password));
                                     }
                                     errorPosition = 1028;
                                     // The certificate column is read but not stored into
@@ -278,24 +272,24 @@ namespace EvvaNia
                                         rdr.GetString(19);
                                     errorPosition = 1029;
                                     if (rdr.IsDBNull(20))
-                                        from = string.Empty;
+                                        conffrom = string.Empty;
                                     else
-                                        from = rdr.GetString(20);
+                                        conffrom = rdr.GetString(20);
                                     errorPosition = 1030;
                                     if (rdr.IsDBNull(21))
-                                        to = string.Empty;
+                                        confto = string.Empty;
                                     else
-                                        to = rdr.GetString(21);
+                                        confto = rdr.GetString(21);
                                     errorPosition = 1031;
                                     if (rdr.IsDBNull(22))
-                                        cc = string.Empty;
+                                        confcc = string.Empty;
                                     else
-                                        cc = rdr.GetString(22);
+                                        confcc = rdr.GetString(22);
                                     errorPosition = 1032;
                                     if (rdr.IsDBNull(23))
-                                        bcc = string.Empty;
+                                        confbcc = string.Empty;
                                     else
-                                        bcc = rdr.GetString(23);
+                                        confbcc = rdr.GetString(23);
                                     errorPosition = 1033;
                                         SmtpClient client = new SmtpClient();
                                         errorPosition = 1034;
@@ -320,10 +314,10 @@ namespace EvvaNia
                                             errorPosition = 11037;
                                             if (!plainpasswordexists)
                                             {
-                                                client.Credentials = new NetworkCredential(username, temp);
+                                                client.Credentials = new NetworkCredential(username, bytecharpassword);
                                                 // Only the user name is put into the log line; the
                                                 // extra argument is not used by the format string.
-                                                global_log_to_file(String.Format("username = {0} utf8 password ????????? ", username, temp), 3356, 4);
+                                                global_log_to_file(String.Format("username = {0} utf8 password ????????? ", username, bytecharpassword), 3356, 4);
                                             }
                                             else
                                             {
@@ -344,23 +338,23 @@ namespace EvvaNia
                                         MailMessage msg = new MailMessage();
 
                                         errorPosition = 1039;
-                                        if (fromconf.Trim().Length > 0)
+                                        if (mailfrom.Trim().Length > 0)
                                         {
-                                            a_pos = fromconf.IndexOf("[");
-                                            b_pos = fromconf.IndexOf("]");
+                                            a_pos = mailfrom.IndexOf("[");
+                                            b_pos = mailfrom.IndexOf("]");
                                             // b_pos > a_pos + 1 requires at least one character
                                             // between the brackets.
                                             if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                             {
                                                 errorPosition = 1040;
-                                                MailAddress mailaddress = new MailAddress(fromconf.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(), fromconf.Substring(0, a_pos).Trim());
+                                                MailAddress mailaddress = new MailAddress(mailfrom.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(), mailfrom.Substring(0, a_pos).Trim());
                                                 errorPosition = 1041;
                                                 msg.From = mailaddress;
                                             }
                                             else
                                             {
                                                 errorPosition = 1042;
-                                                MailAddress mailaddress = new MailAddress(fromconf);
+                                                MailAddress mailaddress = new MailAddress(mailfrom);
                                                 errorPosition = 1043;
                                                 // A sender without the bracket form must be a
                                                 // complete address. Otherwise MailAddress throws and
@@ -373,21 +367,21 @@ namespace EvvaNia
                                         else
                                         {
                                             errorPosition = 1045;
-                                            a_pos = from.IndexOf("[");
-                                            b_pos = from.IndexOf("]");
+                                            a_pos = conffrom.IndexOf("[");
+                                            b_pos = conffrom.IndexOf("]");
                                             if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                             {
                                                 errorPosition = 1046;
                                                 MailAddress mailaddress = new MailAddress(
-                                                  from.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                  from.Substring(0, a_pos).Trim());
+                                                  conffrom.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                  conffrom.Substring(0, a_pos).Trim());
                                                 errorPosition = 1047;
                                                 msg.From = mailaddress;
                                             }
                                             else
                                             {
                                                 errorPosition = 1048;
-                                                MailAddress mailaddress = new MailAddress(from);
+                                                MailAddress mailaddress = new MailAddress(conffrom);
                                                 errorPosition = 1049;
                                                 msg.From = mailaddress;
                                             }
@@ -401,28 +395,27 @@ namespace EvvaNia
                                         errorPosition = 1052;
                                         msg.Subject = subject;
                                         errorPosition = 1053;
-                                        string.Format("fromconf = [{0}] from = [{1}] toconf = [{2}]to = [{3}]", fromconf, from, toconf, to);
                                         // Recipients from the configuration and from the mail row
                                         // are both added; neither replaces the other. To, CC and
                                         // Bcc each take both lists.
-                                        if (to.Trim().Length > 0)
+                                        if (confto.Trim().Length > 0)
                                         {
                                             errorPosition = 1054;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = to.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = confto.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = to.Substring(aPos, ePos - aPos);
+                                                    address = confto.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = to.Substring(aPos).Trim();
+                                                    address = confto.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 // A bad address is logged and skipped, and the rest
                                                 // of the list is still added. The mail is sent to
                                                 // whatever addresses remain.
@@ -431,244 +424,244 @@ namespace EvvaNia
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.To.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.To.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (to) : error {1}", word2, ex.Message), 842, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (to) : error {1}", address, ex.Message), 842, 0);
                                                 }
 
                                                 // The next segment begins just after the separator.
-                                                if ((ePos > 0) && (ePos != (to.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (confto.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
                                             while (true);
                                         }
-                                        if (toconf.Trim().Length > 0)
+                                        if (mailto.Trim().Length > 0)
                                         {
                                             errorPosition = 1055;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = toconf.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = mailto.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = toconf.Substring(aPos, ePos - aPos);
+                                                    address = mailto.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = toconf.Substring(aPos).Trim();
+                                                    address = mailto.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 try
                                                 {
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.To.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.To.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress (toconf) {0} : error {1}", word2, ex.Message), 850, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress (toconf) {0} : error {1}", address, ex.Message), 850, 0);
                                                 }
-                                                if ((ePos > 0) && (ePos != (toconf.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (mailto.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
                                             while (true);
                                         }
-                                        if (cc.Trim().Length > 0)
+                                        if (confcc.Trim().Length > 0)
                                         {
                                             errorPosition = 1056;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = cc.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = confcc.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = cc.Substring(aPos, ePos - aPos);
+                                                    address = confcc.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = cc.Substring(aPos).Trim();
+                                                    address = confcc.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 try
                                                 {
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.CC.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.CC.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (cc) : error {1}", word2, ex.Message), 860, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (cc) : error {1}", address, ex.Message), 860, 0);
                                                 }
-                                                if ((ePos > 0) && (ePos != (cc.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (confcc.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
                                             while (true);
                                         }
-                                        if (ccconf.Trim().Length > 0)
+                                        if (mailcc.Trim().Length > 0)
                                         {
                                             errorPosition = 1057;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = ccconf.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = mailcc.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = ccconf.Substring(aPos, ePos - aPos);
+                                                    address = mailcc.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = ccconf.Substring(aPos).Trim();
+                                                    address = mailcc.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 try
                                                 {
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.CC.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.CC.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress (ccconf) {0} : error {1}", word2, ex.Message), 871, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress (ccconf) {0} : error {1}", address, ex.Message), 871, 0);
                                                 }
-                                                if ((ePos > 0) && (ePos != (ccconf.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (mailcc.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
                                             while (true);
                                         }
-                                        if (bcc.Trim().Length > 0)
+                                        if (confbcc.Trim().Length > 0)
                                         {
                                             errorPosition = 1058;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = bcc.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = confbcc.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = bcc.Substring(aPos, ePos - aPos);
+                                                    address = confbcc.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = bcc.Substring(aPos).Trim();
+                                                    address = confbcc.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 try
                                                 {
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.Bcc.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.Bcc.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (bcc) : error {1}", word2, ex.Message), 871, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress {0} (bcc) : error {1}", address, ex.Message), 871, 0);
                                                 }
-                                                if ((ePos > 0) && (ePos != (bcc.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (confbcc.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
                                             while (true);
                                         }
-                                        if (bccconf.Trim().Length > 0)
+                                        if (mailbcc.Trim().Length > 0)
                                         {
                                             errorPosition = 1059;
-                                            int aPos = 0;
-                                            int ePos;
+                                            int segmentstart = 0;
+                                            int separatorpos;
 
                                             do
                                             {
-                                                if ((ePos = bccconf.IndexOf(";", aPos)) > 0)
+                                                if ((separatorpos = mailbcc.IndexOf(";", segmentstart)) > 0)
                                                 {
-                                                    word2 = bccconf.Substring(aPos, ePos - aPos);
+                                                    address = mailbcc.Substring(segmentstart, separatorpos - segmentstart);
                                                 }
                                                 else
                                                 {
-                                                    word2 = bccconf.Substring(aPos).Trim();
+                                                    address = mailbcc.Substring(segmentstart).Trim();
                                                 }
-                                                a_pos = word2.IndexOf("[");
-                                                b_pos = word2.IndexOf("]");
+                                                a_pos = address.IndexOf("[");
+                                                b_pos = address.IndexOf("]");
                                                 try
                                                 {
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > (a_pos + 1)))
                                                     {
                                                         MailAddress mailaddress = new MailAddress(
-                                                          word2.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
-                                                          word2.Substring(0, a_pos).Trim());
+                                                          address.Substring(a_pos + 1, b_pos - a_pos - 1).Trim(),
+                                                          address.Substring(0, a_pos).Trim());
                                                         msg.Bcc.Add(mailaddress);
                                                     }
                                                     else
                                                     {
-                                                        MailAddress mailaddress = new MailAddress(word2);
+                                                        MailAddress mailaddress = new MailAddress(address);
                                                         msg.Bcc.Add(mailaddress);
                                                     }
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    global_log_to_file(String.Format("Error trying to add emailaddress (bccconf) {0} : error {1}", word2, ex.Message), 872, 0);
+                                                    global_log_to_file(String.Format("Error trying to add emailaddress (bccconf) {0} : error {1}", address, ex.Message), 872, 0);
                                                 }
-                                                if ((ePos > 0) && (ePos != (bccconf.Length - 1)))
-                                                    aPos = ePos + 1;
+                                                if ((separatorpos > 0) && (separatorpos != (mailbcc.Length - 1)))
+                                                    segmentstart = separatorpos + 1;
                                                 else
                                                     break;
                                             }
@@ -685,32 +678,32 @@ namespace EvvaNia
                                             // earlier.
                                             if (hiddenAttachments.Length > 0)
                                             {
-                                                int aPos = 0;
-                                                int ePos;
+                                                int segmentstart = 0;
+                                                int separatorpos;
 
                                                 // A file that fails to load ends the empty catch
                                                 // below. Any later hidden attachments are dropped,
                                                 // but the mail is still sent.
                                                 do
                                                 {
-                                                    if ((ePos = hiddenAttachments.IndexOf(";", aPos)) > 0)
+                                                    if ((separatorpos = hiddenAttachments.IndexOf(";", segmentstart)) > 0)
                                                     {
-                                                        word = hiddenAttachments.Substring(aPos, ePos - aPos);
+                                                        attachmentfile = hiddenAttachments.Substring(segmentstart, separatorpos - segmentstart);
                                                     }
                                                     else
                                                     {
                                                         // The last entry is taken as-is and is not trimmed.
-                                                        word = hiddenAttachments.Substring(aPos);
+                                                        attachmentfile = hiddenAttachments.Substring(segmentstart);
                                                     }
 
                                                     count++;
-                                                    Attachment data = new Attachment(word);
-                                                    data.ContentId = string.Format("w2apict{0}", count);
-                                                    data.ContentDisposition.Inline = true;
-                                                    msg.Attachments.Add(data);
+                                                    Attachment attachment = new Attachment(attachmentfile);
+                                                    attachment.ContentId = string.Format("w2apict{0}", count);
+                                                    attachment.ContentDisposition.Inline = true;
+                                                    msg.Attachments.Add(attachment);
 
-                                                    if ((ePos > 0) && (ePos != (hiddenAttachments.Length - 1)))
-                                                        aPos = ePos + 1;
+                                                    if ((separatorpos > 0) && (separatorpos != (hiddenAttachments.Length - 1)))
+                                                        segmentstart = separatorpos + 1;
                                                     else
                                                         break;
                                                 }
@@ -729,39 +722,38 @@ namespace EvvaNia
                                             // already added.
                                             if (attachments.Length > 0)
                                             {
-                                                int aPos = 0;
-                                                int ePos;
+                                                int segmentstart = 0;
+                                                int separatorpos;
 
                                                 do
                                                 {
-                                                    if ((ePos = attachments.IndexOf(";", aPos)) > 0)
+                                                    if ((separatorpos = attachments.IndexOf(";", segmentstart)) > 0)
                                                     {
-                                                        word = attachments.Substring(aPos, ePos - aPos);
+                                                        attachmentfile = attachments.Substring(segmentstart, separatorpos - segmentstart);
                                                     }
                                                     else
                                                     {
-                                                        word = attachments.Substring(aPos);
+                                                        attachmentfile = attachments.Substring(segmentstart);
                                                     }
-                                                    Attachment data = new Attachment(word);
+                                                    Attachment attachment = new Attachment(attachmentfile);
                                                     // The display name is taken from the text between
                                                     // the last backslash and the last underscore, with
                                                     // ".pdf" added. For example, C:\out\Invoice_123.pdf
                                                     // is shown as Invoice.pdf. Without an underscore
                                                     // after the last backslash, the file keeps its own
                                                     // name.
-                                                    a_pos = word.LastIndexOf("\\");
-                                                    b_pos = word.LastIndexOf("_");
+                                                    a_pos = attachmentfile.LastIndexOf("\\");
+                                                    b_pos = attachmentfile.LastIndexOf("_");
                                                     // b_pos > a_pos ensures the underscore lies within
                                                     // the file-name part of the path.
                                                     if ((a_pos >= 0) && (b_pos >= 0) && (b_pos > a_pos))
                                                     {
-                                                        //resolve attachment name issue
-                                                        data.Name = string.Format("{0}.pdf", word.Substring(a_pos + 1, b_pos - a_pos - 1));
+                                                        attachment.Name = string.Format("{0}.pdf", attachmentfile.Substring(a_pos + 1, b_pos - a_pos - 1));
                                                     }
-                                                    msg.Attachments.Add(data);
+                                                    msg.Attachments.Add(attachment);
 
-                                                    if ((ePos > 0) && (ePos != (attachments.Length - 1)))
-                                                        aPos = ePos + 1;
+                                                    if ((separatorpos > 0) && (separatorpos != (attachments.Length - 1)))
+                                                        segmentstart = separatorpos + 1;
                                                     else
                                                         break;
                                                 }
@@ -948,7 +940,6 @@ namespace EvvaNia
                                         }
                                     }
 
-                                    String.Format("smtpid {0}, name {1}, ", smtpmailid, name);
                                     errorPosition = 1075;
                                 }
                                 while (rdr.Read());
@@ -978,12 +969,12 @@ namespace EvvaNia
         /// </summary>
         private string ToUTF8StringConvert(byte[] bytes)
         {
-            string word = string.Empty;
+            string result = string.Empty;
             foreach (byte b in bytes)
             {
-                word = word + (Char)b;
+                result = result + (Char)b;
             }
-            return word;
+            return result;
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.Net.Mail;
 using System.ServiceProcess;
+using VG_REPORTING;
 
 namespace EvvaNia
 {
@@ -23,7 +24,7 @@ namespace EvvaNia
 			DateTime now;
 			string datetime;
 			float x;
-			string stringtekst;
+			string reporttypetekst;
 
 			now = DateTime.Now;
 			try
@@ -35,66 +36,66 @@ namespace EvvaNia
 
 				// Frequency 4 picks text 3 and frequency 1 picks text 2. Every other value,
 				// including 0 or unknown codes, falls back to text 1.
-				if (frequency == 4)
-					stringtekst = get_tekst(3);
-				else if (frequency == 1)
-					stringtekst = get_tekst(2);
+				if (frequency == (int)reportfrequency.monthly)
+					reporttypetekst = get_tekst(3);
+				else if (frequency == (int)reportfrequency.weekly)
+					reporttypetekst = get_tekst(2);
 				else
-					stringtekst = get_tekst(1);
+					reporttypetekst = get_tekst(1);
 
-				PdfRGBColor color998 = new PdfRGBColor(Color.FromArgb(157, 156, 156));
+				PdfRGBColor labelcolor = new PdfRGBColor(Color.FromArgb(157, 156, 156));
 
-				PdfSolidBrush solidBrush998 = new PdfSolidBrush(color998);
+				PdfSolidBrush labelbrush = new PdfSolidBrush(labelcolor);
 
-				PdfTrueTypeFont pdfTrueTypeFont2188 = new PdfTrueTypeFont(new Font("Calibri Light", 10f, FontStyle.Underline));
-				PdfStringFormat format2187 = new PdfStringFormat(PdfTextAlignment.Left);
+				PdfTrueTypeFont labelfont = new PdfTrueTypeFont(new Font("Calibri Light", 10f, FontStyle.Underline));
+				PdfStringFormat formatleft = new PdfStringFormat(PdfTextAlignment.Left);
 
-				page.Canvas.DrawString(get_tekst(4), pdfTrueTypeFont2188, solidBrush998,
+				page.Canvas.DrawString(get_tekst(4), labelfont, labelbrush,
 						0,
-						y, format2187);
-				y = y + pdfTrueTypeFont2188.MeasureString(get_tekst(4), format2187).Height;
+						y, formatleft);
+				y = y + labelfont.MeasureString(get_tekst(4), formatleft).Height;
 
-				PdfTrueTypeFont pdfTrueTypeFont21880 = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Bold));
+				PdfTrueTypeFont reporttypefont = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Bold));
 
-				page.Canvas.DrawString(stringtekst, pdfTrueTypeFont21880, PdfBrushes.Black,
+				page.Canvas.DrawString(reporttypetekst, reporttypefont, PdfBrushes.Black,
 						0,
-						y, format2187);
+						y, formatleft);
 				pageindheight = y;
-				pageindwidth = pdfTrueTypeFont21880.MeasureString(stringtekst, format2187).Width;
+				pageindwidth = reporttypefont.MeasureString(reporttypetekst, formatleft).Width;
 
 				// Value lines get 4 points of padding and grey labels get none, so each label
 				// stays close to its value.
-				y = y + pdfTrueTypeFont21880.MeasureString(stringtekst, format2187).Height + 4;
+				y = y + reporttypefont.MeasureString(reporttypetekst, formatleft).Height + 4;
 
-				page.Canvas.DrawString(get_tekst(5), pdfTrueTypeFont2188, solidBrush998,
+				page.Canvas.DrawString(get_tekst(5), labelfont, labelbrush,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont2188.MeasureString(get_tekst(5), format2187).Height;
+				y = y + labelfont.MeasureString(get_tekst(5), formatleft).Height;
 
-				PdfTrueTypeFont pdfTrueTypeFont21880Bold = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Bold));
-				PdfTrueTypeFont pdfTrueTypeFont21880Regular = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Regular));
+				PdfTrueTypeFont boldfont = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Bold));
+				PdfTrueTypeFont valuefont = new PdfTrueTypeFont(new Font("Calibri", 11f, FontStyle.Regular));
 
 				if (schedulemode)
 				{
-					page.Canvas.DrawString(get_tekst(6), pdfTrueTypeFont21880Regular, PdfBrushes.Black,
+					page.Canvas.DrawString(get_tekst(6), valuefont, PdfBrushes.Black,
 							0,
-							y, format2187);
-					y = y + pdfTrueTypeFont21880Regular.MeasureString(get_tekst(6), format2187).Height + 4;
+							y, formatleft);
+					y = y + valuefont.MeasureString(get_tekst(6), formatleft).Height + 4;
 				}
 				else
 				{
-					page.Canvas.DrawString(get_tekst(54), pdfTrueTypeFont21880Regular, PdfBrushes.Black,
+					page.Canvas.DrawString(get_tekst(54), valuefont, PdfBrushes.Black,
 							0,
-							y, format2187);
-					y = y + pdfTrueTypeFont21880Regular.MeasureString(get_tekst(54), format2187).Height + 4;
+							y, formatleft);
+					y = y + valuefont.MeasureString(get_tekst(54), formatleft).Height + 4;
 				}
 
-				page.Canvas.DrawString(get_tekst(7), pdfTrueTypeFont2188, solidBrush998,
+				page.Canvas.DrawString(get_tekst(7), labelfont, labelbrush,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont2188.MeasureString(get_tekst(7), format2187).Height;
+				y = y + labelfont.MeasureString(get_tekst(7), formatleft).Height;
 
 				// Built from numeric fields so the output does not depend on the service's
 				// culture. Day 5, hour 9 and minute 7 print as 05 and 09:07.
@@ -105,17 +106,17 @@ namespace EvvaNia
 		starttime.Hour,
 		starttime.Minute);
 
-				page.Canvas.DrawString(datetime, pdfTrueTypeFont21880Regular, PdfBrushes.Black,
+				page.Canvas.DrawString(datetime, valuefont, PdfBrushes.Black,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont21880Regular.MeasureString(datetime, format2187).Height + 4;
+				y = y + valuefont.MeasureString(datetime, formatleft).Height + 4;
 
-				page.Canvas.DrawString(get_tekst(8), pdfTrueTypeFont2188, solidBrush998,
+				page.Canvas.DrawString(get_tekst(8), labelfont, labelbrush,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont2188.MeasureString(get_tekst(8), format2187).Height;
+				y = y + labelfont.MeasureString(get_tekst(8), formatleft).Height;
 
 
 				datetime = String.Format("{0:00}-{1:00}-{2} | {3:00}:{4:00}",
@@ -125,17 +126,17 @@ namespace EvvaNia
 		endtime.Hour,
 		endtime.Minute);
 
-				page.Canvas.DrawString(datetime, pdfTrueTypeFont21880Regular, PdfBrushes.Black,
+				page.Canvas.DrawString(datetime, valuefont, PdfBrushes.Black,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont21880Regular.MeasureString(datetime, format2187).Height + 4;
+				y = y + valuefont.MeasureString(datetime, formatleft).Height + 4;
 
-				page.Canvas.DrawString(get_tekst(9), pdfTrueTypeFont2188, solidBrush998,
+				page.Canvas.DrawString(get_tekst(9), labelfont, labelbrush,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont2188.MeasureString(get_tekst(9), format2187).Height;
+				y = y + labelfont.MeasureString(get_tekst(9), formatleft).Height;
 
 				datetime = String.Format("{0:00}-{1:00}-{2} | {3:00}:{4:00}",
 		now.Day,
@@ -144,27 +145,27 @@ namespace EvvaNia
 		now.Hour,
 		now.Minute);
 
-				page.Canvas.DrawString(datetime, pdfTrueTypeFont21880Regular, PdfBrushes.Black,
+				page.Canvas.DrawString(datetime, valuefont, PdfBrushes.Black,
 						0,
-						y, format2187);
+						y, formatleft);
 
-				y = y + pdfTrueTypeFont21880Regular.MeasureString(datetime, format2187).Height;
+				y = y + valuefont.MeasureString(datetime, formatleft).Height;
 
-				y = y + pdfTrueTypeFont21880Bold.MeasureString(get_tekst(4), format2187).Height;
+				y = y + boldfont.MeasureString(get_tekst(4), formatleft).Height;
 
-				string imageFilename = String.Empty;
-				float imageWidth = 1;
-				float imageHeight = 1;
-				get_vglogo(ref imageFilename, ref imageWidth, ref imageHeight);
+				string vglogo = String.Empty;
+				float y_vglogo = 1;
+				float zoom_vglogo = 1;
+				get_vglogo(ref vglogo, ref y_vglogo, ref zoom_vglogo);
 
-				PdfImage image998 = PdfImage.FromFile(imageFilename);
+				PdfImage vglogoimage = PdfImage.FromFile(vglogo);
 
 				datetime = "Velvodex VisualGroups";
-				PdfTrueTypeFont pdfTrueTypeFont998 = new PdfTrueTypeFont(new Font("Calibri", 24f, FontStyle.Bold));
+				PdfTrueTypeFont titlefont = new PdfTrueTypeFont(new Font("Calibri", 24f, FontStyle.Bold));
 
-				page.Canvas.DrawString(datetime, pdfTrueTypeFont998, PdfBrushes.Black,
+				page.Canvas.DrawString(datetime, titlefont, PdfBrushes.Black,
 						x,
-						12, format2187);
+						12, formatleft);
 				// The tiles start at a fixed 50, whatever height the left text column reached.
 				// They sit right of x, so the two columns do not overlap.
 				y = 50;
@@ -183,10 +184,10 @@ namespace EvvaNia
 				// drawing.
 				PdfGraphicsState state = page.Canvas.Save();
 
-				PdfPen pen195 = new PdfPen(Color.DarkGray, 2f);
-				PdfBrush brush195 = new PdfSolidBrush(Color.DarkGray);
+				PdfPen dividerpen = new PdfPen(Color.DarkGray, 2f);
+				PdfBrush dividerbrush = new PdfSolidBrush(Color.DarkGray);
 
-				page.Canvas.DrawPath(pen195, brush195, path);
+				page.Canvas.DrawPath(dividerpen, dividerbrush, path);
 
 				page.Canvas.Restore(state);
 				y = y + 10;

@@ -77,7 +77,6 @@ namespace EvvaNia
                 }
                 else
                 {
-                    usetext = string.Empty;
                     usetext = curstruct.m_torecipients;
                     insertstmttxt += ", @to";
                     insertparameters.Add(new SqlParameter("@to", usetext));
@@ -90,7 +89,6 @@ namespace EvvaNia
                 }
                 else
                 {
-                    usetext = string.Empty;
                     usetext = curstruct.m_ccrecipients;
                     insertstmttxt += ", @cc";
                     insertparameters.Add(new SqlParameter("@cc", usetext));
@@ -102,7 +100,6 @@ namespace EvvaNia
                 }
                 else
                 {
-                    usetext = string.Empty;
                     usetext = curstruct.m_bccrecipients;
                     insertstmttxt += ", @bcc";
                     insertparameters.Add(new SqlParameter("@bcc", usetext));
@@ -230,7 +227,6 @@ namespace EvvaNia
                 }
                 else
                 {
-                    usetext = string.Empty;
                     usetext = allattachments;
                     insertstmttxt += ", @attachments";
                     insertparameters.Add(new SqlParameter("@attachments", usetext));
@@ -242,7 +238,6 @@ namespace EvvaNia
                 }
                 else
                 {
-                    usetext = string.Empty;
                     // Template pictures replace the report's hidden attachments instead of being
                     // added to them. m_hiddenattachments is used only when the template row had no
                     // value in its picture column.
@@ -910,21 +905,21 @@ namespace EvvaNia
         {
 
             //old_style_logo
-            string vulstring = string.Empty;
-            vulstring = get_registry_installationpath();
+            string logopath = string.Empty;
+            logopath = get_registry_installationpath();
             // Ensures exactly one separator: "C:\VG" and "C:\VG\" both give
             // "C:\VG\images\VG35.png".
-            if (!vulstring.EndsWith("\\"))
+            if (!logopath.EndsWith("\\"))
             {
-                vulstring += "\\";
+                logopath += "\\";
             }
-            vulstring += "images\\VG35.png";
-            if (File.Exists(vulstring))
+            logopath += "images\\VG35.png";
+            if (File.Exists(logopath))
             {
-                bedrijfslogo = vulstring;
+                bedrijfslogo = logopath;
                 return true;
             }
-            global_log_to_file(string.Format("Error getting pdflogo {0}.", vulstring), 2000, 0);
+            global_log_to_file(string.Format("Error getting pdflogo {0}.", logopath), 2000, 0);
             return false;
         }
 
@@ -992,19 +987,19 @@ namespace EvvaNia
         private bool get_vglogo(ref string vglogo, ref float y_vglogo, ref float zoom_vglogo)
         {
             global_log_to_file("bedrijfslogo nieuwe stijl", 5000, 4);
-            string vulstring = string.Empty;
-            vulstring = get_registry_installationpath();
-            if (!vulstring.EndsWith("\\"))
+            string logopath = string.Empty;
+            logopath = get_registry_installationpath();
+            if (!logopath.EndsWith("\\"))
             {
-                vulstring += "\\";
+                logopath += "\\";
             }
-            vulstring += "images\\VG1000.png";
-            if (File.Exists(vulstring))
+            logopath += "images\\VG1000.png";
+            if (File.Exists(logopath))
             {
-                vglogo = vulstring;
+                vglogo = logopath;
                 return true;
             }
-            global_log_to_file(string.Format("Error getting vglogo {0}.", vulstring), 5002, 0);
+            global_log_to_file(string.Format("Error getting vglogo {0}.", logopath), 5002, 0);
             return false;
         }
 
@@ -1014,23 +1009,23 @@ namespace EvvaNia
         /// </summary>
         private void do_cleaning()
         {
-            bool lijst = false;
+            bool refresh_lastcheck = false;
             DateTime toetstijd = DateTime.Now;
 
 
 
             if ((toetstijd.Month != lastcheck.Month))
             {
-                lijst = true;
+                refresh_lastcheck = true;
             }
 
             if ((toetstijd.Day != lastcheck.Day))
             {
                 update_hanging_lines();
                 do_privacy_things();
-                lijst = true;
+                refresh_lastcheck = true;
             }
-            if (lijst)
+            if (refresh_lastcheck)
             {
                 // lastcheck is updated after the tasks. Without this the tasks would run again on
                 // every call during the same day.
@@ -1045,20 +1040,19 @@ namespace EvvaNia
         /// </summary>
         public string replace_svgtag(string input)
         {
-            int taglen;
-            int posit;
-            int laatstepos;
+            int tagpos;
+            int closepos;
             string result = input;
 
-            if ((posit = input.IndexOf("svg(")) >= 0)
+            if ((tagpos = input.IndexOf("svg(")) >= 0)
             {
-                if ((laatstepos = input.IndexOf(")", posit)) >= 0)
+                if ((closepos = input.IndexOf(")", tagpos)) >= 0)
                 {
                     try
                     {
                         // posit + 4 skips "svg(", so the substring is what lies between the
                         // brackets.
-                        int textid = Convert.ToInt32(input.Substring(posit + 4, laatstepos - posit - 4));
+                        int textid = Convert.ToInt32(input.Substring(tagpos + 4, closepos - tagpos - 4));
                         result = get_tekst(textid);
                     }
                     catch (Exception)
@@ -1205,10 +1199,10 @@ namespace EvvaNia
 
             try
             {
-                Microsoft.Win32.RegistryKey xx;
-                xx = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey hklm;
+                hklm = Microsoft.Win32.Registry.LocalMachine;
 
-                Microsoft.Win32.RegistryKey rk = xx.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey rk = hklm.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                 try
                 {
                     object result = rk.GetValue(("logfile"), (string.Empty));
@@ -1227,7 +1221,7 @@ namespace EvvaNia
                 {
                 }
                 rk.Close();
-                xx.Close();
+                hklm.Close();
 
                 //should we write to logfile, yes if condition is met , otherwise do not write to logfile
                 if (messageloglevel > loglevel)

@@ -22,38 +22,38 @@ namespace EvvaNia
         /// Draws one line of text at y and starts a new page first when y is near the bottom. y and
         /// page are passed by ref, so the caller continues on the page and position left here.
         /// </summary>
-        private void create_extrainfo(PdfDocument doc, ref PdfPageBase page, ref float y, PdfMargins margin, int reporttype, int repcolumns, List<STATQUEUE> livi, int startrow, int endrow, DateTime starttime, DateTime endtime, int frequency, string headtext, STATQUEUE stattotal, STATQUEUE metroblockheader, string bedrijfslogo, float y_bedrijfslogo, float zoom_bedrijfslogo, int queuenameid, string textsentence, bool lastrowfont, bool schedulemode)
+        private void create_extrainfo(PdfDocument doc, ref PdfPageBase page, ref float y, PdfMargins margin, int reporttype, int repcolumns, List<STATQUEUE> rows, int startrow, int endrow, DateTime starttime, DateTime endtime, int frequency, string headtext, STATQUEUE stattotal, STATQUEUE metroblockheader, string bedrijfslogo, float y_bedrijfslogo, float zoom_bedrijfslogo, int queuenameid, string textsentence, bool lastrowfont, bool schedulemode)
         {
-            float x = 0;
-            float urentotal = 0;
-            x = 0;
+            float pageindwidth = 0;
+            float pageindheight = 0;
+            pageindwidth = 0;
 
-            float limity = 0;
+            float footer = 0;
             SizeF bound = page.Canvas.ClientSize;
-            limity = (bound.Height - margin.Bottom);
+            footer = (bound.Height - margin.Bottom);
             // A new page, with its header, is started only when y passes 97% of the usable height
             // and the document has fewer than 10 pages. From the tenth page on, text keeps being
             // drawn on the current page.
-            if (y > (limity * 0.97F) && doc.Pages.Count < 10)
+            if (y > (footer * 0.97F) && doc.Pages.Count < 10)
             {
                 page = doc.Pages.Add(PdfPageSize.A4, margin);
-                create_header(page, margin, ref y, ref urentotal, ref x, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
+                create_header(page, margin, ref y, ref pageindheight, ref pageindwidth, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
             }
 
             // In the small-font case, y is not advanced, so the caller decides how far to move on.
             // The 9-point case moves y by 20 plus the font height.
             if (lastrowfont == true)
             {
-                PdfTrueTypeFont font9 = new PdfTrueTypeFont(new Font("Calibri", 7, FontStyle.Regular));
-                PdfStringFormat stringFormat3 = new PdfStringFormat(PdfTextAlignment.Left);
-                page.Canvas.DrawString(textsentence, font9, PdfBrushes.Black, 0, y + 1, stringFormat3);
+                PdfTrueTypeFont textfont = new PdfTrueTypeFont(new Font("Calibri", 7, FontStyle.Regular));
+                PdfStringFormat formatleft = new PdfStringFormat(PdfTextAlignment.Left);
+                page.Canvas.DrawString(textsentence, textfont, PdfBrushes.Black, 0, y + 1, formatleft);
             }
             else
             {
-                PdfTrueTypeFont font9 = new PdfTrueTypeFont(new Font("Calibri", 9, FontStyle.Regular));
-                PdfStringFormat stringFormat3 = new PdfStringFormat(PdfTextAlignment.Left);
-                page.Canvas.DrawString(textsentence, font9, PdfBrushes.Black, 0, y + 1, stringFormat3);
-                y += 20 + font9.Height;
+                PdfTrueTypeFont textfont = new PdfTrueTypeFont(new Font("Calibri", 9, FontStyle.Regular));
+                PdfStringFormat formatleft = new PdfStringFormat(PdfTextAlignment.Left);
+                page.Canvas.DrawString(textsentence, textfont, PdfBrushes.Black, 0, y + 1, formatleft);
+                y += 20 + textfont.Height;
             }
         }
 
@@ -92,8 +92,8 @@ namespace EvvaNia
 
             strconnectionstring = get_registry_generalconnectionstring();
 
-            long monthorder;
-            DateTime ndt = DateTime.Now;
+            long yyyymmdd;
+            DateTime now = DateTime.Now;
 
             try
             {
@@ -390,7 +390,7 @@ namespace EvvaNia
                     // example, month 3 and day 7 add 307 to the year part, so a later day always
                     // compares greater. Both deletes below remove every summary row before today
                     // and keep only today's rows.
-                    monthorder = ndt.Year * 10000 + ndt.Month * 100 + ndt.Day;
+                    yyyymmdd = now.Year * 10000 + now.Month * 100 + now.Day;
                     try
                     {
                         SQL = "delete from [dbo].[svg_ta_queuedaysummaries]  where yyyymmdd < @yyyymmdd ";
@@ -398,7 +398,7 @@ namespace EvvaNia
                         using (SqlCommand command = new SqlCommand(SQL, database_generalConn))
                         {
                             command.CommandType = CommandType.Text;
-                            command.Parameters.AddWithValue("@yyyymmdd", monthorder);
+                            command.Parameters.AddWithValue("@yyyymmdd", yyyymmdd);
                             command.ExecuteNonQuery();
                         }
 
@@ -416,7 +416,7 @@ namespace EvvaNia
                         using (SqlCommand command = new SqlCommand(SQL, database_generalConn))
                         {
                             command.CommandType = CommandType.Text;
-                            command.Parameters.AddWithValue("@yyyymmdd", monthorder);
+                            command.Parameters.AddWithValue("@yyyymmdd", yyyymmdd);
                             command.ExecuteNonQuery();
                         }
 
@@ -445,7 +445,7 @@ namespace EvvaNia
                     }
                     pos = 1150;
 
-                    bool do_delete = true;
+                    bool standard_application_data = true;
 
                     SQL = string.Format("select  settingvalue from [dbo].[svg_ta_globalsettings] where [settingname] = 'reportbasepath'");
                     global_log_to_file(string.Format("Do_privacy: {0}", SQL), 110, 4);
@@ -464,12 +464,12 @@ namespace EvvaNia
                     {
                         if (Directory.Exists(reportbasepath))
                         {
-                            do_delete = false;
+                            standard_application_data = false;
                         }
                     }
 
                     destination = reportbasepath;
-                    if (do_delete)
+                    if (standard_application_data)
                     {
                         // The fallback is the roaming application-data folder of the account the
                         // service runs under. It is used when reportbasepath is empty, blank or
@@ -584,7 +584,7 @@ namespace EvvaNia
             try
             {
                 int j;
-                List<REPORTSTRUCT> report = new List<REPORTSTRUCT>();
+                List<REPORTSTRUCT> reports = new List<REPORTSTRUCT>();
                 using (SqlConnection connection = new SqlConnection(connectionstring))
                 {
                     connection.Open();
@@ -598,128 +598,128 @@ namespace EvvaNia
                             {
                                 do
                                 {
-                                    REPORTSTRUCT radi;
-                                    radi.m_reportid = 0;
-                                    radi.m_name = string.Empty;
-                                    radi.m_frequencytype = 0;
-                                    radi.m_frequencydaysofweek = 0;
-                                    radi.m_frequencyexecutiontime = DateTime.Now;
-                                    radi.m_reportdatetype = 0;
-                                    radi.m_torecipients = string.Empty;
-                                    radi.m_ccrecipients = string.Empty;
-                                    radi.m_subject = string.Empty;
-                                    radi.m_body = string.Empty;
-                                    radi.m_htmllayout = false;
-                                    radi.m_importance = false;
-                                    radi.m_readconfirmation = false;
-                                    radi.m_attachments = string.Empty;
-                                    radi.m_hiddenattachments = string.Empty;
-                                    radi.m_smtpconfigurationid = 0;
-                                    radi.m_language = 0;
-                                    radi.m_starttime_officehours = DateTime.Now;
-                                    radi.m_endtime_officehours = DateTime.Now;
-                                    radi.m_interval_in_minutes = 0;
-                                    radi.m_bccrecipients = string.Empty;
-                                    radi.m_request = string.Empty;
-                                    radi.m_requestid = -1;
+                                    REPORTSTRUCT rep;
+                                    rep.m_reportid = 0;
+                                    rep.m_name = string.Empty;
+                                    rep.m_frequencytype = 0;
+                                    rep.m_frequencydaysofweek = 0;
+                                    rep.m_frequencyexecutiontime = DateTime.Now;
+                                    rep.m_reportdatetype = 0;
+                                    rep.m_torecipients = string.Empty;
+                                    rep.m_ccrecipients = string.Empty;
+                                    rep.m_subject = string.Empty;
+                                    rep.m_body = string.Empty;
+                                    rep.m_htmllayout = false;
+                                    rep.m_importance = false;
+                                    rep.m_readconfirmation = false;
+                                    rep.m_attachments = string.Empty;
+                                    rep.m_hiddenattachments = string.Empty;
+                                    rep.m_smtpconfigurationid = 0;
+                                    rep.m_language = 0;
+                                    rep.m_starttime_officehours = DateTime.Now;
+                                    rep.m_endtime_officehours = DateTime.Now;
+                                    rep.m_interval_in_minutes = 0;
+                                    rep.m_bccrecipients = string.Empty;
+                                    rep.m_request = string.Empty;
+                                    rep.m_requestid = -1;
 
 
                                     {
                                         if (!reader.IsDBNull(0))
                                         {
-                                            radi.m_reportid = reader.GetInt32(0);
+                                            rep.m_reportid = reader.GetInt32(0);
                                         }
                                         if (!reader.IsDBNull(1))
                                         {
-                                            radi.m_name = reader.GetString(1);
+                                            rep.m_name = reader.GetString(1);
                                         }
                                         if (!reader.IsDBNull(2))
                                         {
-                                            radi.m_frequencytype = reader.GetInt32(2);
+                                            rep.m_frequencytype = reader.GetInt32(2);
                                         }
                                         if (!reader.IsDBNull(3))
                                         {
-                                            radi.m_frequencydaysofweek = reader.GetInt32(3);
+                                            rep.m_frequencydaysofweek = reader.GetInt32(3);
                                         }
                                         if (!reader.IsDBNull(4))
                                         {
-                                            radi.m_frequencyexecutiontime = reader.GetDateTime(4);
+                                            rep.m_frequencyexecutiontime = reader.GetDateTime(4);
                                         }
                                         if (!reader.IsDBNull(5))
                                         {
-                                            radi.m_reportdatetype = reader.GetInt32(5);
+                                            rep.m_reportdatetype = reader.GetInt32(5);
                                         }
                                         if (!reader.IsDBNull(6))
                                         {
-                                            radi.m_torecipients = reader.GetString(6);
+                                            rep.m_torecipients = reader.GetString(6);
                                         }
                                         if (!reader.IsDBNull(7))
                                         {
-                                            radi.m_ccrecipients = reader.GetString(7);
+                                            rep.m_ccrecipients = reader.GetString(7);
                                         }
                                         if (!reader.IsDBNull(8))
                                         {
-                                            radi.m_subject = reader.GetString(8);
+                                            rep.m_subject = reader.GetString(8);
                                         }
                                         if (!reader.IsDBNull(9))
                                         {
-                                            radi.m_body = reader.GetString(9);
+                                            rep.m_body = reader.GetString(9);
                                         }
                                         if (!reader.IsDBNull(10))
                                         {
-                                            radi.m_htmllayout = reader.GetBoolean(10);
+                                            rep.m_htmllayout = reader.GetBoolean(10);
                                         }
                                         if (!reader.IsDBNull(11))
                                         {
-                                            radi.m_importance = reader.GetBoolean(11);
+                                            rep.m_importance = reader.GetBoolean(11);
                                         }
                                         if (!reader.IsDBNull(12))
                                         {
-                                            radi.m_readconfirmation = reader.GetBoolean(12);
+                                            rep.m_readconfirmation = reader.GetBoolean(12);
                                         }
                                         if (!reader.IsDBNull(13))
                                         {
-                                            radi.m_attachments = reader.GetString(13);
+                                            rep.m_attachments = reader.GetString(13);
                                         }
                                         if (!reader.IsDBNull(14))
                                         {
-                                            radi.m_hiddenattachments = reader.GetString(14);
+                                            rep.m_hiddenattachments = reader.GetString(14);
                                         }
                                         if (!reader.IsDBNull(15))
                                         {
-                                            radi.m_smtpconfigurationid = reader.GetInt32(15);
+                                            rep.m_smtpconfigurationid = reader.GetInt32(15);
                                         }
                                         if (!reader.IsDBNull(16))
                                         {
-                                            radi.m_language = reader.GetInt32(16);
+                                            rep.m_language = reader.GetInt32(16);
                                         }
                                         if (!reader.IsDBNull(17))
                                         {
-                                            radi.m_starttime_officehours = reader.GetDateTime(17);
+                                            rep.m_starttime_officehours = reader.GetDateTime(17);
                                         }
                                         if (!reader.IsDBNull(18))
                                         {
-                                            radi.m_endtime_officehours = reader.GetDateTime(18);
+                                            rep.m_endtime_officehours = reader.GetDateTime(18);
                                         }
                                         if (!reader.IsDBNull(19))
                                         {
-                                            radi.m_interval_in_minutes = reader.GetInt32(19);
+                                            rep.m_interval_in_minutes = reader.GetInt32(19);
                                         }
                                         if (!reader.IsDBNull(20))
                                         {
-                                            radi.m_bccrecipients = reader.GetString(20);
+                                            rep.m_bccrecipients = reader.GetString(20);
                                         }
                                         if (!reader.IsDBNull(21))
                                         {
-                                            radi.m_request = reader.GetString(21);
+                                            rep.m_request = reader.GetString(21);
                                         }
                                         if (!reader.IsDBNull(22))
                                         {
-                                            radi.m_requestid = reader.GetInt32(22);
+                                            rep.m_requestid = reader.GetInt32(22);
                                         }
                                     }
 
-                                    report.Add(radi);
+                                    reports.Add(rep);
                                 }
                                 while (reader.Read() == true);
                             }
@@ -729,19 +729,19 @@ namespace EvvaNia
                             // sets are enabled.
                             reader.Close();
 
-                            if (report.Count > 0)
+                            if (reports.Count > 0)
                             {
 
-                                for (j = 0; j < report.Count; j++)
+                                for (j = 0; j < reports.Count; j++)
                                 {
                                     // Set per request so the PDFs and the mail for this request
                                     // use its language.
-                                    globlanguage = report[j].m_language;
+                                    globlanguage = reports[j].m_language;
 
 
                                     start = new DateTime(2018, 10, 1, 0, 0, 0);
                                     end = new DateTime(2018, 10, 1, 0, 0, 0);
-                                    get_start_and_endmoment(report[j].m_request, ref start, ref end);
+                                    get_start_and_endmoment(reports[j].m_request, ref start, ref end);
                                     // The licence check and update_hanging_lines run once per
                                     // batch, and only when at least one request is pending.
                                     // Without license_enhanced the loop stops before the first
@@ -758,8 +758,8 @@ namespace EvvaNia
                                     }
                                     
                                     string attachments = string.Empty;
-                                    create_pdfs(report[j], start, end, ref attachments, database, connectionstring, false);
-                                    send_email_via_w2asmtpserver_new(connection, report[j], attachments, connectionstring, database, start, end);
+                                    create_pdfs(reports[j], start, end, ref attachments, database, connectionstring, false);
+                                    send_email_via_w2asmtpserver_new(connection, reports[j], attachments, connectionstring, database, start, end);
 
 
                                     // The request is marked processed only after create_pdfs and
@@ -775,7 +775,7 @@ namespace EvvaNia
                                         using (SqlCommand updatecommand = new SqlCommand(SQL, connection))
                                         {
                                             updatecommand.CommandType = CommandType.Text;
-                                            updatecommand.Parameters.AddWithValue("@reportrequestid", report[j].m_requestid);
+                                            updatecommand.Parameters.AddWithValue("@reportrequestid", reports[j].m_requestid);
                                             updatecommand.ExecuteNonQuery();
                                         }
 
@@ -809,9 +809,9 @@ namespace EvvaNia
         /// </summary>
         void get_start_and_endmoment(string request, ref DateTime startreport, ref DateTime endreport)
         {
-            int fillpos = 0;
-            int pos;
-            int pos2 = 0;
+            int fieldindex = 0;
+            int dashpos;
+            int fieldstart = 0;
 
             int month;
             int day;
@@ -820,13 +820,13 @@ namespace EvvaNia
             int endmonth = 0;
             int endyear = 0;
 
-            DateTime ndt = System.DateTime.Now;
+            DateTime now = System.DateTime.Now;
 
             try
             {
-                month = ndt.Month;
-                day = ndt.Day;
-                year = ndt.Year;
+                month = now.Month;
+                day = now.Day;
+                year = now.Year;
 
 
                 endday = day;
@@ -834,52 +834,52 @@ namespace EvvaNia
                 endyear = year;
                 while (true)
                 {
-                    pos = request.IndexOf('-', pos2);
-                    if (pos < 0)
+                    dashpos = request.IndexOf('-', fieldstart);
+                    if (dashpos < 0)
                     {
                         break;
                     }
-                    if (fillpos == 0)
+                    if (fieldindex == 0)
                     {
-                        day = Convert.ToInt32(request.Substring(pos2, pos - pos2));
+                        day = Convert.ToInt32(request.Substring(fieldstart, dashpos - fieldstart));
                     }
 
-                    if (fillpos == 1)
+                    if (fieldindex == 1)
                     {
-                        month = Convert.ToInt32(request.Substring(pos2, pos - pos2));
+                        month = Convert.ToInt32(request.Substring(fieldstart, dashpos - fieldstart));
                     }
-                    if (fillpos == 2)
+                    if (fieldindex == 2)
                     {
-                        year = Convert.ToInt32(request.Substring(pos2, pos - pos2 - 1));
+                        year = Convert.ToInt32(request.Substring(fieldstart, dashpos - fieldstart - 1));
                     }
-                    if (fillpos == 3)
+                    if (fieldindex == 3)
                     {
-                        endday = Convert.ToInt32(request.Substring(pos2, pos - pos2));
+                        endday = Convert.ToInt32(request.Substring(fieldstart, dashpos - fieldstart));
                     }
-                    if (fillpos == 4)
+                    if (fieldindex == 4)
                     {
-                        endmonth = Convert.ToInt32(request.Substring(pos2, pos - pos2));
+                        endmonth = Convert.ToInt32(request.Substring(fieldstart, dashpos - fieldstart));
                     }
-                    pos2 = pos + 1;
-                    if (fillpos == 2)
+                    fieldstart = dashpos + 1;
+                    if (fieldindex == 2)
                     {
-                        pos2++;
+                        fieldstart++;
                     }
-                    fillpos++;
+                    fieldindex++;
                 }
 
                 // Only two dashes means a single day: the remaining text is the year, and the end
                 // equals the start.
-                if (fillpos == 2)  //only day month year
+                if (fieldindex == 2)  //only day month year
                 {
-                    year = Convert.ToInt32(request.Substring(pos2));
+                    year = Convert.ToInt32(request.Substring(fieldstart));
                     endday = day;
                     endyear = year;
                     endmonth = month;
                 }
-                if (fillpos == 5)
+                if (fieldindex == 5)
                 {
-                    endyear = Convert.ToInt32(request.Substring(pos2));
+                    endyear = Convert.ToInt32(request.Substring(fieldstart));
                 }
 
                 startreport = new DateTime(year, month, day, 0, 0, 0);
@@ -918,44 +918,43 @@ namespace EvvaNia
                 string password;
                 string database;
                 pos = 1;
-                Microsoft.Win32.RegistryKey key;
-                key = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey hklm;
+                hklm = Microsoft.Win32.Registry.LocalMachine;
                 pos = 2;
-                Microsoft.Win32.RegistryKey key2 = key.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey key = hklm.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                 pos = 3;
-                byte[] sec;
-                sec = (byte[])key2.GetValue("sqlpassword");
-                string o = (string)key2.GetValue("sqluser");
-                string d = (string)key2.GetValue("database");
-                string temp;
+                byte[] encryptedpassword;
+                encryptedpassword = (byte[])key.GetValue("sqlpassword");
+                string sqluser = (string)key.GetValue("sqluser");
+                string sqldatabase = (string)key.GetValue("database");
+                string quotedpassword;
                 // All three values must exist, and datasource is checked below, otherwise this
-                // branch is skipped and the fallback runs. A missing subkey makes key2 null, and
+                // branch is skipped and the fallback runs. A missing subkey makes key null, and
                 // the resulting exception is logged with pos 3.
-                if (sec != null && o != null && d != null)
+                if (encryptedpassword != null && sqluser != null && sqldatabase != null)
                 {
-                    object o1 = key2.GetValue("datasource");
-                    if (o1 != null)
+                    object datasource = key.GetValue("datasource");
+                    if (datasource != null)
                     {                           
-                        byte[] sec2 = new byte[512];
-                        sec2 = ProtectedData.Unprotect(sec, sql_entropy, DataProtectionScope.LocalMachine);
-                        temp = System.Text.Encoding.UTF8.GetString(sec2);
+                        byte[] passwordbytes = ProtectedData.Unprotect(encryptedpassword, sql_entropy, DataProtectionScope.LocalMachine);
+                        quotedpassword = System.Text.Encoding.UTF8.GetString(passwordbytes);
                         // Single quotes are doubled and the password is wrapped in quotes in the
                         // format below, so a ';' or quote inside the password does not break
                         // connection-string parsing. Trim removes whitespace at both ends of the
                         // decrypted text.
-                        temp = temp.Trim().Replace("'", "''");
-                        server = o1.ToString();
-                        useradmin = o;
-                        password = temp;
-                        database = d.ToString();
+                        quotedpassword = quotedpassword.Trim().Replace("'", "''");
+                        server = datasource.ToString();
+                        useradmin = sqluser;
+                        password = quotedpassword;
+                        database = sqldatabase;
                         strconnectionstring = string.Format("Data Source={0};Initial Catalog={3};User Id={1};Password='{2}';", server, useradmin, password, database);
                     }
                 }
                 pos = 4;
                 pos = 5;
-                key2.Close();
-                pos = 6;
                 key.Close();
+                pos = 6;
+                hklm.Close();
                 pos = 7;
 
                
@@ -969,19 +968,19 @@ namespace EvvaNia
                 try
                 {
                     pos = 1;
-                    Microsoft.Win32.RegistryKey key;
-                    key = Microsoft.Win32.Registry.LocalMachine;
+                    Microsoft.Win32.RegistryKey hklm;
+                    hklm = Microsoft.Win32.Registry.LocalMachine;
                     pos = 2;
-                    Microsoft.Win32.RegistryKey key2 = key.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                    Microsoft.Win32.RegistryKey key = hklm.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                     pos = 3;
-                    object o2 = key2.GetValue("queuegeneralcon", string.Empty);
+                    object generalcon = key.GetValue("queuegeneralcon", string.Empty);
                     pos = 4;
-                    strconnectionstring = o2.ToString();
+                    strconnectionstring = generalcon.ToString();
                     pos = 5;
 
-                    key2.Close();
-                    pos = 6;
                     key.Close();
+                    pos = 6;
+                    hklm.Close();
                     pos = 7;
                 }
                 catch (Exception e)

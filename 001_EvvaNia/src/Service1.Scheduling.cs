@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using Spire.Pdf;
 using Spire.Pdf.Graphics;
 using System.Security.Principal;
+using VG_REPORTING;
 
 
 namespace EvvaNia
@@ -20,11 +21,11 @@ namespace EvvaNia
     public partial class Service1 : ServiceBase
     {
         /// <summary>
-        /// Fills livi with one STATQUEUE per row of the stored procedure and sets repcolumns from
+        /// Fills rows with one STATQUEUE per row of the stored procedure and sets repcolumns from
         /// the first row. NULL text columns become empty strings, and the others pass through
         /// replace_svgtag.
         /// </summary>
-        void create_data(REPORTSTRUCT schedstr, ref List<STATQUEUE> livi, int reporttype, DateTime startdatetime_report, DateTime enddatetime_report, int queuenameid, ref int repcolumns, string connectionstring)
+        void create_data(REPORTSTRUCT schedstr, ref List<STATQUEUE> rows, int reporttype, DateTime startdatetime_report, DateTime enddatetime_report, int queuenameid, ref int repcolumns, string connectionstring)
         {
             DateTime current_activity;
             DateTime current_stime;
@@ -81,11 +82,11 @@ namespace EvvaNia
                         myReader = cmd.ExecuteReader();
                         position = 7;
                         // The list is cleared only when at least one row comes back. An empty
-                        // result leaves livi and repcolumns as the caller passed them.
+                        // result leaves rows and repcolumns as the caller passed them.
                         if (myReader.Read())
                         {
                             position = 8;
-                            livi.Clear();
+                            rows.Clear();
                             do
                             {
                                 if (reporttype != 1)
@@ -198,7 +199,7 @@ namespace EvvaNia
                                         }
                                     }
                                     nrofrecords++;
-                                    livi.Add(statq);
+                                    rows.Add(statq);
                                 }
                                 else
                                 {
@@ -213,7 +214,7 @@ namespace EvvaNia
                                     }
                                     else
                                     {
-                                        statq.queuenameid = (int)myReader.GetInt32(0);
+                                        statq.queuenameid = myReader.GetInt32(0);
                                     }
                                     if (myReader.IsDBNull(1))
                                     {
@@ -316,7 +317,7 @@ namespace EvvaNia
                                         }
                                     }
                                     nrofrecords++;
-                                    livi.Add(statq);
+                                    rows.Add(statq);
                                 }
                             } while (myReader.Read());
                             myReader.Close();
@@ -326,7 +327,7 @@ namespace EvvaNia
             }
             catch (Exception r)
             {
-                // position tells which step failed. On a failure while reading rows, livi keeps
+                // position tells which step failed. On a failure while reading, rows keeps
                 // the rows added so far. The connection string is logged with its password masked.
                 global_log_to_file(string.Format("Error in create_data pos {1} ({2}) : {0}", r.Message, position, hide_password(connectionstring)), 202, 0);
             }
@@ -340,21 +341,21 @@ namespace EvvaNia
         {
             // doc.Pages.Count is read once, so pages must not be added while the footers are
             // drawn.
-            long totalpages = 1, nrofpages = doc.Pages.Count;
+            long pagenumber = 1, nrofpages = doc.Pages.Count;
             DateTime now = DateTime.Now;
-            string s;
+            string reporttypetekst;
 
-            if (frequency == 4)
+            if (frequency == (int)reportfrequency.monthly)
             {
-                s = get_tekst(3);
+                reporttypetekst = get_tekst(3);
             }
-            else if (frequency == 1)
+            else if (frequency == (int)reportfrequency.weekly)
             {
-                s = get_tekst(2);
+                reporttypetekst = get_tekst(2);
             }
             else
             {
-                s = get_tekst(1);
+                reporttypetekst = get_tekst(1);
             }
 
             PdfTrueTypeFont font = new PdfTrueTypeFont(new System.Drawing.Font("Calibri Light", 11, System.Drawing.FontStyle.Regular));
@@ -364,11 +365,11 @@ namespace EvvaNia
 
             foreach (PdfPageBase page in doc.Pages)
             {
-                string onderaan = string.Format(" {0}/{1}", totalpages, nrofpages);
-                string onderdeel2 = string.Format("Velvodex VisualGroups {2} | {3} {0} {4} {1}", totalpages, nrofpages, s, get_tekst(19), get_tekst(20));
-                totalpages++;
-                page.Canvas.DrawString(onderaan, font, brush, pageindwidth + margin.Left, pageindheight + margin.Top, sformatpagina);
-                page.Canvas.DrawString(onderdeel2, font, brush, page.Canvas.ClientSize.Width / 2f, page.Canvas.ClientSize.Height - 30, sformatfooter);
+                string pageindicator = string.Format(" {0}/{1}", pagenumber, nrofpages);
+                string footertext = string.Format("Velvodex VisualGroups {2} | {3} {0} {4} {1}", pagenumber, nrofpages, reporttypetekst, get_tekst(19), get_tekst(20));
+                pagenumber++;
+                page.Canvas.DrawString(pageindicator, font, brush, pageindwidth + margin.Left, pageindheight + margin.Top, sformatpagina);
+                page.Canvas.DrawString(footertext, font, brush, page.Canvas.ClientSize.Width / 2f, page.Canvas.ClientSize.Height - 30, sformatfooter);
             }
         }
 
@@ -392,7 +393,6 @@ namespace EvvaNia
                 {
                     StreamWriter log;
                     log = File.AppendText(logfilename);
-                    // better logformat
                     log.WriteLine("{0} {1} {2}", DateTime.Now, pos, message);
                     log.Close();
                 }
@@ -434,7 +434,7 @@ namespace EvvaNia
             nu = DateTime.Now;
             TimeSpan ts;
 
-            if (freqtype == 4)
+            if (freqtype == (int)reportfrequency.monthly)
             {
                 // if current month is between last executiontime
                 if (((nu.Year - lastrepmoment.Year) * 12 + nu.Month - lastrepmoment.Month) > 1)
@@ -584,10 +584,10 @@ namespace EvvaNia
         }
 
         /// <summary>
-        /// Fills livi with the distinct database names from the queue owners table. NULL names are
+        /// Fills databases with the distinct database names from the queue owners table. NULL names are
         /// skipped. On an error the list keeps whatever was read before the failure.
         /// </summary>
-        void get_all_clients(ref List<string> livi)
+        void get_all_clients(ref List<string> databases)
         {
             string connectionstring;
             string s;
@@ -595,7 +595,7 @@ namespace EvvaNia
 
             // Logged only at level 4, and with the password masked.
             global_log_to_file(hide_password(connectionstring), 300, 4);
-            livi.Clear();
+            databases.Clear();
 
             try
             {
@@ -616,7 +616,7 @@ namespace EvvaNia
                                 else
                                 {
                                     s = myReader.GetString(0);
-                                    livi.Add(s);
+                                    databases.Add(s);
                                 }
                             }
                         }
@@ -747,7 +747,7 @@ namespace EvvaNia
 
             try
             {
-                List<REPORTSTRUCT> livi = new List<REPORTSTRUCT>();
+                List<REPORTSTRUCT> reports = new List<REPORTSTRUCT>();
                 SqlDataReader myReader;
 
                 using (SqlConnection cnn = new SqlConnection(connectionstring))
@@ -945,19 +945,19 @@ namespace EvvaNia
                                     // marks them apart from reports built by requests().
                                     rep.m_request = string.Empty;
                                     rep.m_requestid = -1;
-                                    livi.Add(rep);
+                                    reports.Add(rep);
                                 } while (myReader.Read());
                             }
                             // Closed before the loop because every later command reuses cnn.
                             myReader.Close();
 
-                            if (livi.Count > 0)
+                            if (reports.Count > 0)
                             {
-                                for (teller = 0; teller < livi.Count; teller++)
+                                for (teller = 0; teller < reports.Count; teller++)
                                 {
                                     // Set per report before its PDFs are built, so each report
                                     // uses its own language setting.
-                                    globlanguage = livi[teller].m_language;
+                                    globlanguage = reports[teller].m_language;
                                     global_log_to_file(string.Format("Language = {0}", globlanguage), 2712, 4);
 
                                     // even een aanname. first time via deze report
@@ -967,7 +967,7 @@ namespace EvvaNia
 
                                     // Only the newest log row by executiondatetime is read. Its
                                     // reportdate is the period the scheduler compares against.
-                                    using (SqlCommand cmd1 = new SqlCommand(String.Format("select top 1 [executiondatetime] , [reportdate] from dbo.svg_ta_reportlogs where [reportid] = {0} order by [executiondatetime] DESC", livi[teller].m_reportid), cnn))
+                                    using (SqlCommand cmd1 = new SqlCommand(String.Format("select top 1 [executiondatetime] , [reportdate] from dbo.svg_ta_reportlogs where [reportid] = {0} order by [executiondatetime] DESC", reports[teller].m_reportid), cnn))
                                     {
                                         cmd1.CommandType = CommandType.Text;
 
@@ -993,7 +993,7 @@ namespace EvvaNia
                                     global_log_to_file(string.Format("last date {0} {1} lastrepmoment {2} {3}", lastexecutiondate.ToShortDateString(), lastexecutiondate.ToShortTimeString(), lastrepmoment.ToShortDateString(), lastrepmoment.ToShortTimeString()), 800, 4);
                                     // om te bepalen of hier iets ingeschedult moet worden neem ik plaatje moment.
                                     mustdo = get_last_schedule(ref repmoment, ref lastexecutiondate, ref lastrepmoment,
-                                                               livi[teller].m_frequencytype, livi[teller].m_frequencydaysofweek, livi[teller].m_frequencyexecutiontime);
+                                                               reports[teller].m_frequencytype, reports[teller].m_frequencydaysofweek, reports[teller].m_frequencyexecutiontime);
 
                                     global_log_to_file(string.Format("get_last_schedule: rep moment {0} {1} must do {2}", repmoment.ToShortDateString(), repmoment.ToShortTimeString(), mustdo), 801, 4);
 
@@ -1020,7 +1020,7 @@ namespace EvvaNia
                                         startreporttime = new DateTime(2011, 10, 1, 0, 0, 0);
 
                                         endreporttime = repmoment;
-                                        if (livi[teller].m_frequencytype == 4)
+                                        if (reports[teller].m_frequencytype == (int)reportfrequency.monthly)
                                         {
                                             // set to first of this month                            
                                             startreporttime = new DateTime(endreporttime.Year, endreporttime.Month, 1, 0, 0, 0);
@@ -1028,7 +1028,7 @@ namespace EvvaNia
                                         else
                                         {
                                             // eindtijd wordt 23:59:59 van de dag ervoor
-                                            if (livi[teller].m_reportdatetype == 1)
+                                            if (reports[teller].m_reportdatetype == 1)
                                             {
                                                 // reportdatetype 1 moves the end to 23:59:59 of the
                                                 // day before repmoment. Example: a repmoment of
@@ -1041,26 +1041,26 @@ namespace EvvaNia
                                             // Daily reports start at midnight of the end day. With
                                             // reportdatetype 1 that is Monday 00:00:00 to Monday
                                             // 23:59:59.
-                                            if (livi[teller].m_frequencytype == 0)
+                                            if (reports[teller].m_frequencytype == (int)reportfrequency.daily)
                                             {
                                                 startreporttime = endreporttime.AddHours(endreporttime.Hour * -1);
                                                 startreporttime = startreporttime.AddMinutes(endreporttime.Minute * -1);
                                                 startreporttime = startreporttime.AddSeconds(endreporttime.Second * -1);
                                             }
 
-                                            if (livi[teller].m_frequencytype == 1)
+                                            if (reports[teller].m_frequencytype == (int)reportfrequency.weekly)
                                             {
                                                 // 1 week.
                                                 startreporttime = endreporttime.AddDays(-7);
                                                 startreporttime = startreporttime.AddSeconds(1);
                                             }
-                                            if (livi[teller].m_frequencytype == 2)
+                                            if (reports[teller].m_frequencytype == 2)
                                             {
                                                 // 2 weken.
                                                 startreporttime = endreporttime.AddDays(-14);
                                                 startreporttime = startreporttime.AddSeconds(1);
                                             }
-                                            if (livi[teller].m_frequencytype == 3)
+                                            if (reports[teller].m_frequencytype == 3)
                                             {
                                                 // 4 weken.
                                                 startreporttime = endreporttime.AddDays(-28);
@@ -1071,16 +1071,16 @@ namespace EvvaNia
                                                                            startreporttime.Year, startreporttime.Month, startreporttime.Day, startreporttime.Hour, startreporttime.Minute, startreporttime.Second,
                                                                            endreporttime.Year, endreporttime.Month, endreporttime.Day, endreporttime.Hour, endreporttime.Minute, endreporttime.Second,
                                                                            repmoment.Year, repmoment.Month, repmoment.Day, repmoment.Hour, repmoment.Minute, repmoment.Second,
-                                                                           livi[teller].m_reportdatetype, livi[teller].m_frequencytype), 805, 4);
+                                                                           reports[teller].m_reportdatetype, reports[teller].m_frequencytype), 805, 4);
 
                                         string attchs = string.Empty;
-                                        create_pdfs(livi[teller], startreporttime, endreporttime, ref attchs, database, connectionstring, true);
+                                        create_pdfs(reports[teller], startreporttime, endreporttime, ref attchs, database, connectionstring, true);
 
-                                        send_email_via_w2asmtpserver_new(cnn, livi[teller], attchs, connectionstring, database, startreporttime, endreporttime);
+                                        send_email_via_w2asmtpserver_new(cnn, reports[teller], attchs, connectionstring, database, startreporttime, endreporttime);
                                         try
                                         {
                                             // en nu is het tijd om te vertellen dat er een nieuw exemplaar gemaakt is.
-                                            using (SqlCommand cmd1 = new SqlCommand(string.Format("insert into [svg_ta_reportlogs] (reportid, executiondatetime, reportdate) VALUES ('{0}', getdate(), '{1}-{2:00}-{3:00}T{4:00}:{5:00}:{6:00}')", livi[teller].m_reportid, repmoment.Year, repmoment.Month, repmoment.Day, repmoment.Hour, repmoment.Minute, repmoment.Second), cnn))
+                                            using (SqlCommand cmd1 = new SqlCommand(string.Format("insert into [svg_ta_reportlogs] (reportid, executiondatetime, reportdate) VALUES ('{0}', getdate(), '{1}-{2:00}-{3:00}T{4:00}:{5:00}:{6:00}')", reports[teller].m_reportid, repmoment.Year, repmoment.Month, repmoment.Day, repmoment.Hour, repmoment.Minute, repmoment.Second), cnn))
                                             {
                                                 cmd1.CommandType = CommandType.Text;
                                                 cmd1.ExecuteNonQuery();

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Text;
 using System.Timers;
 using Microsoft.Win32; 
+using VG_REPORTING;
 
 namespace EvvaNia
 {
@@ -193,7 +194,7 @@ namespace EvvaNia
                 // The file name carries the report period end date and the report id. For example,
                 // month type, end 2019-03-31, id 7 gives ..._Month_2019_03_31_7.pdf.
                 filename = path + "\\VisualGroupsReporting_" + name + "_" +
-                    String.Format("{0}_{1,4:0000}_{2,2:00}_{3,2:00}_{4}.pdf", frequencytype == 4 ? "Month" : frequencytype == 1 ? "Week" : "Day", enddatetime_report.Year, enddatetime_report.Month, enddatetime_report.Day, reportid);
+                    String.Format("{0}_{1,4:0000}_{2,2:00}_{3,2:00}_{4}.pdf", frequencytype == (int)reportfrequency.monthly ? "Month" : frequencytype == (int)reportfrequency.weekly ? "Week" : "Day", enddatetime_report.Year, enddatetime_report.Month, enddatetime_report.Day, reportid);
 
                 try
                 {
@@ -220,8 +221,8 @@ namespace EvvaNia
         private void create_pdfs(REPORTSTRUCT schedstr, DateTime startdatetime_report, DateTime enddatetime_report, ref string attachments, string database, string connectionstring, bool schedulemode)
         {
             string filename;
-            int queues;
-            int totalrows = 0;
+            int queueindex;
+            int repcolumns = 0;
             int startrow = 0;
             int endrow = 4096;
             filename = String.Empty;
@@ -237,7 +238,7 @@ namespace EvvaNia
 
                 global_log_to_file(String.Format("get_bedrijfslogo returned {0}", bedrijfslogo), 11, 4);
 
-                float enddoc_y, lineheight, y;
+                float pageindheight, pageindwidth, y;
                 Spire.Pdf.Graphics.PdfUnitConvertor unitConverter = new Spire.Pdf.Graphics.PdfUnitConvertor();
                 Spire.Pdf.Graphics.PdfMargins margin = new Spire.Pdf.Graphics.PdfMargins();
 
@@ -248,24 +249,24 @@ namespace EvvaNia
                 margin.Right = unitConverter.ConvertUnits(1f, Spire.Pdf.Graphics.PdfGraphicsUnit.Centimeter, Spire.Pdf.Graphics.PdfGraphicsUnit.Point);
 
                 y = 0f;
-                enddoc_y = 0f;
-                lineheight = 0f;
+                pageindheight = 0f;
+                pageindwidth = 0f;
 
 
                 DateTime dtt = DateTime.Now;
 
                 // generate date
-                List<STATQUEUE> livi = new List<STATQUEUE>();
-                create_data(schedstr, ref livi, 1, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
-                global_log_to_file(String.Format("create_data returns {0} records.", livi.Count), 100, 4);
+                List<STATQUEUE> queuerows = new List<STATQUEUE>();
+                create_data(schedstr, ref queuerows, 1, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
+                global_log_to_file(String.Format("create_data returns {0} records.", queuerows.Count), 100, 4);
 
 
-                if (livi.Count > 0)
+                if (queuerows.Count > 0)
                 {
                     // An overview file is written when there is more than one queue row, or when
                     // there is exactly one and the totals row's count is "0". The list is header,
                     // queue rows, then a totals row last.
-                    if ((livi.Count == 3 && livi[livi.Count - 1].statqueuestring1 == "0") || (livi.Count > 3))
+                    if ((queuerows.Count == 3 && queuerows[queuerows.Count - 1].statqueuestring1 == "0") || (queuerows.Count > 3))
                     {
                         if (!create_filename(schedstr.m_frequencytype, startdatetime_report, enddatetime_report, get_tekst(43), ref filename, schedstr.m_reportid))
                         {
@@ -279,75 +280,75 @@ namespace EvvaNia
                         float footer = page.Canvas.ClientSize.Height - margin.Bottom;
 
 
-                        create_header(page, margin, ref y, ref enddoc_y, ref lineheight, startdatetime_report, enddatetime_report,
-                            schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, schedulemode);
+                        create_header(page, margin, ref y, ref pageindheight, ref pageindwidth, startdatetime_report, enddatetime_report,
+                            schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, schedulemode);
                         //create now first page proptable
-                        create_proptable_page(doc, ref page, ref y, margin, 1, totalrows, livi, 1, livi.Count - 2, startdatetime_report, enddatetime_report,
-                            schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 101, schedulemode);
+                        create_proptable_page(doc, ref page, ref y, margin, 1, repcolumns, queuerows, 1, queuerows.Count - 2, startdatetime_report, enddatetime_report,
+                            schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 101, schedulemode);
 
                         List<STATQUEUE> station = new List<STATQUEUE>();
 
-                        create_data(schedstr, ref station, 4, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
+                        create_data(schedstr, ref station, 4, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
                         if (station.Count > 1)
-                            create_proptable_page(doc, ref page, ref y, margin, 4, totalrows, station, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 105, schedulemode);
+                            create_proptable_page(doc, ref page, ref y, margin, 4, repcolumns, station, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 105, schedulemode);
 
 
-                        if (livi[livi.Count - 1].statqueuestring1 != "0")
+                        if (queuerows[queuerows.Count - 1].statqueuestring1 != "0")
                         {
-                            List<STATQUEUE> queu = new List<STATQUEUE>();
-                            create_data(schedstr, ref queu, 2, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
-                            create_proptable_page(doc, ref page, ref y, margin, 2, totalrows, queu, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 102, schedulemode);
+                            List<STATQUEUE> queuedata = new List<STATQUEUE>();
+                            create_data(schedstr, ref queuedata, 2, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
+                            create_proptable_page(doc, ref page, ref y, margin, 2, repcolumns, queuedata, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 102, schedulemode);
                         }
 
                         List<STATQUEUE> users = new List<STATQUEUE>();
-                        create_data(schedstr, ref users, 3, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
+                        create_data(schedstr, ref users, 3, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
 
                         if (users.Count > 1)
                         {
-                            create_proptable_page(doc, ref page, ref y, margin, 3, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 103, schedulemode);
+                            create_proptable_page(doc, ref page, ref y, margin, 3, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 103, schedulemode);
                         }
 
 
                         List<STATQUEUE> extra = new List<STATQUEUE>();
-                        create_data(schedstr, ref extra, 5, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
+                        create_data(schedstr, ref extra, 5, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
 
                         if (extra.Count > 1)
                         {
-                            create_extrainfo(doc, ref page, ref y, margin, 5, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                        schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
+                            create_extrainfo(doc, ref page, ref y, margin, 5, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                        schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
 
-                            // Forcing totalrows to 3 marks the extra table as spanning several
+                            // Forcing repcolumns to 3 marks the extra table as spanning several
                             // pages, because that page only starts from the third page onward.
-                            totalrows = 3;  // means over more pages (reset to 2 is present already multipage)  - extrapage will only start at third page so use this for scrollbar symbol criteria ...
-                            create_proptable_page(doc, ref page, ref y, margin, 5, totalrows, extra, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 104, schedulemode);
+                            repcolumns = 3;  // means over more pages (reset to 2 is present already multipage)  - extrapage will only start at third page so use this for scrollbar symbol criteria ...
+                            create_proptable_page(doc, ref page, ref y, margin, 5, repcolumns, extra, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 104, schedulemode);
 
                         }
                         else if (extra[0].statqueuestring6 != "0")
-                            create_extrainfo(doc, ref page, ref y, margin, 5, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                        schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
+                            create_extrainfo(doc, ref page, ref y, margin, 5, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                        schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
 
 
                         List<STATQUEUE> activity = new List<STATQUEUE>();
-                        create_data(schedstr, ref activity, 6, startdatetime_report, enddatetime_report, -1, ref totalrows, connectionstring);
+                        create_data(schedstr, ref activity, 6, startdatetime_report, enddatetime_report, -1, ref repcolumns, connectionstring);
 
                         if (activity.Count > 1)
                         {
-                            create_proptable_page(doc, ref page, ref y, margin, 6, totalrows, activity, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 103, schedulemode);
+                            create_proptable_page(doc, ref page, ref y, margin, 6, repcolumns, activity, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 103, schedulemode);
                         }
 
 
-                        create_extrainfo(doc, ref page, ref y, margin, 5, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                            schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, get_tekst(44), true, schedulemode);
+                        create_extrainfo(doc, ref page, ref y, margin, 5, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                            schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, get_tekst(44), true, schedulemode);
 
 
                         // Page numbers go on only after every page exists, so the total count is
                         // known.
-                        create_pagenumbering(doc, margin, lineheight, enddoc_y, schedstr.m_frequencytype);
+                        create_pagenumbering(doc, margin, pageindwidth, pageindheight, schedstr.m_frequencytype);
                         doc.SaveToFile(filename);
                         doc.Close();
                         // Attachments are a semicolon-separated list of the files written in this
@@ -363,15 +364,15 @@ namespace EvvaNia
 
 
 
-                    // A per-queue document is made for each middle row, skipping livi[0] (header)
+                    // A per-queue document is made for each middle row, skipping queuerows[0] (header)
                     // and the last row (totals), and only for queues whose count is not "0".
-                    if (livi.Count > 2)
-                        for (queues = 1; queues < (((livi.Count > 2) ? (livi.Count - 1) : (livi.Count))); queues++)
-                            if (livi[queues].statqueuestring1 != "0")
+                    if (queuerows.Count > 2)
+                        for (queueindex = 1; queueindex < (((queuerows.Count > 2) ? (queuerows.Count - 1) : (queuerows.Count))); queueindex++)
+                            if (queuerows[queueindex].statqueuestring1 != "0")
                             {
                                 // The queue name becomes part of the file name. create_filename
                                 // replaces path-unsafe characters in it.
-                                if (!create_filename(schedstr.m_frequencytype, startdatetime_report, enddatetime_report, livi[queues].statqueuestring0, ref filename, schedstr.m_reportid))
+                                if (!create_filename(schedstr.m_frequencytype, startdatetime_report, enddatetime_report, queuerows[queueindex].statqueuestring0, ref filename, schedstr.m_reportid))
                                 {
                                     global_log_to_file(String.Format("create_filename returned false."), 101, 0);
                                     continue;
@@ -380,73 +381,73 @@ namespace EvvaNia
                                 Spire.Pdf.PdfDocument doc = new Spire.Pdf.PdfDocument();
                                 Spire.Pdf.PdfPageBase page = doc.Pages.Add(Spire.Pdf.PdfPageSize.A4, margin);
 
-                                create_header(page, margin, ref y, ref enddoc_y, ref lineheight, startdatetime_report, enddatetime_report,
-                                    schedstr.m_frequencytype, String.Format("{1}: {0}", livi[queues].statqueuestring0, get_tekst(10)), livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, schedulemode);
+                                create_header(page, margin, ref y, ref pageindheight, ref pageindwidth, startdatetime_report, enddatetime_report,
+                                    schedstr.m_frequencytype, String.Format("{1}: {0}", queuerows[queueindex].statqueuestring0, get_tekst(10)), queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, schedulemode);
 
                                 List<STATQUEUE> queu = new List<STATQUEUE>();
-                                create_data(schedstr, ref queu, 2, startdatetime_report, enddatetime_report, livi[queues].queuenameid, ref totalrows, connectionstring);
+                                create_data(schedstr, ref queu, 2, startdatetime_report, enddatetime_report, queuerows[queueindex].queuenameid, ref repcolumns, connectionstring);
 
                                 List<STATQUEUE> station = new List<STATQUEUE>();
-                                create_data(schedstr, ref station, 4, startdatetime_report, enddatetime_report, livi[queues].queuenameid, ref totalrows, connectionstring);
+                                create_data(schedstr, ref station, 4, startdatetime_report, enddatetime_report, queuerows[queueindex].queuenameid, ref repcolumns, connectionstring);
 
                                 if (station.Count > 1)
-                                    create_proptable_page(doc, ref page, ref y, margin, 4, totalrows, station, startrow, endrow, startdatetime_report, enddatetime_report,
-                                        schedstr.m_frequencytype, get_tekst(11), livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 109, schedulemode);
+                                    create_proptable_page(doc, ref page, ref y, margin, 4, repcolumns, station, startrow, endrow, startdatetime_report, enddatetime_report,
+                                        schedstr.m_frequencytype, get_tekst(11), queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, -1, 109, schedulemode);
 
-                                create_proptable_page(doc, ref page, ref y, margin, 2, totalrows, queu, startrow, endrow, startdatetime_report, enddatetime_report,
-                                    schedstr.m_frequencytype, String.Format("{1}: {0}", livi[queues].statqueuestring0, get_tekst(10)), livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, 106, schedulemode);
+                                create_proptable_page(doc, ref page, ref y, margin, 2, repcolumns, queu, startrow, endrow, startdatetime_report, enddatetime_report,
+                                    schedstr.m_frequencytype, String.Format("{1}: {0}", queuerows[queueindex].statqueuestring0, get_tekst(10)), queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, 106, schedulemode);
 
                                 queu.Clear();
 
                                 List<STATQUEUE> users = new List<STATQUEUE>();
-                                create_data(schedstr, ref users, 3, startdatetime_report, enddatetime_report, livi[queues].queuenameid, ref totalrows, connectionstring);
-                                global_log_to_file(String.Format("{2}: Livi 3 returned: {0} for queueid {1} - name {3}", users.Count, livi[queues].queuenameid, queues, livi[queues].statqueuestring0), 1002, 4);
+                                create_data(schedstr, ref users, 3, startdatetime_report, enddatetime_report, queuerows[queueindex].queuenameid, ref repcolumns, connectionstring);
+                                global_log_to_file(String.Format("{2}: Livi 3 returned: {0} for queueid {1} - name {3}", users.Count, queuerows[queueindex].queuenameid, queueindex, queuerows[queueindex].statqueuestring0), 1002, 4);
 
                                 if (users.Count > 1)
                                 {
-                                    create_proptable_page(doc, ref page, ref y, margin, 3, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                                        schedstr.m_frequencytype, String.Format("{1}: {0}", livi[queues].statqueuestring0, get_tekst(10)), livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, 107, schedulemode);
+                                    create_proptable_page(doc, ref page, ref y, margin, 3, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                                        schedstr.m_frequencytype, String.Format("{1}: {0}", queuerows[queueindex].statqueuestring0, get_tekst(10)), queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, 107, schedulemode);
                                 }
 
                                 List<STATQUEUE> extra = new List<STATQUEUE>();
-                                create_data(schedstr, ref extra, 5, startdatetime_report, enddatetime_report, livi[queues].queuenameid, ref totalrows, connectionstring);
-                                global_log_to_file(String.Format("{2}: Livi 5 returned: {0} for queueid {1} - name {3}", extra.Count, livi[queues].queuenameid, queues, livi[queues].statqueuestring0), 1002, 4);
+                                create_data(schedstr, ref extra, 5, startdatetime_report, enddatetime_report, queuerows[queueindex].queuenameid, ref repcolumns, connectionstring);
+                                global_log_to_file(String.Format("{2}: Livi 5 returned: {0} for queueid {1} - name {3}", extra.Count, queuerows[queueindex].queuenameid, queueindex, queuerows[queueindex].statqueuestring0), 1002, 4);
 
                                 if (extra.Count > 1)
                                 {
-                                    create_extrainfo(doc, ref page, ref y, margin, 5, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, livi[queues].statqueuestring0, livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
+                                    create_extrainfo(doc, ref page, ref y, margin, 5, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, queuerows[queueindex].statqueuestring0, queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
 
-                                    totalrows = 3;  // means over more pages (reset to 2 is present already multipage)  - extrapage will only start at third page so use this for scrollbar symbol criteria ...
-                                    create_proptable_page(doc, ref page, ref y, margin, 5, totalrows, extra, startrow, endrow, startdatetime_report, enddatetime_report,
-                                        schedstr.m_frequencytype, String.Format("{1}: {0}", livi[queues].statqueuestring0, get_tekst(10)), livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, 108, schedulemode);
+                                    repcolumns = 3;  // means over more pages (reset to 2 is present already multipage)  - extrapage will only start at third page so use this for scrollbar symbol criteria ...
+                                    create_proptable_page(doc, ref page, ref y, margin, 5, repcolumns, extra, startrow, endrow, startdatetime_report, enddatetime_report,
+                                        schedstr.m_frequencytype, String.Format("{1}: {0}", queuerows[queueindex].statqueuestring0, get_tekst(10)), queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, 108, schedulemode);
 
                                 }
                                 else if (extra[0].statqueuestring6 != "0")
-                                    create_extrainfo(doc, ref page, ref y, margin, 5, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                                schedstr.m_frequencytype, livi[queues].statqueuestring0, livi[livi.Count - 1], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
+                                    create_extrainfo(doc, ref page, ref y, margin, 5, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                                schedstr.m_frequencytype, queuerows[queueindex].statqueuestring0, queuerows[queuerows.Count - 1], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, String.Format("{0} {1}", get_tekst(50), extra[0].statqueuestring6), false, schedulemode);
 
                                 users.Clear();
 
                                 List<STATQUEUE> activity = new List<STATQUEUE>();
-                                create_data(schedstr, ref activity, 6, startdatetime_report, enddatetime_report, livi[queues].queuenameid, ref totalrows, connectionstring);
-                                global_log_to_file(String.Format("{2}: Livi 6 returned: {0} for queueid {1} - name {3}", activity.Count, livi[queues].queuenameid, queues, livi[queues].statqueuestring0), 1002, 0);
+                                create_data(schedstr, ref activity, 6, startdatetime_report, enddatetime_report, queuerows[queueindex].queuenameid, ref repcolumns, connectionstring);
+                                global_log_to_file(String.Format("{2}: Livi 6 returned: {0} for queueid {1} - name {3}", activity.Count, queuerows[queueindex].queuenameid, queueindex, queuerows[queueindex].statqueuestring0), 1002, 0);
 
                                 if (activity.Count > 1)
                                 {
-                                    create_proptable_page(doc, ref page, ref y, margin, 6, totalrows, activity, startrow, endrow, startdatetime_report, enddatetime_report,
-                                        schedstr.m_frequencytype, String.Format("{1}: {0}", livi[queues].statqueuestring0, get_tekst(10)), livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, 107, schedulemode);
+                                    create_proptable_page(doc, ref page, ref y, margin, 6, repcolumns, activity, startrow, endrow, startdatetime_report, enddatetime_report,
+                                        schedstr.m_frequencytype, String.Format("{1}: {0}", queuerows[queueindex].statqueuestring0, get_tekst(10)), queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, 107, schedulemode);
                                 }
 
 
                                 activity.Clear();
 
 
-                                create_extrainfo(doc, ref page, ref y, margin, 3, totalrows, users, startrow, endrow, startdatetime_report, enddatetime_report,
-                                    schedstr.m_frequencytype, livi[queues].statqueuestring0, livi[queues], livi[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, livi[queues].queuenameid, get_tekst(44), true, schedulemode);
+                                create_extrainfo(doc, ref page, ref y, margin, 3, repcolumns, users, startrow, endrow, startdatetime_report, enddatetime_report,
+                                    schedstr.m_frequencytype, queuerows[queueindex].statqueuestring0, queuerows[queueindex], queuerows[0], bedrijfslogo, bedrijfslogoy, bedrijfslogozoom, queuerows[queueindex].queuenameid, get_tekst(44), true, schedulemode);
 
 
-                                create_pagenumbering(doc, margin, lineheight, enddoc_y, schedstr.m_frequencytype);
+                                create_pagenumbering(doc, margin, pageindwidth, pageindheight, schedstr.m_frequencytype);
                                 doc.SaveToFile(filename);
                                 doc.Close();
                                 if (attachments.Length == 0)
@@ -456,7 +457,7 @@ namespace EvvaNia
                             }
                 }
 
-                livi.Clear();
+                queuerows.Clear();
             }
             catch (Exception ec)
             {
@@ -465,7 +466,7 @@ namespace EvvaNia
         }
 
         private void create_proptable_page(Spire.Pdf.PdfDocument doc, ref Spire.Pdf.PdfPageBase page, ref float y, Spire.Pdf.Graphics.PdfMargins margin,
-            int reporttype, int repcolumns, List<STATQUEUE> livi, int startrow, int endrow,
+            int reporttype, int repcolumns, List<STATQUEUE> rows, int startrow, int endrow,
         DateTime starttime, DateTime endtime, int frequency, string headtext, STATQUEUE stattotal, STATQUEUE metroblockheader, string bedrijfslogo,
             float y_bedrijfslogo, float zoom_bedrijfslogo, int queuenameid, int source, bool schedulemode)
         {
@@ -479,21 +480,21 @@ namespace EvvaNia
             int end;
             float footer;
             float height;
-            float y_temp2 = 0;
-            float y_temp3 = 0;
+            float pageindheight = 0;
+            float pageindwidth = 0;
 
             try
             {
 
 
-                // Row 0 of livi is always the header row, so data rows start at 1 at the earliest.
+                // Row 0 of rows is always the header row, so data rows start at 1 at the earliest.
                 // A startrow of 0 or 1, or one past the list, falls back to 1.
-                start = (startrow > 1 && startrow < livi.Count) ? startrow : 1;
-                // An endrow of 4096, or any value not below livi.Count, clamps to the last index,
+                start = (startrow > 1 && startrow < rows.Count) ? startrow : 1;
+                // An endrow of 4096, or any value not below rows.Count, clamps to the last index,
                 // so the callers' fixed 4096 means "to the end".
-                end = (endrow >= 1 && endrow < livi.Count) ? endrow : (livi.Count - 1);
+                end = (endrow >= 1 && endrow < rows.Count) ? endrow : (rows.Count - 1);
                 // this is the number of rows that wil be present in the proptale.  This is controlled by attribute: start and end.
-                // Start and endrow are based on the valid selection. So livi[start] is the first row and livi[end] is the last. And is the number of rows that will be in the proptable.
+                // Start and endrow are based on the valid selection. So rows[start] is the first row and rows[end] is the last. And is the number of rows that will be in the proptable.
 
                 // if reporttype = 2 then it's queue data
 
@@ -504,21 +505,21 @@ namespace EvvaNia
                 // 135 + 200 = 371.42, which is compared against the footer line.
                 if ((height = 36.42F + ((end - start) * 15) + y) < footer)
                 {
-                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, livi, start, end, ref tablesize, 1);
+                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, rows, start, end, ref tablesize, 1);
                     return;
                 }
 
                 else if (y > (footer * 0.75f))
                 {
                     page = doc.Pages.Add(Spire.Pdf.PdfPageSize.A4, margin);
-                    create_header(page, margin, ref y, ref y_temp2, ref y_temp3, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
+                    create_header(page, margin, ref y, ref pageindheight, ref pageindwidth, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
                 }
 
                 // This is a second fit test after a possible new page, because y has been reset by
                 // create_header.
                 if ((height = 36.42F + ((end - start) * 15) + y) < footer)
                 {
-                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, livi, start, end, ref tablesize, 3);
+                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, rows, start, end, ref tablesize, 3);
                     return;
                 }
 
@@ -526,7 +527,7 @@ namespace EvvaNia
                 while (true)
                 {
                     // Walk i forward until adding row i would cross the footer, then step back one
-                    // so livi[start..i] fits. If even the first row does not fit, i ends at start
+                    // so rows[start..i] fits. If even the first row does not fit, i ends at start
                     // - 1 and that slice is empty.
                     if ((height = 36.42F + ((i - start) * 15) + y) >= footer)
                     {
@@ -540,7 +541,7 @@ namespace EvvaNia
 
 
                     global_log_to_file(String.Format("2 create_proptable from {0} till {1} calcend {2} startrow {3} endrow {4} reporttype {5}", start, i, end, startrow, endrow, reporttype), 200, 4);
-                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, livi, start, i, ref tablesize, 2);
+                    create_proptable(doc, page, ref y, margin, reporttype, repcolumns, rows, start, i, ref tablesize, 2);
 
                     // The last slice has been drawn, so stop here. Otherwise the remaining rows
                     // continue on a new page.
@@ -548,7 +549,7 @@ namespace EvvaNia
                         break;
 
                     page = doc.Pages.Add(Spire.Pdf.PdfPageSize.A4, margin);
-                    create_header(page, margin, ref y, ref y_temp2, ref y_temp3, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
+                    create_header(page, margin, ref y, ref pageindheight, ref pageindwidth, starttime, endtime, frequency, headtext, stattotal, metroblockheader, bedrijfslogo, y_bedrijfslogo, zoom_bedrijfslogo, queuenameid, schedulemode);
 
 
                     // The next slice begins right after the last row drawn. y now points below the
@@ -567,171 +568,171 @@ namespace EvvaNia
 
 
         private void create_proptable(Spire.Pdf.PdfDocument doc, Spire.Pdf.PdfPageBase page, ref float y, Spire.Pdf.Graphics.PdfMargins margin,
-            int reporttype, int repcolumns, List<STATQUEUE> livi, int startrow, int endrow, ref float tablesize, int source)
+            int reporttype, int repcolumns, List<STATQUEUE> rows, int startrow, int endrow, ref float tablesize, int source)
         {
             global_log_to_file(String.Format("create_proptable reporttype {0} from {1} to {2}, source {3}, repcolumns {4}", reporttype, startrow, endrow, source, repcolumns), 130, 4);
-            int num = 0;
+            int rowindex = 0;
             try
             {
 
-                Spire.Pdf.Graphics.PdfPen pen0 = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.White, 0.2f);
-                Spire.Pdf.Graphics.PdfPen pen1 = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.1f);
-                Spire.Pdf.Graphics.PdfPen pen2 = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.2f);
-                Spire.Pdf.Graphics.PdfPen pen3 = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.4f);
+                Spire.Pdf.Graphics.PdfPen whiteborder = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.White, 0.2f);
+                Spire.Pdf.Graphics.PdfPen thinborder = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.1f);
+                Spire.Pdf.Graphics.PdfPen thickborder = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.2f);
+                Spire.Pdf.Graphics.PdfPen doublethickborder = new Spire.Pdf.Graphics.PdfPen(System.Drawing.Color.DarkGray, 0.4f);
                 float column_width;
                 float width;
 
                 // This is the same clamping as in create_proptable_page, so a direct call also
-                // never draws the header row livi[0] as data.
-                int start = (startrow > 1 && startrow < livi.Count) ? startrow : 1;
-                int end = (endrow >= 1 && endrow < livi.Count) ? endrow : (livi.Count - 1);
+                // never draws the header row rows[0] as data.
+                int start = (startrow > 1 && startrow < rows.Count) ? startrow : 1;
+                int end = (endrow >= 1 && endrow < rows.Count) ? endrow : (rows.Count - 1);
 
                 // Eight columns share the width as 8.75 units and other counts as 7.75 units. The
                 // first column gets 1.75 units, so the rest each get one unit and the row fills
                 // the client width.
                 if (repcolumns == 8)
-                    column_width = (float)page.Canvas.ClientSize.Width / 8.75f;
+                    column_width = page.Canvas.ClientSize.Width / 8.75f;
                 else
-                   column_width = (float)page.Canvas.ClientSize.Width / 7.75f;
+                   column_width = page.Canvas.ClientSize.Width / 7.75f;
              
                 width = 1.75f * column_width;
 
                 Spire.Pdf.Grid.PdfGrid queuegrid = new Spire.Pdf.Grid.PdfGrid();
                 create_griddefaults(queuegrid, repcolumns, column_width, width);
-                create_gridhead(queuegrid, repcolumns, livi[0], pen1, pen2, pen3, reporttype);
+                create_gridhead(queuegrid, repcolumns, rows[0], thinborder, thickborder, doublethickborder, reporttype);
 
-                for (num = start; num <= end; num++)
+                for (rowindex = start; rowindex <= end; rowindex++)
                 {
-                    Spire.Pdf.Grid.PdfGridRow row0 = queuegrid.Rows.Add();
-                    row0.Height = 15;
-                    row0.Cells[0].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Left, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                    row0.Cells[1].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                    row0.Cells[2].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                    Spire.Pdf.Grid.PdfGridRow row = queuegrid.Rows.Add();
+                    row.Height = 15;
+                    row.Cells[0].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Left, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                    row.Cells[1].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                    row.Cells[2].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
 
-                    row0.Cells[0].Value = livi[num].statqueuestring0;
-                    row0.Cells[1].Value = livi[num].statqueuestring1;
-                    row0.Cells[2].Value = livi[num].statqueuestring2;
+                    row.Cells[0].Value = rows[rowindex].statqueuestring0;
+                    row.Cells[1].Value = rows[rowindex].statqueuestring1;
+                    row.Cells[2].Value = rows[rowindex].statqueuestring2;
 
 
-                    row0.Cells[0].Style.Borders.Left = pen3;
-                    row0.Cells[0].Style.Borders.Right = pen0;
-                    row0.Cells[0].Style.Borders.Top = pen3;
-                    row0.Cells[1].Style.Borders.Left = pen3;
-                    row0.Cells[1].Style.Borders.Right = pen0;
-                    row0.Cells[1].Style.Borders.Top = pen3;
-                    row0.Cells[2].Style.Borders.Left = pen3;
+                    row.Cells[0].Style.Borders.Left = doublethickborder;
+                    row.Cells[0].Style.Borders.Right = whiteborder;
+                    row.Cells[0].Style.Borders.Top = doublethickborder;
+                    row.Cells[1].Style.Borders.Left = doublethickborder;
+                    row.Cells[1].Style.Borders.Right = whiteborder;
+                    row.Cells[1].Style.Borders.Top = doublethickborder;
+                    row.Cells[2].Style.Borders.Left = doublethickborder;
 
                     // The white right border is only set when another column follows. The last
                     // column gets a dark right border further down.
                     if (repcolumns > 3)
-                        row0.Cells[2].Style.Borders.Right = pen0;
+                        row.Cells[2].Style.Borders.Right = whiteborder;
 
-                    row0.Cells[2].Style.Borders.Top = pen3;
+                    row.Cells[2].Style.Borders.Top = doublethickborder;
 
 
 
                     if (repcolumns > 3)
                     {
-                        row0.Cells[3].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                        row0.Cells[3].Value = livi[num].statqueuestring3;
-                        row0.Cells[3].Style.Borders.Left = pen3;
+                        row.Cells[3].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                        row.Cells[3].Value = rows[rowindex].statqueuestring3;
+                        row.Cells[3].Style.Borders.Left = doublethickborder;
                         if (repcolumns > 4)
-                            row0.Cells[3].Style.Borders.Right = pen0;
-                        row0.Cells[3].Style.Borders.Top = pen3;
+                            row.Cells[3].Style.Borders.Right = whiteborder;
+                        row.Cells[3].Style.Borders.Top = doublethickborder;
 
                     }
                     if (repcolumns > 4)
                     {
-                        row0.Cells[4].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                        row0.Cells[4].Value = livi[num].statqueuestring4;
-                        row0.Cells[4].Style.Borders.Left = pen3;
+                        row.Cells[4].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                        row.Cells[4].Value = rows[rowindex].statqueuestring4;
+                        row.Cells[4].Style.Borders.Left = doublethickborder;
                         if (repcolumns > 5)
-                            row0.Cells[4].Style.Borders.Right = pen0;
-                        row0.Cells[4].Style.Borders.Top = pen3;
+                            row.Cells[4].Style.Borders.Right = whiteborder;
+                        row.Cells[4].Style.Borders.Top = doublethickborder;
                     }
                     if (repcolumns > 5)
                     {
-                        row0.Cells[5].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                        row0.Cells[5].Value = livi[num].statqueuestring5;
-                        row0.Cells[5].Style.Borders.Left = pen3;
+                        row.Cells[5].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                        row.Cells[5].Value = rows[rowindex].statqueuestring5;
+                        row.Cells[5].Style.Borders.Left = doublethickborder;
                         if (repcolumns > 6)
-                            row0.Cells[5].Style.Borders.Right = pen0;
-                        row0.Cells[5].Style.Borders.Top = pen3;
+                            row.Cells[5].Style.Borders.Right = whiteborder;
+                        row.Cells[5].Style.Borders.Top = doublethickborder;
                     }
                     if (repcolumns > 6)
                     {
-                        row0.Cells[6].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
-                        row0.Cells[6].Value = livi[num].statqueuestring6;
-                        row0.Cells[6].Style.Borders.Left = pen3;
+                        row.Cells[6].StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(Spire.Pdf.Graphics.PdfTextAlignment.Center, Spire.Pdf.Graphics.PdfVerticalAlignment.Top);
+                        row.Cells[6].Value = rows[rowindex].statqueuestring6;
+                        row.Cells[6].Style.Borders.Left = doublethickborder;
 
-                        row0.Cells[6].Style.Borders.Top = pen3;
+                        row.Cells[6].Style.Borders.Top = doublethickborder;
                         if (repcolumns > 7)
-                            row0.Cells[6].Style.Borders.Right = pen0;
+                            row.Cells[6].Style.Borders.Right = whiteborder;
                     }
                     // This closes the table's right edge on the last column present. With six
                     // columns no such line is set.
                     if (repcolumns == 3)
-                        row0.Cells[2].Style.Borders.Right = pen3;
+                        row.Cells[2].Style.Borders.Right = doublethickborder;
                     if (repcolumns == 4)
-                        row0.Cells[3].Style.Borders.Right = pen3;
+                        row.Cells[3].Style.Borders.Right = doublethickborder;
                     if (repcolumns == 5)
-                        row0.Cells[4].Style.Borders.Right = pen3;
+                        row.Cells[4].Style.Borders.Right = doublethickborder;
                     if (repcolumns == 7)
-                        row0.Cells[6].Style.Borders.Right = pen3;
+                        row.Cells[6].Style.Borders.Right = doublethickborder;
                     if (repcolumns == 8)
                     {
-                        row0.Cells[7].Style.Borders.Left = pen3;
-                        row0.Cells[7].Value = livi[num].statqueuestring7;
+                        row.Cells[7].Style.Borders.Left = doublethickborder;
+                        row.Cells[7].Value = rows[rowindex].statqueuestring7;
 
-                        row0.Cells[7].Style.Borders.Right = pen3;
-                        row0.Cells[7].Style.Borders.Top = pen3;
-                        row0.Cells[7].Style.Borders.Right = pen3;
+                        row.Cells[7].Style.Borders.Right = doublethickborder;
+                        row.Cells[7].Style.Borders.Top = doublethickborder;
+                        row.Cells[7].Style.Borders.Right = doublethickborder;
 
                     }
 
                     // Only the final row in this slice gets a dark bottom line. Inner rows get
                     // white ones so they read as one block.
-                    if (num == end)
+                    if (rowindex == end)
                     {
-                        row0.Cells[0].Style.Borders.Bottom = pen3;
-                        row0.Cells[1].Style.Borders.Bottom = pen3;
-                        row0.Cells[2].Style.Borders.Bottom = pen3;
+                        row.Cells[0].Style.Borders.Bottom = doublethickborder;
+                        row.Cells[1].Style.Borders.Bottom = doublethickborder;
+                        row.Cells[2].Style.Borders.Bottom = doublethickborder;
                         if (repcolumns > 3)
-                            row0.Cells[3].Style.Borders.Bottom = pen3;
+                            row.Cells[3].Style.Borders.Bottom = doublethickborder;
                         if (repcolumns > 4)
-                            row0.Cells[4].Style.Borders.Bottom = pen3;
+                            row.Cells[4].Style.Borders.Bottom = doublethickborder;
                         if (repcolumns > 5)
-                            row0.Cells[5].Style.Borders.Bottom = pen3;
+                            row.Cells[5].Style.Borders.Bottom = doublethickborder;
                         if (repcolumns > 6)
-                            row0.Cells[6].Style.Borders.Bottom = pen3;
+                            row.Cells[6].Style.Borders.Bottom = doublethickborder;
                         if (repcolumns > 7)
-                            row0.Cells[7].Style.Borders.Bottom = pen3;
+                            row.Cells[7].Style.Borders.Bottom = doublethickborder;
 
                     }
                     else
                     {
-                        row0.Cells[0].Style.Borders.Bottom = pen0;
-                        row0.Cells[1].Style.Borders.Bottom = pen0;
-                        row0.Cells[2].Style.Borders.Bottom = pen0;
+                        row.Cells[0].Style.Borders.Bottom = whiteborder;
+                        row.Cells[1].Style.Borders.Bottom = whiteborder;
+                        row.Cells[2].Style.Borders.Bottom = whiteborder;
                         if (repcolumns > 3)
-                            row0.Cells[3].Style.Borders.Bottom = pen0;
+                            row.Cells[3].Style.Borders.Bottom = whiteborder;
                         if (repcolumns > 4)
-                            row0.Cells[4].Style.Borders.Bottom = pen0;
+                            row.Cells[4].Style.Borders.Bottom = whiteborder;
                         if (repcolumns > 5)
-                            row0.Cells[5].Style.Borders.Bottom = pen0;
+                            row.Cells[5].Style.Borders.Bottom = whiteborder;
                         if (repcolumns > 6)
-                            row0.Cells[6].Style.Borders.Bottom = pen0;
+                            row.Cells[6].Style.Borders.Bottom = whiteborder;
                         if (repcolumns > 7)
-                            row0.Cells[7].Style.Borders.Bottom = pen0;
+                            row.Cells[7].Style.Borders.Bottom = whiteborder;
 
                     }
                 }
 
-                Spire.Pdf.Graphics.PdfLayoutResult gridResult_temp2 = queuegrid.Draw(page, new PointF(0.0f, y));
-                tablesize = gridResult_temp2.Bounds.Height;
+                Spire.Pdf.Graphics.PdfLayoutResult gridresult = queuegrid.Draw(page, new PointF(0.0f, y));
+                tablesize = gridresult.Bounds.Height;
                 // Advance y past the drawn grid plus a 15 point gap, so the next table or block
                 // starts below it.
-                y = y + gridResult_temp2.Bounds.Height + 15.0f;
+                y = y + gridresult.Bounds.Height + 15.0f;
 
 
             }
