@@ -58,11 +58,11 @@ public static partial class VGglobal
             bool ret = false;
             try
             {
-                Microsoft.Win32.RegistryKey pc = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey rk = pc.OpenSubKey(@"SOFTWARE\Velvodex\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey rk = hklm.OpenSubKey(@"SOFTWARE\Velvodex\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                 ret = Convert.ToInt32(rk.GetValue("clientusercalllogging", "0").ToString()) == 1;
                 rk.Close();
-                pc.Close();
+                hklm.Close();
             }
             catch (Exception)
             {
@@ -155,10 +155,10 @@ public static partial class VGglobal
 
         try
         {
-            Microsoft.Win32.RegistryKey xx;
-            xx = Microsoft.Win32.Registry.LocalMachine;
+            Microsoft.Win32.RegistryKey hklm;
+            hklm = Microsoft.Win32.Registry.LocalMachine;
 
-            Microsoft.Win32.RegistryKey rk = xx.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            Microsoft.Win32.RegistryKey rk = hklm.OpenSubKey("Software\\Velvodex\\VisualGroups\\Reporting\\CurrentVersion\\Tracing", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             try
             {
                 object result = rk.GetValue(("logfile"), (string.Empty));
@@ -176,7 +176,7 @@ public static partial class VGglobal
             {
             }
             rk.Close();
-            xx.Close();
+            hklm.Close();
 
             //should we write to logfile, yes if condition is met , otherwise do not write to logfile
             if (messageloglevel > loglevel)
@@ -266,37 +266,36 @@ public static partial class VGglobal
             string password;
             string database;
             pos = 1;
-            Microsoft.Win32.RegistryKey key;
-            key = Microsoft.Win32.Registry.LocalMachine;
+            Microsoft.Win32.RegistryKey hklm;
+            hklm = Microsoft.Win32.Registry.LocalMachine;
             pos = 2;
-            Microsoft.Win32.RegistryKey key2 = key.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            Microsoft.Win32.RegistryKey key = hklm.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             pos = 3;
-            byte[] sec;
-            sec = (byte[])key2.GetValue("sqlpassword");
-            string o = (string)key2.GetValue("sqluser");
-            string d = (string)key2.GetValue("database");
-            string temp;
-            if (sec != null && o != null && d != null)
+            byte[] encryptedpassword;
+            encryptedpassword = (byte[])key.GetValue("sqlpassword");
+            string sqluser = (string)key.GetValue("sqluser");
+            string sqldatabase = (string)key.GetValue("database");
+            string quotedpassword;
+            if (encryptedpassword != null && sqluser != null && sqldatabase != null)
             {
-                object o1 = key2.GetValue("datasource");
-                if (o1 != null)
+                object datasource = key.GetValue("datasource");
+                if (datasource != null)
                 {
-                    byte[] sec2 = new byte[512];
-                    sec2 = ProtectedData.Unprotect(sec, sql_entropy, DataProtectionScope.LocalMachine);
-                    temp = System.Text.Encoding.UTF8.GetString(sec2);
-                    temp = temp.Trim().Replace("'", "''");
-                    server = o1.ToString();
-                    useradmin = o;
-                    password = temp;
-                    database = d.ToString();
+                    byte[] passwordbytes = ProtectedData.Unprotect(encryptedpassword, sql_entropy, DataProtectionScope.LocalMachine);
+                    quotedpassword = System.Text.Encoding.UTF8.GetString(passwordbytes);
+                    quotedpassword = quotedpassword.Trim().Replace("'", "''");
+                    server = datasource.ToString();
+                    useradmin = sqluser;
+                    password = quotedpassword;
+                    database = sqldatabase;
                     strconnectionstring = string.Format("Data Source={0};Initial Catalog={3};User Id={1};Password='{2}';", server, useradmin, password, database);
                 }
             }
             pos = 4;
             pos = 5;
-            key2.Close();
-            pos = 6;
             key.Close();
+            pos = 6;
+            hklm.Close();
             pos = 7;
         }
         catch (Exception e)
@@ -308,19 +307,19 @@ public static partial class VGglobal
             try
             {
                 pos = 1;
-                Microsoft.Win32.RegistryKey key;
-                key = Microsoft.Win32.Registry.LocalMachine;
+                Microsoft.Win32.RegistryKey hklm;
+                hklm = Microsoft.Win32.Registry.LocalMachine;
                 pos = 2;
-                Microsoft.Win32.RegistryKey key2 = key.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey key = hklm.OpenSubKey("SOFTWARE\\Velvodex\\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
                 pos = 3;
-                object o2 = key2.GetValue("queuegeneralcon", string.Empty);
+                object generalcon = key.GetValue("queuegeneralcon", string.Empty);
                 pos = 4;
-                strconnectionstring = o2.ToString();
+                strconnectionstring = generalcon.ToString();
                 pos = 5;
 
-                key2.Close();
-                pos = 6;
                 key.Close();
+                pos = 6;
+                hklm.Close();
                 pos = 7;
             }
             catch (Exception e)
@@ -418,7 +417,7 @@ public static partial class VGglobal
     public static string decrypt_password(string callingmodule, SqlConnection con, byte[] password_to_decrypt, int passwordmode, int ivlength)
     {
         string sSql;
-        byte[] resultbin;
+        byte[] vgkey;
         string password_decrypted = string.Empty;
         int pos = 0;
 
@@ -428,11 +427,11 @@ public static partial class VGglobal
         {
             pos = 1;
             using (SqlCommand cmd = new SqlCommand(sSql, con))
-                resultbin = (byte[])cmd.ExecuteScalar();
+                vgkey = (byte[])cmd.ExecuteScalar();
 
             pos = 2;
             //* old installation
-            if (resultbin == null)
+            if (vgkey == null)
             {
                 pos = 3;
                 if (passwordmode == 1)
@@ -447,7 +446,7 @@ public static partial class VGglobal
                 pos = 6;
                 byte[] iv = new byte[ivlength];
                 Array.Copy(smtp_entropy_reser, iv, Math.Min(ivlength, smtp_entropy_reser.Length));
-                password_decrypted = DecryptStringFromBytes_Aes(password_to_decrypt, resultbin, iv);
+                password_decrypted = DecryptStringFromBytes_Aes(password_to_decrypt, vgkey, iv);
                 pos = 7;
             }
         }

@@ -37,7 +37,7 @@ public partial class apirest : System.Web.UI.Page
         int pos = 100;
         // Stays true until the role check passes; at the end it selects the 401 path, so every
         // exit that skips the role branch answers 401.
-        bool corsflag = true;
+        bool unauthorised = true;
 
 
 
@@ -98,27 +98,27 @@ public partial class apirest : System.Web.UI.Page
 
             VGglobal.global_log_to_file("api", string.Format("Setting username: X{0}X and password x{1}X", vgusername, "******"), 7, 4);
 
-            SWConfigDataClientLib.LibManager t = new LibManager();
+            SWConfigDataClientLib.LibManager swconfigman = new LibManager();
             // The configuration service address is read from the registry under the "api" key. The
             // library then checks the header credentials against the phone system.
-            t.WSBaseUrl = VGglobal.get_registry_swyxadmin("api");
-            t.AuthenticationMode = SProxyObject.AuthenticationMode.VelvodexITOnly;
-            t.Username = vgusername;
-            t.Password = vgpassword;
+            swconfigman.WSBaseUrl = VGglobal.get_registry_swyxadmin("api");
+            swconfigman.AuthenticationMode = SProxyObject.AuthenticationMode.VelvodexITOnly;
+            swconfigman.Username = vgusername;
+            swconfigman.Password = vgpassword;
 
             // Any one of these four roles grants access to every function. No role is checked per
             // function.
-            if ((t.HasCurrentUserRole(WSConfigManager.BuildInRoles.WebTKPluginAppRole)) ||
-                (t.HasCurrentUserRole(WSConfigManager.BuildInRoles.VelvodexITAdministrator)) ||
-                (t.HasCurrentUserRole(WSConfigManager.BuildInRoles.VelvodexServerAdministrator)) ||
-                (t.HasCurrentUserRole(WSConfigManager.BuildInRoles.BVGP_MonitoringUsers)))
+            if ((swconfigman.HasCurrentUserRole(WSConfigManager.BuildInRoles.WebTKPluginAppRole)) ||
+                (swconfigman.HasCurrentUserRole(WSConfigManager.BuildInRoles.VelvodexITAdministrator)) ||
+                (swconfigman.HasCurrentUserRole(WSConfigManager.BuildInRoles.VelvodexServerAdministrator)) ||
+                (swconfigman.HasCurrentUserRole(WSConfigManager.BuildInRoles.BVGP_MonitoringUsers)))
             {
                 pos = 400;
                 VGglobal.global_log_to_file("api", string.Format("User has some admin rights"), 4, 4);
                 Response.StatusCode = 200;
                 // Cleared once the role check passes, so the final block closes the response
                 // without replacing the status with 401.
-                corsflag = false;
+                unauthorised = false;
 
                 pos = 500;
 
@@ -274,7 +274,7 @@ public partial class apirest : System.Web.UI.Page
                 VGglobal.global_log_to_file("api", string.Format("User has no admin rights!!!!!!"), 5, 0);
             }
 
-            if (corsflag)
+            if (unauthorised)
             {
                 // Reached after the role check fails: the body stays empty and the status is 401.
                 Response.StatusCode = 401;
@@ -289,7 +289,7 @@ public partial class apirest : System.Web.UI.Page
             // pos as if it were an error.
             VGglobal.global_log_to_file("api", string.Format("Catch final error {0} on pos = {1}", ex.Message, pos), 3, 0);
             // A refused PBX login throws before the role check: it answers 401 like a missing role.
-            if (corsflag && !(ex is System.Threading.ThreadAbortException)) Response.StatusCode = 401;
+            if (unauthorised && !(ex is System.Threading.ThreadAbortException)) Response.StatusCode = 401;
         }
     }
 
@@ -877,7 +877,7 @@ public partial class apirest : System.Web.UI.Page
                                 {
                                     // Reused as the first-element flag for the nested queues and
                                     // then the users array, and reset in between.
-                                    bool queueFound = true;
+                                    bool firstnestedel = true;
                                     myqueuesconn.Open();
 
                                     // wallboardid is an integer read from the database, so
@@ -888,23 +888,23 @@ public partial class apirest : System.Web.UI.Page
                                     using (SqlCommand queuecommand = new SqlCommand(querystr, myqueuesconn))
                                     {
                                         queuecommand.CommandType = System.Data.CommandType.Text;
-                                        SqlDataReader reader2 = queuecommand.ExecuteReader();
-                                        if (reader2.Read())
+                                        SqlDataReader queuereader = queuecommand.ExecuteReader();
+                                        if (queuereader.Read())
                                             do
                                             {
-                                                if (!queueFound) retval += ",\n"; else queueFound = false;
+                                                if (!firstnestedel) retval += ",\n"; else firstnestedel = false;
                                                 retval += "{\n";
-                                                if (!reader2.IsDBNull(0)) retval += string.Format("\"queuenameId\": {0},\n", reader2.GetInt32(0)); else retval += string.Format("\"queuenameId\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(1)) retval += string.Format("\"waiting_parameter\": {0},\n", reader2.GetInt32(1)); else retval += string.Format("\"waiting_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(2)) retval += string.Format("\"agentsbusy_parameter\": {0},\n", reader2.GetInt32(2)); else retval += string.Format("\"agentsbusy_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(3)) retval += string.Format("\"agentsavailable_parameter\": {0},\n", reader2.GetInt32(3)); else retval += string.Format("\"agentsavailable_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(4)) retval += string.Format("\"avgwaitingtime_parameter\": {0},\n", reader2.GetInt32(4)); else retval += string.Format("\"avgwaitingtime_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(5)) retval += string.Format("\"servicelevel_parameter\": {0},\n", reader2.GetInt32(5)); else retval += string.Format("\"servicelevel_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(6)) retval += string.Format("\"missed_parameter\": {0},\n", reader2.GetInt32(6)); else retval += string.Format("\"missed_parameter\": {0},\n", 0);
-                                                if (!reader2.IsDBNull(7)) retval += string.Format("\"sequence\": {0}\n", reader2.GetInt32(7)); else retval += string.Format("\"sequence\": {0}\n", 0);
+                                                if (!queuereader.IsDBNull(0)) retval += string.Format("\"queuenameId\": {0},\n", queuereader.GetInt32(0)); else retval += string.Format("\"queuenameId\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(1)) retval += string.Format("\"waiting_parameter\": {0},\n", queuereader.GetInt32(1)); else retval += string.Format("\"waiting_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(2)) retval += string.Format("\"agentsbusy_parameter\": {0},\n", queuereader.GetInt32(2)); else retval += string.Format("\"agentsbusy_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(3)) retval += string.Format("\"agentsavailable_parameter\": {0},\n", queuereader.GetInt32(3)); else retval += string.Format("\"agentsavailable_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(4)) retval += string.Format("\"avgwaitingtime_parameter\": {0},\n", queuereader.GetInt32(4)); else retval += string.Format("\"avgwaitingtime_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(5)) retval += string.Format("\"servicelevel_parameter\": {0},\n", queuereader.GetInt32(5)); else retval += string.Format("\"servicelevel_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(6)) retval += string.Format("\"missed_parameter\": {0},\n", queuereader.GetInt32(6)); else retval += string.Format("\"missed_parameter\": {0},\n", 0);
+                                                if (!queuereader.IsDBNull(7)) retval += string.Format("\"sequence\": {0}\n", queuereader.GetInt32(7)); else retval += string.Format("\"sequence\": {0}\n", 0);
                                                 retval += "}\n";
-                                            } while (reader2.Read());
-                                        reader2.Close();
+                                            } while (queuereader.Read());
+                                        queuereader.Close();
                                     }
                                     // The comma after the queues array is needed because users
                                     // follows it.
@@ -913,21 +913,21 @@ public partial class apirest : System.Web.UI.Page
                                     // extract users by wallboardid
                                     querystr = string.Format(@"SELECT [userid],[sequence] FROM[dbo].[svg_ta_wallboardusers] where[wallboardid] = {0}",wallboardid);
                                     retval += string.Format(@"""users"":[");
-                                    queueFound = true;
+                                    firstnestedel = true;
                                     using (SqlCommand queuecommand = new SqlCommand(querystr, myqueuesconn))
                                     {
                                         queuecommand.CommandType = System.Data.CommandType.Text;
-                                        SqlDataReader reader3 = queuecommand.ExecuteReader();
-                                        if (reader3.Read())
+                                        SqlDataReader userreader = queuecommand.ExecuteReader();
+                                        if (userreader.Read())
                                             do
                                             {
-                                                if (!queueFound) retval += ",\n"; else queueFound = false;
+                                                if (!firstnestedel) retval += ",\n"; else firstnestedel = false;
                                                 retval += "{\n";
-                                                if (!reader3.IsDBNull(0)) retval += string.Format("\"userId\": {0},\n", reader3.GetInt32(0)); else retval += string.Format("\"userId\": {0},\n", 0);
-                                                if (!reader3.IsDBNull(1)) retval += string.Format("\"sequence\": {0}\n", reader3.GetInt32(1)); else retval += string.Format("\"sequence\": {0}\n", 0);
+                                                if (!userreader.IsDBNull(0)) retval += string.Format("\"userId\": {0},\n", userreader.GetInt32(0)); else retval += string.Format("\"userId\": {0},\n", 0);
+                                                if (!userreader.IsDBNull(1)) retval += string.Format("\"sequence\": {0}\n", userreader.GetInt32(1)); else retval += string.Format("\"sequence\": {0}\n", 0);
                                                 retval += "}\n";
-                                            } while (reader3.Read());
-                                        reader3.Close();
+                                            } while (userreader.Read());
+                                        userreader.Close();
                                     }
                                     retval += string.Format(@"]");
                                 }
@@ -1040,7 +1040,7 @@ public partial class apirest : System.Web.UI.Page
                 {
                     // Single-character Convert.ToInt32 throws for anything but a digit 0 to 9, so
                     // a throw marks the string invalid.
-                    int j = Convert.ToInt32(datetimeex.Substring(i, 1));
+                    Convert.ToInt32(datetimeex.Substring(i, 1));
                 }
                 catch
                 {

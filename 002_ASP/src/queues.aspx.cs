@@ -173,15 +173,15 @@ public partial class uservg : System.Web.UI.Page
                 // one channel letter (r, g or b). "icon" IDs likewise need one extra character
                 // before the id.
                 campaignid = Convert.ToInt32(tb.ID.Substring(5));
-                string m = tb.ID.Substring(0, 4);
-                if (m == "icon")
+                string prefix = tb.ID.Substring(0, 4);
+                if (prefix == "icon")
                 {
                     // Non-numeric text throws a FormatException, which the catch below logs, and
                     // nothing is saved.
                     value = Convert.ToInt32(tb.Text);
                     item = 2;
                 }
-                if (m == "neui")
+                if (prefix == "neui")
                 {
                     string tempid;
                     tempid = "neuir" + Convert.ToString(campaignid);
@@ -201,7 +201,7 @@ public partial class uservg : System.Web.UI.Page
                     value = (valuer * 1000000) + (valueg * 1000) + valueb;
                     item = 3;
                 }
-                if (m == "neut")
+                if (prefix == "neut")
                 {
                     string tempid;
                     tempid = "neutr" + Convert.ToString(campaignid);
@@ -216,7 +216,7 @@ public partial class uservg : System.Web.UI.Page
                     value = (valuer * 1000000) + (valueg * 1000) + valueb;
                     item = 4;
                 }
-                if (m == "redi")
+                if (prefix == "redi")
                 {
                     string tempid;
                     tempid = "redir" + Convert.ToString(campaignid);
@@ -231,7 +231,7 @@ public partial class uservg : System.Web.UI.Page
                     value = (valuer * 1000000) + (valueg * 1000) + valueb;
                     item = 5;
                 }
-                if (m == "redt")
+                if (prefix == "redt")
                 {
                     string tempid;
                     tempid = "redtr" + Convert.ToString(campaignid);

@@ -41,7 +41,7 @@ public partial class uservg : System.Web.UI.Page
         
         try
         {
-            List<FULLCRITERIA> Measuretab = new List<FULLCRITERIA>();
+            List<FULLCRITERIA> allcriteria = new List<FULLCRITERIA>();
 
             using (SqlConnection con = new SqlConnection(constring))
             {
@@ -68,22 +68,22 @@ public partial class uservg : System.Web.UI.Page
                             }
                             else
                             {
-                                FULLCRITERIA value = new FULLCRITERIA();
-                                if( dr.IsDBNull(0) ) { value.campaignid = 0; } else { value.campaignid = dr.GetInt32(0); }
-                                if( dr.IsDBNull(1) ) { value.campaignname = string.Empty; } else { value.campaignname = dr.GetString(1); }
+                                FULLCRITERIA row = new FULLCRITERIA();
+                                if( dr.IsDBNull(0) ) { row.campaignid = 0; } else { row.campaignid = dr.GetInt32(0); }
+                                if( dr.IsDBNull(1) ) { row.campaignname = string.Empty; } else { row.campaignname = dr.GetString(1); }
                                 // A NULL mode becomes 2 and a NULL priority becomes 5. Priority 5
                                 // shows as level 0 below.
-                                if( dr.IsDBNull(2) ) {  value.Mode = 2; } else { value.Mode = dr.GetInt32(2);}
-                                if( dr.IsDBNull(3) ) { value.priority = 5; } else { value.priority = dr.GetInt32(3); }
-                                if( dr.IsDBNull(4) ) { value.notifynrcrit = 0; } else { value.notifynrcrit = dr.GetInt32(4); }
-                                if( dr.IsDBNull(5) ) { value.notifytimecrit = 0; } else { value.notifytimecrit = dr.GetInt32(5); }
-                                if( dr.IsDBNull(6) ) { value.greencolourbg = 0; } else { value.greencolourbg = dr.GetInt32(6); }
-                                if( dr.IsDBNull(7) ) { value.greencolourfg = 0; } else { value.greencolourfg = dr.GetInt32(7); }
-                                if( dr.IsDBNull(8) ) { value.redcolourbg = 0; } else { value.redcolourbg = dr.GetInt32(8); }
-                                if( dr.IsDBNull(9) ) { value.redcolourfg = 0;} else { value.redcolourfg = dr.GetInt32(9); }
+                                if( dr.IsDBNull(2) ) {  row.Mode = 2; } else { row.Mode = dr.GetInt32(2);}
+                                if( dr.IsDBNull(3) ) { row.priority = 5; } else { row.priority = dr.GetInt32(3); }
+                                if( dr.IsDBNull(4) ) { row.notifynrcrit = 0; } else { row.notifynrcrit = dr.GetInt32(4); }
+                                if( dr.IsDBNull(5) ) { row.notifytimecrit = 0; } else { row.notifytimecrit = dr.GetInt32(5); }
+                                if( dr.IsDBNull(6) ) { row.greencolourbg = 0; } else { row.greencolourbg = dr.GetInt32(6); }
+                                if( dr.IsDBNull(7) ) { row.greencolourfg = 0; } else { row.greencolourfg = dr.GetInt32(7); }
+                                if( dr.IsDBNull(8) ) { row.redcolourbg = 0; } else { row.redcolourbg = dr.GetInt32(8); }
+                                if( dr.IsDBNull(9) ) { row.redcolourfg = 0;} else { row.redcolourfg = dr.GetInt32(9); }
                         
                                
-                                Measuretab.Add(value);
+                                allcriteria.Add(row);
                             }
                             inf = inf + 1;
                     } while (dr.Read());
@@ -91,7 +91,7 @@ public partial class uservg : System.Web.UI.Page
                 }
 
 
-                int page = -1;
+                int queueindex = -1;
                 // A value of 0 means no specific queue: the header shows a general text and no
                 // level is ticked.
                 int campaignid = Convert.ToInt32(subfuncinfo.Text);
@@ -99,8 +99,8 @@ public partial class uservg : System.Web.UI.Page
         
                 // If several rows share the queue id, the last one wins. If none matches, page
                 // stays -1.
-                for(; inf < Measuretab.Count; inf++ )
-                     if( campaignid == Measuretab[inf].campaignid ) page = inf;
+                for(; inf < allcriteria.Count; inf++ )
+                     if( campaignid == allcriteria[inf].campaignid ) queueindex = inf;
 
                 int val = -1;
                 // Maps the stored priority to the row to tick. 1..4 gives row 1, above 5 gives row
@@ -109,11 +109,11 @@ public partial class uservg : System.Web.UI.Page
                 // row 2.
                 // A queue id that is non-zero but not found (page -1) ticks no row, and the
                 // guard below leaves out its level rows.
-                if( campaignid != 0 && page >= 0) { 
+                if( campaignid != 0 && queueindex >= 0) { 
                 val = 0; 
-                   if( Measuretab[page].priority < 5 && Measuretab[page].priority > 0)  val = 1;
-    	           if( Measuretab[page].priority > 5)  val = 2;
-                   if( Measuretab[page].priority == 0)  val = 3;
+                   if( allcriteria[queueindex].priority < 5 && allcriteria[queueindex].priority > 0)  val = 1;
+    	           if( allcriteria[queueindex].priority > 5)  val = 2;
+                   if( allcriteria[queueindex].priority == 0)  val = 3;
                 }
 
                 Label Headline = new Label();
@@ -125,7 +125,7 @@ public partial class uservg : System.Web.UI.Page
                 
                 Label Headline2 = new Label();
                 if( campaignid == 0) Headline2.Text = this.get_tekst(23) + " - " + this.get_tekst(76);
-                else                 Headline2.Text = Measuretab[page].campaignname + " - " + this.get_tekst(76);
+                else                 Headline2.Text = allcriteria[queueindex].campaignname + " - " + this.get_tekst(76);
                 Headline2.EnableViewState = false;
                 Headline2.CssClass = "leftblock , height18pad , padwidthtotal2 , backcolorheader , verticalalign";
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(Headline2);
@@ -148,7 +148,7 @@ public partial class uservg : System.Web.UI.Page
                 int nrtabs = 0; // aantal tabbladen
 
                 // The level rows are only built for a found queue or for the general case (id 0).
-                if( page >= 0 || campaignid == 0)
+                if( queueindex >= 0 || campaignid == 0)
                 {
                 
                     // nrtabs is 0 here, so a wheelsum above 1 is clamped back to 1. Text that is
@@ -157,11 +157,11 @@ public partial class uservg : System.Web.UI.Page
                     {
                         try
                         {
-                            int wheelsum = Convert.ToInt32(wheelsum1.Text);
-                            if(wheelsum > nrtabs+1)
+                            int scrollpos = Convert.ToInt32(wheelsum1.Text);
+                            if(scrollpos > nrtabs+1)
                             {
-                                wheelsum = nrtabs+1;
-                                wheelsum1.Text = Convert.ToString(wheelsum);
+                                scrollpos = nrtabs+1;
+                                wheelsum1.Text = Convert.ToString(scrollpos);
                             }
 
                         }
@@ -233,39 +233,39 @@ public partial class uservg : System.Web.UI.Page
                   
 	                    UpdatePanel1.ContentTemplateContainer.Controls.Add(btn_tab);
                     
-                        ImageButton prioprio = new ImageButton();
-                        if(inf == val)     prioprio.ImageUrl = "images\\Vink_AAN_500.png";
-                        else               prioprio.ImageUrl = "images\\Vink_UIT_500.png";
+                        ImageButton tickbox = new ImageButton();
+                        if(inf == val)     tickbox.ImageUrl = "images\\Vink_AAN_500.png";
+                        else               tickbox.ImageUrl = "images\\Vink_UIT_500.png";
                         // Same contract as the buttons: update_prio strips the 5-character "prio_"
                         // prefix to get the level.
-                        prioprio.ID = "prio_" + Convert.ToString(inf);
+                        tickbox.ID = "prio_" + Convert.ToString(inf);
                         // This uses rows (at least 7) instead of 7. For indexes 0 to 3 the result
                         // is the same.
                         switch( inf % rows)
                         {
-                            case 0: prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1"; 
+                            case 0: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1"; 
                               break;
                             case 1:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2"; 
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2"; 
                               break;
                             case 2:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
                               break;
                             case 3:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
                               break;
                             case 4:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
                               break;
                             case 5:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
                               break;
                             case 6:
-                              prioprio.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
+                              tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
                               break;
                         }
-                        prioprio.Click += new System.Web.UI.ImageClickEventHandler(update_prio);
-	                    UpdatePanel1.ContentTemplateContainer.Controls.Add(prioprio);
+                        tickbox.Click += new System.Web.UI.ImageClickEventHandler(update_prio);
+	                    UpdatePanel1.ContentTemplateContainer.Controls.Add(tickbox);
 	                   
 	                    Panel pb = new Panel();
                         pb.CssClass = "bothblock , height0 , width0";
@@ -293,16 +293,16 @@ private void update_prio(object sender, EventArgs e)
     long userid = 0;
     string constring = VGglobal.get_registry_generalconnectionstring("user");    
     
-    ImageButton prioprio = (ImageButton) sender;	               // active or not
+    ImageButton tickbox = (ImageButton) sender;	               // active or not
 
     try
     {  
         int actstatus = 5;
         int campaignid = Convert.ToInt32(subfuncinfo.Text);
         // For example, ID "prio_2" gives curvalue 2.
-        int curvalue = Convert.ToInt32(prioprio.ID.Substring(5));
+        int curvalue = Convert.ToInt32(tickbox.ID.Substring(5));
         
-        string log = string.Format( "Update tijdscriterium {0}campaign {1} curvalue {2}", prioprio.ID.Substring(0,5), campaignid, curvalue);
+        string log = string.Format( "Update tijdscriterium {0}campaign {1} curvalue {2}", tickbox.ID.Substring(0,5), campaignid, curvalue);
         VGglobal.global_log_to_file("user", log, 5003, 4);
         
         // Level to actstatus: 0 gives 5 (the default), 1 gives 3, 2 gives 7, and 3 gives 0. Keep
@@ -313,7 +313,7 @@ private void update_prio(object sender, EventArgs e)
                 
         // Only "prio_" senders reach the database. Any other sender still resets the hidden field
         // and refreshes below.
-        if( prioprio.ID.Substring(0,5) == "prio_")
+        if( tickbox.ID.Substring(0,5) == "prio_")
         {
         
             using (SqlConnection con = new SqlConnection(constring))
@@ -390,12 +390,10 @@ private void update_prio(object sender, EventArgs e)
         }
 
         
-        // Keeps only the last three digits. For example, 2015 becomes 15. The second modulo has no
-        // further effect.
-        int currentpage = Convert.ToInt32(HiddenFieldfunction.Text);
-        currentpage = currentpage % 1000;    
-        HiddenFieldfunction.Text = Convert.ToString(currentpage);
-        currentpage = currentpage % 1000;
+        // Keeps only the last three digits. For example, 2015 becomes 15.
+        int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
+        functionid = functionid % 1000;    
+        HiddenFieldfunction.Text = Convert.ToString(functionid);
         // Runs after the connection is disposed. strategy stays 0 unless a queue id above 0 was
         // looked up, so this only fires for a single parallel-ringing queue.
         if( campaignid > 0 && strategy == 5 )  	VGglobal.update_velvodex_group_parallel( campaignid, swyxuserid, actstatus,2);
@@ -506,10 +504,9 @@ private void update_prio_button(object sender, EventArgs e)
         }
 
         
-        int currentpage = Convert.ToInt32(HiddenFieldfunction.Text);
-        currentpage = currentpage % 1000;    
-        HiddenFieldfunction.Text = Convert.ToString(currentpage);
-        currentpage = currentpage % 1000;
+        int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
+        functionid = functionid % 1000;    
+        HiddenFieldfunction.Text = Convert.ToString(functionid);
         
         // The single-queue group update comes after the database save, as in update_prio.
         if( campaignid > 0 && strategy == 5 )  	VGglobal.update_velvodex_group_parallel( campaignid, swyxuserid, actstatus,4);

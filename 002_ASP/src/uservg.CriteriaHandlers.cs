@@ -16,7 +16,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         // passes it.
         long userid = get_userid();
 
-        String proccon = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
         ImageButton imgb = (ImageButton)sender;
 
@@ -40,7 +40,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
              
                 // A separate connection is opened per branch and disposed at the end of the using
                 // block, even when the procedure throws.
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setuserinboundmode", con))
@@ -70,7 +70,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 String dgbl = String.Format(" update_wachtenden icod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber);
                 VGglobal.global_log_to_file("user", dgbl, 1024, 4);
 
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setagentnotifyvalue", con))
@@ -93,12 +93,11 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     }
                 }
             }
-            int hlp = Convert.ToInt32(HiddenFieldfunction.Text);
+            int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
             // Keeps only the last three digits. For example, 1234 becomes 234, dropping any
             // thousands part before the value is stored back.
-            hlp = hlp % 1000;
-            HiddenFieldfunction.Text = Convert.ToString(hlp);
-            hlp = hlp % 1000;
+            functionid = functionid % 1000;
+            HiddenFieldfunction.Text = Convert.ToString(functionid);
             UpdatePanel4.Update();
             // A 100 ms tick gives a near-immediate follow-up postback, so the panel reflects the
             // new setting.
@@ -119,23 +118,23 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         long userid = get_userid();
 
-        String proccon = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
-        Button imgb = (Button)sender;
+        Button button = (Button)sender;
 
          try
         {
             int subfunc = Convert.ToInt32(subfuncinfo.Text);
 
             // Same ID scheme as the image-button handler: a five-character prefix, then a number.
-            int modenumber = Convert.ToInt32(imgb.ID.Substring(5));  
+            int modenumber = Convert.ToInt32(button.ID.Substring(5));  
 
-              if (imgb.ID.Substring(0, 5) == "bedr_")
+              if (button.ID.Substring(0, 5) == "bedr_")
             {
                 String dgbl = String.Format(" update_wachtenden_button bedr svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 2000);
                 VGglobal.global_log_to_file("user", dgbl, 1025, 4);
              
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setuserinboundmode", con))
@@ -156,12 +155,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 }
             }
             // The number is passed unchanged as the value of notify item 1, with no 2000 offset.
-            if (imgb.ID.Substring(0, 5) == "bcod_")
+            if (button.ID.Substring(0, 5) == "bcod_")
             {
                 String dgbl = String.Format(" update_wachtenden_button bcod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber);
                 VGglobal.global_log_to_file("user", dgbl, 1026, 4);
 
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setagentnotifyvalue", con))
@@ -184,10 +183,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     }
                 }
             }
-            int hlp = Convert.ToInt32(HiddenFieldfunction.Text);
-            hlp = hlp % 1000;
-            HiddenFieldfunction.Text = Convert.ToString(hlp);
-            hlp = hlp % 1000;
+            int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
+            functionid = functionid % 1000;
+            HiddenFieldfunction.Text = Convert.ToString(functionid);
             UpdatePanel4.Update();
             Timer1.Interval = 100;
             Timer1.Enabled = true;
@@ -204,7 +202,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         long userid = get_userid();
 
-        String proccon = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
         ImageButton imgb = (ImageButton)sender;
 
@@ -224,7 +222,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 String dgbl = String.Format(" update_tijd tijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 3000);
                 VGglobal.global_log_to_file("user", dgbl, 1027, 4);
 
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setuserinboundmode", con))
@@ -245,10 +243,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 }
 
             }
-            int hlp = Convert.ToInt32(HiddenFieldfunction.Text);
-            hlp = hlp % 1000;
-            HiddenFieldfunction.Text = Convert.ToString(hlp);
-            hlp = hlp % 1000;
+            int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
+            functionid = functionid % 1000;
+            HiddenFieldfunction.Text = Convert.ToString(functionid);
             UpdatePanel4.Update();
             Timer1.Interval = 100;
             Timer1.Enabled = true;
@@ -265,26 +262,26 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         long userid = get_userid();
 
-        String proccon = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
-        Button imgb = (Button)sender;
+        Button button = (Button)sender;
 
         try
         {
             int subfunc = Convert.ToInt32(subfuncinfo.Text);
 
-            int modenumber = Convert.ToInt32(imgb.ID.Substring(5));
+            int modenumber = Convert.ToInt32(button.ID.Substring(5));
 
             // The same 0-to-5 mapping as update_tijd, so the button and the image variant store
             // equal values.
             if (modenumber == 0) modenumber = 5;
 
-            if (imgb.ID.Substring(0, 5) == "bijd_")
+            if (button.ID.Substring(0, 5) == "bijd_")
             {
                 String dgbl = String.Format(" update_tijd_button bijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 3000);
                 VGglobal.global_log_to_file("user", dgbl, 1027, 4);
 
-                using (SqlConnection con = new SqlConnection(proccon))
+                using (SqlConnection con = new SqlConnection(connectionstring))
                 {
                     con.Open();
                     using (SqlCommand mccm = new SqlCommand("svg_sp_setuserinboundmode", con))
@@ -305,10 +302,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 }
 
             }
-            int hlp = Convert.ToInt32(HiddenFieldfunction.Text);
-            hlp = hlp % 1000;
-            HiddenFieldfunction.Text = Convert.ToString(hlp);
-            hlp = hlp % 1000;
+            int functionid = Convert.ToInt32(HiddenFieldfunction.Text);
+            functionid = functionid % 1000;
+            HiddenFieldfunction.Text = Convert.ToString(functionid);
             UpdatePanel4.Update();
             Timer1.Interval = 100;
             Timer1.Enabled = true;
@@ -327,12 +323,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     /// </summary>
     public void get_statistics_details()
     {
-        int st = 0;
-        int ed = 6;
+        int start = 0;
+        int end = 6;
         // This starts true and is cleared if any listed queue is hidden or has a null flag. It
         // decides whether the header tick shows on or off.
         bool hasvink = true;
-        String proccon = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
         String dgbl = "Start routine server:";
 
@@ -355,7 +351,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             List<SCREENQUEUE> myqueue = new List<SCREENQUEUE>();
             SCREENQUEUE add_queue;
 
-            using (SqlConnection con = new SqlConnection(proccon))
+            using (SqlConnection con = new SqlConnection(connectionstring))
             {
                 con.Open();
 
@@ -443,10 +439,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             pnl2.EnableViewState = false;
             UpdatePanel1.ContentTemplateContainer.Controls.Add(pnl2);
 
-            st = 0;
+            start = 0;
             // The default is the first page. If there are no queues, ed is -1 and the row loop
             // does not run.
-            ed = myqueue.Count > number_rows ? number_rows - 1 : myqueue.Count - 1;
+            end = myqueue.Count > number_rows ? number_rows - 1 : myqueue.Count - 1;
             int calc_total_rows = myqueue.Count;
             // With everything on one page, the page index held in wheelsum is cleared.
             if (calc_total_rows <= number_rows) wheelsum.Text = "";
@@ -454,50 +450,50 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 try
                 {
-                    int num = Convert.ToInt32(wheelsum.Text);
+                    int pageindex = Convert.ToInt32(wheelsum.Text);
                     // An index at or past the end is pulled back to the last page. For example, 20
                     // queues with 7 rows and an index of 3: 20 < 21, so the index becomes 19 / 7 =
                     // 2 and shows queues 14 to 19.
-                    if (calc_total_rows <= num * number_rows)
+                    if (calc_total_rows <= pageindex * number_rows)
                     {
-                        num = (calc_total_rows - 1) / number_rows;
-                        wheelsum.Text = Convert.ToString(num);
-                        st = num * number_rows;
-                        ed = myqueue.Count - 1;
+                        pageindex = (calc_total_rows - 1) / number_rows;
+                        wheelsum.Text = Convert.ToString(pageindex);
+                        start = pageindex * number_rows;
+                        end = myqueue.Count - 1;
                     }
                     else
                     {
                         // This is a normal page. For example, index 1 with 7 rows shows queues 7
                         // to 13, clipped to the list end.
-                        st = num * number_rows;
-                        ed = st + number_rows - 1;
-                        if (ed >= myqueue.Count) ed = myqueue.Count - 1;
+                        start = pageindex * number_rows;
+                        end = start + number_rows - 1;
+                        if (end >= myqueue.Count) end = myqueue.Count - 1;
                     }
                 }
                 catch (Exception) { }
             }
 
-            for (int cnt = st; cnt <= ed; cnt++)
+            for (int cnt = start; cnt <= end; cnt++)
             {
-                System.Drawing.Color backccl;
+                System.Drawing.Color rowcolor;
                 // The colour is read as three decimal groups of three digits. For example,
                 // 255128064 gives R 255, G 128, B 64. Values that check_rgb rejects fall back to
                 // black.
-                if (check_rgb(myqueue[cnt].rgbcolor))  backccl = System.Drawing.Color.FromArgb((myqueue[cnt].rgbcolor / 1000000), (myqueue[cnt].rgbcolor % 1000000) / 1000, (myqueue[cnt].rgbcolor % 1000));
-                else backccl = System.Drawing.Color.FromArgb(0, 0, 0);
+                if (check_rgb(myqueue[cnt].rgbcolor))  rowcolor = System.Drawing.Color.FromArgb((myqueue[cnt].rgbcolor / 1000000), (myqueue[cnt].rgbcolor % 1000000) / 1000, (myqueue[cnt].rgbcolor % 1000));
+                else rowcolor = System.Drawing.Color.FromArgb(0, 0, 0);
 
                 Label lb0 = new Label();
                 lb0.Text = "";
                 lb0.EnableViewState = false;
                 lb0.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalinit ";
-                lb0.BackColor = backccl;
+                lb0.BackColor = rowcolor;
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(lb0);
 
                 Button lb3 = new Button();
                 lb3.Text = myqueue[cnt].campaignname;
                 lb3.EnableViewState = false;
                 lb3.CssClass = "leftblock , colorwhitel , height18 , padwidthtotal ";
-                lb3.BackColor = backccl;
+                lb3.BackColor = rowcolor;
                 // IDs carry the campaign id, so these dynamically created buttons must be rebuilt
                 // with the same IDs on postback for their clicks to reach the handlers.
                 lb3.ID = "potstati_" + Convert.ToString(myqueue[cnt].campaignid);
@@ -509,7 +505,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 else ib2.ImageUrl = "images\\Vink_UIT_500.png";
                 ib2.ID = "totstati_" + Convert.ToString(myqueue[cnt].campaignid);
                 ib2.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje ";
-                ib2.BackColor = backccl;
+                ib2.BackColor = rowcolor;
                 ib2.Click += new ImageClickEventHandler(update_queue_dashboard);
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(ib2);
 
@@ -522,7 +518,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             // navigation, hence the extra -1. For example, queues 14 to 19 of 7 rows give 7 - 1 -
             // 5 = 1 filler row. The two flags say whether earlier and later pages exist.
             if (myqueue.Count <= number_rows) create_empty_longrows((number_rows - myqueue.Count), false, false, -1, true, number_rows);
-            else create_empty_longrows((number_rows - 1 - (ed - st)), ((st > 0) ? true : false), ((ed < myqueue.Count - 1) ? true : false), -1, true, number_rows);
+            else create_empty_longrows((number_rows - 1 - (end - start)), ((start > 0) ? true : false), ((end < myqueue.Count - 1) ? true : false), -1, true, number_rows);
         }
         catch (Exception f) {
 

@@ -19,7 +19,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         long pos = 0;
         String ss = "Start routine server:";
         int w_rows=7;
-        String cs = VGglobal.get_registry_generalconnectionstring("user");
+        String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
         try
         {
@@ -37,10 +37,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
         try
         {
-            using (SqlConnection glb_db_conn = new SqlConnection(cs))
+            using (SqlConnection conn = new SqlConnection(connectionstring))
             {
-                glb_db_conn.Open();
-                using (SqlCommand cmd = new SqlCommand("svg_sp_getuserqueuestatistics", glb_db_conn))
+                conn.Open();
+                using (SqlCommand cmd = new SqlCommand("svg_sp_getuserqueuestatistics", conn))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@userid", get_userid());
@@ -118,14 +118,14 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         w_queue_id = 0;
                     }
 
-                    Int32 w_queue_color_fg;
+                    Int32 w_queue_color_bg;
                     try
                     {
-                        w_queue_color_fg = Convert.ToInt32(cmd.Parameters[3].Value.ToString());
+                        w_queue_color_bg = Convert.ToInt32(cmd.Parameters[3].Value.ToString());
                     }
                     catch (Exception)
                     {
-                        w_queue_color_fg = 0;
+                        w_queue_color_bg = 0;
                     }
 
                     pos = 1201;
@@ -198,32 +198,32 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     pos = 1210;
 
                     // queuename
-                    System.Web.UI.WebControls.Label w_one_pnl = new System.Web.UI.WebControls.Label();
-                    w_one_pnl.Text = w_queuename;
+                    System.Web.UI.WebControls.Label w_queuename_lbl = new System.Web.UI.WebControls.Label();
+                    w_queuename_lbl.Text = w_queuename;
                     // View state is switched off because every control here is created anew on
                     // each request and never read back from a postback.
-                    w_one_pnl.EnableViewState = false;
+                    w_queuename_lbl.EnableViewState = false;
 
                     // The negative sentinel ids get fixed CSS classes instead of a colour. Only
                     // ids of 0 and above use the decoded queue colour.
                     if (w_queue_id == -3)
-                        w_one_pnl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorgeensel";
+                        w_queuename_lbl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorgeensel";
                     if (w_queue_id == -2)
-                        w_one_pnl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorsel";
+                        w_queuename_lbl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorsel";
                     if (w_queue_id == -1)
-                        w_one_pnl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorallsel";
+                        w_queuename_lbl.CssClass = "leftblock , height18pad , width396 , colorwhite , statbackcolorallsel";
                     if (w_queue_id >= 0)
                     {
-                      w_one_pnl.CssClass = "leftblock , height18pad , width396 , colorwhite "; 
-                      if (check_rgb(w_queue_color_fg))
-                        w_one_pnl.BackColor = System.Drawing.Color.FromArgb(w_queue_color_fg / 1000000, (w_queue_color_fg % 1000000) / 1000, w_queue_color_fg % 1000);
+                      w_queuename_lbl.CssClass = "leftblock , height18pad , width396 , colorwhite "; 
+                      if (check_rgb(w_queue_color_bg))
+                        w_queuename_lbl.BackColor = System.Drawing.Color.FromArgb(w_queue_color_bg / 1000000, (w_queue_color_bg % 1000000) / 1000, w_queue_color_bg % 1000);
                       else
-                        w_one_pnl.BackColor = System.Drawing.Color.FromArgb(0, 0, 0);
+                        w_queuename_lbl.BackColor = System.Drawing.Color.FromArgb(0, 0, 0);
                     }
 
                     // Controls are added in display order, so the sequence of Add calls is the
                     // layout. Moving a block changes where it appears on the page.
-                    UpdatePanel1.ContentTemplateContainer.Controls.Add(w_one_pnl);
+                    UpdatePanel1.ContentTemplateContainer.Controls.Add(w_queuename_lbl);
 
 
                     // divider
@@ -608,18 +608,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         int w_queuenameid = 0;
         int w_mode = 0;
 
-        Button w_one_imgbutton = (Button) sender;
+        Button w_button = (Button) sender;
 
 
         try
         {
-            if (w_one_imgbutton.ID.Length > 9)
-                w_queuenameid = Convert.ToInt32(w_one_imgbutton.ID.Substring(9));
+            if (w_button.ID.Length > 9)
+                w_queuenameid = Convert.ToInt32(w_button.ID.Substring(9));
 
             // The image button shares the same ID suffix under the "totstati_" prefix. If the ID
             // is too short, or FindControl returns null, the exception lands in the catch below
             // and no mode is sent.
-            String w_str1 = "totstati_" + w_one_imgbutton.ID.Substring(9);
+            String w_str1 = "totstati_" + w_button.ID.Substring(9);
 
             ImageButton w_stat_imgbutton = (ImageButton) this.Page.FindControl(w_str1);
 

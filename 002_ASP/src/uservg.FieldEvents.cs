@@ -13,12 +13,12 @@ public partial class uservg : System.Web.UI.Page
     {
         // The cast throws InvalidCastException if this handler is wired to anything other than a
         // LinkButton.
-        LinkButton ldst = (LinkButton)(sender);
+        LinkButton link = (LinkButton)(sender);
 
         // The ID is written into InnerHtml without encoding, so it must stay a server-assigned
         // control ID, not user text.
         Message.InnerHtml = "Thank you for clicking the linkbutton control (" +
-                        Convert.ToString(ldst.ID) + ").";
+                        Convert.ToString(link.ID) + ").";
     }
 
     /// <summary>
@@ -38,19 +38,19 @@ public partial class uservg : System.Web.UI.Page
     protected virtual void onvalchang(object sender, EventArgs e)
     {
         TextBox tst = (TextBox)(sender);
-        String        isrc;
+        String        text;
 
-        isrc = tst.Text;
+        text = tst.Text;
 
         if (debug)
         {
             // The text is HTML-encoded because it comes from user input and goes into InnerHtml.
             Div1.InnerHtml = Convert.ToString(DateTime.Now) +
-                                " onvalchang info: " + HttpUtility.HtmlEncode(isrc);
+                                " onvalchang info: " + HttpUtility.HtmlEncode(text);
             // An explicit Update is needed so the partial postback refreshes UpdatePanel2, where
             // Div1 is rendered.
             this.UpdatePanel2.Update();
-            VGglobal.global_log_to_file("user", isrc, 1003, 4);
+            VGglobal.global_log_to_file("user", text, 1003, 4);
         }
     }
 

@@ -31,8 +31,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception) { maxline = 7; }
         if (maxline < 7) maxline = 7;
-        int minl = 0;
-        int maxl = maxline - 1;
+        int start = 0;
+        int end = maxline - 1;
         long pos = 0;
         int campaignid = -1;
         string debugtxt = "Start routine server:";
@@ -204,8 +204,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 currenttime = DateTime.Now;
 
                                 //Wheel
-                                minl = 0;
-                                maxl = queue.Count > maxline ? maxline - 1 : queue.Count - 1;
+                                start = 0;
+                                end = queue.Count > maxline ? maxline - 1 : queue.Count - 1;
 
                                 int qsize = queue.Count;
                                 if (qsize <= maxline) wheelsum.Text = ""; else
@@ -213,29 +213,29 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 {
                                     try
                                     {
-                                        int nr = Convert.ToInt32(wheelsum.Text);
-                                        if (qsize <= maxline * nr) // Q te kort verleg naar lager nr
+                                        int pageindex = Convert.ToInt32(wheelsum.Text);
+                                        if (qsize <= maxline * pageindex) // Q te kort verleg naar lager nr
                                         {
-                                            nr = ((qsize - 1) / maxline);
-                                            wheelsum.Text = Convert.ToString(nr);
-                                            minl = nr * maxline;
-                                            maxl = queue.Count - 1;
+                                            pageindex = ((qsize - 1) / maxline);
+                                            wheelsum.Text = Convert.ToString(pageindex);
+                                            start = pageindex * maxline;
+                                            end = queue.Count - 1;
                                         }
                                         else
                                         {
-                                            minl = nr * maxline;
-                                            maxl = minl + maxline - 1;
-                                            if (maxl >= queue.Count) maxl = queue.Count - 1;
+                                            start = pageindex * maxline;
+                                            end = start + maxline - 1;
+                                            if (end >= queue.Count) end = queue.Count - 1;
                                         }
                                     }
                                     catch (Exception) { }
                                 }
-                                for (qpos = minl; qpos <= maxl; qpos++)
+                                for (qpos = start; qpos <= end; qpos++)
                                     if (queue[qpos].callid > 0) //alleen realtimecalls met callid > 0
                                         if (queue[qpos].calling.Length > firstline) firstline = queue[qpos].calling.Length;
 
                                 qsize = 0;
-                            for (qpos = minl; qpos <= maxl; qpos++)
+                            for (qpos = start; qpos <= end; qpos++)
                         	{
                                     if (queue[qpos].callid == -1) // queue line/
                                     {
@@ -276,7 +276,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         Label q9 = new Label();
                                         q9.Text = "";
                                         q9.EnableViewState = false;
-                                        if ((qpos - minl) % 2 == 1) q9.CssClass = "leftblock , height18 , padwidthshortinit ,  backcoloreven , colorletterl";
+                                        if ((qpos - start) % 2 == 1) q9.CssClass = "leftblock , height18 , padwidthshortinit ,  backcoloreven , colorletterl";
                                         else q9.CssClass = "leftblock , height18 , padwidthshortinit ,  backcoloroneven , colorletterl";
                                     UpdatePanel1.ContentTemplateContainer.Controls.Add(q9);
 
@@ -286,7 +286,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         b1.Text = string.Format("{0,2:00}:{1,2:00}:{2,2:00}", queue[qpos].starttime.Hour,
                                             queue[qpos].starttime.Minute, queue[qpos].starttime.Second);
                                         b1.EnableViewState = false;
-                                        if ((qpos - minl) % 2 == 1) b1.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcoloreven , colorletterl";
+                                        if ((qpos - start) % 2 == 1) b1.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcoloreven , colorletterl";
                                         else b1.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcoloroneven , colorletterl";
                                         if (queue[qpos].result == 11 || queue[qpos].result == 12)
                                         b1.Click += new System.EventHandler(update_missedstatus_button);
@@ -331,7 +331,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         b2.Text = sduur;
                                         b2.Text = string.Format("{0,2:00}:{1,2:00}:{2,2:00}", bedeltijd / 3600, (bedeltijd % 3600) / 60, bedeltijd % 60);
                                         b2.EnableViewState = false;
-                                        if ((qpos - minl) % 2 == 1) b2.CssClass = "leftblock , height18 , width72 ,  backcoloreven , colorletter";
+                                        if ((qpos - start) % 2 == 1) b2.CssClass = "leftblock , height18 , width72 ,  backcoloreven , colorletter";
                                         else b2.CssClass = "leftblock , height18 , width72 ,  backcoloroneven , colorletter";
                                         if (queue[qpos].result == 11 || queue[qpos].result == 12)
                                         b2.Click += new System.EventHandler(update_missedstatus_button);
@@ -366,7 +366,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         Label q6 = new Label();
                                         q6.Text = "";
                                         q6.EnableViewState = false;
-                                        if ((qpos - minl) % 2 == 1) q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloreven , colorletterl";
+                                        if ((qpos - start) % 2 == 1) q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloreven , colorletterl";
                                         else q6.CssClass = "leftblock , height18 , padwidthtripleinit ,  backcoloroneven , colorletterl";
                                         UpdatePanel1.ContentTemplateContainer.Controls.Add(q6);
 
@@ -383,7 +383,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                         b3.EnableViewState = false;
                                         b3.Text = t3;
                                         b3.ToolTip = t3;
-                                        if ((qpos - minl) % 2 == 1) b3.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcoloreven , colorletterl , nowrapstyle";
+                                        if ((qpos - start) % 2 == 1) b3.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcoloreven , colorletterl , nowrapstyle";
                                         else b3.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcoloroneven , colorletterl , nowrapstyle";
                                         if (queue[qpos].result == 11 || queue[qpos].result == 12)
                                         b3.Click += new System.EventHandler(update_missedstatus_button);
@@ -406,7 +406,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                     create_empty_callinfo_rows(maxline - queue.Count, false, false, counter, 0, 0, maxline);
                             }
                             else
-                                create_empty_callinfo_rows(maxline-1 - (maxl-minl), minl > 0, maxl < queue.Count - 1, counter, 0, 0, maxline);
+                                create_empty_callinfo_rows(maxline-1 - (end-start), start > 0, end < queue.Count - 1, counter, 0, 0, maxline);
                         }
                             else // no records
                         {
@@ -542,20 +542,20 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
     private void update_missedstatus_button(object sender, EventArgs e)
     {
-        int queuid = 0;
+        int queueid = 0;
         VGglobal.global_log_to_file("user", "update_missedstatus_button", 555, 0);
         Button b = (Button)sender;
         string connectionstring = VGglobal.get_registry_generalconnectionstring("user");
         try
         {
-            if (b.ID.Length > 4) queuid = Convert.ToInt32(b.ID.Substring(4));
+            if (b.ID.Length > 4) queueid = Convert.ToInt32(b.ID.Substring(4));
             using (SqlConnection cn = new SqlConnection(connectionstring))
             {
                 cn.Open();
                 using (SqlCommand selectCommand = new SqlCommand("svg_sp_updatemissedstatus", cn))
                 {
                     selectCommand.CommandType = CommandType.StoredProcedure;
-                    selectCommand.Parameters.AddWithValue("@queueid", queuid);
+                    selectCommand.Parameters.AddWithValue("@queueid", queueid);
                     selectCommand.Parameters[0].SqlDbType = SqlDbType.Int;
                     selectCommand.Parameters[0].Direction = ParameterDirection.Input;
                     selectCommand.ExecuteNonQuery();

@@ -148,7 +148,7 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
     [System.Web.Services.WebMethod]
     public static string insertcalldetails(string ana, string useridstring)
     {
-        long dataok = 0;
+        long wasconnected = 0;
         string s1 = string.Empty;
         string returnstr = string.Empty;
         int pos = 100;   
@@ -187,11 +187,11 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                     s1 = getfielde(ana, 3);
                     try
                     {
-                        dataok = Convert.ToInt64(s1);
+                        wasconnected = Convert.ToInt64(s1);
                     }
                     catch (Exception)
                     {
-                        dataok = 0;
+                        wasconnected = 0;
                     }
                     s1 = getfielde(ana, 1);
                     long discreason;
@@ -211,14 +211,14 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                     endtime = getdatee(s1);
                     string extension;
                     extension = getfielde(ana, 7);
-                    string cextension;
-                    cextension = getfielde(ana, 8);
-                    string cname;
-                    cname = getfielde(ana, 9);
-                    string usernumber;
-                    usernumber = getfielde(ana, 6);
-                    string uservgusename;
-                    uservgusename = getfielde(ana, 12);
+                    string calledextension;
+                    calledextension = getfielde(ana, 8);
+                    string calledname;
+                    calledname = getfielde(ana, 9);
+                    string peersnumber;
+                    peersnumber = getfielde(ana, 6);
+                    string peerspabxusername;
+                    peerspabxusername = getfielde(ana, 12);
                     string lcrprefix;
                     lcrprefix = getfielde(ana, 11);
                     string chargingdetails;
@@ -236,7 +236,7 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                         command.Parameters.AddWithValue("@isoutgoingcall", isoutgoingcall);
                         command.Parameters[2].SqlDbType = SqlDbType.Bit;
                         command.Parameters[2].Direction = ParameterDirection.Input;
-                        command.Parameters.AddWithValue("@wasconnected", dataok);
+                        command.Parameters.AddWithValue("@wasconnected", wasconnected);
                         command.Parameters[3].SqlDbType = SqlDbType.Bit;
                         command.Parameters[3].Direction = ParameterDirection.Input;
                         command.Parameters.AddWithValue("@discreason", discreason);
@@ -252,19 +252,19 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                         command.Parameters[7].SqlDbType = SqlDbType.VarChar;
                         command.Parameters[7].Size = 50;
                         command.Parameters[7].Direction = ParameterDirection.Input;
-                        command.Parameters.AddWithValue("@calledextension", cextension);
+                        command.Parameters.AddWithValue("@calledextension", calledextension);
                         command.Parameters[8].SqlDbType = SqlDbType.VarChar;
                         command.Parameters[8].Size = 50;
                         command.Parameters[8].Direction = ParameterDirection.Input;
-                        command.Parameters.AddWithValue("@calledname", cname);
+                        command.Parameters.AddWithValue("@calledname", calledname);
                         command.Parameters[9].SqlDbType = SqlDbType.VarChar;
                         command.Parameters[9].Size = 50;
                         command.Parameters[9].Direction = ParameterDirection.Input;
-                        command.Parameters.AddWithValue("@peersnumber", usernumber);
+                        command.Parameters.AddWithValue("@peersnumber", peersnumber);
                         command.Parameters[10].SqlDbType = SqlDbType.VarChar;
                         command.Parameters[10].Size = 50;
                         command.Parameters[10].Direction = ParameterDirection.Input;
-                        command.Parameters.AddWithValue("@peerspabxusername", uservgusename);
+                        command.Parameters.AddWithValue("@peerspabxusername", peerspabxusername);
                         command.Parameters[11].SqlDbType = SqlDbType.VarChar;
                         command.Parameters[11].Size = 50;
                         command.Parameters[11].Direction = ParameterDirection.Input;
@@ -280,8 +280,8 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                         command.ExecuteNonQuery();
                     }
 
-                    VGglobal.global_log_to_file("user", string.Format("insert call details point1 callid {0} isoutgoingcall {1} wasconnected {2}", callid, isoutgoingcall, dataok), 667, 4);
-                    if (callid > 0 && isoutgoingcall == 0 && dataok == 1)
+                    VGglobal.global_log_to_file("user", string.Format("insert call details point1 callid {0} isoutgoingcall {1} wasconnected {2}", callid, isoutgoingcall, wasconnected), 667, 4);
+                    if (callid > 0 && isoutgoingcall == 0 && wasconnected == 1)
                     {
                         
                         returnstr = determine_category(con, callid, userid, false);
@@ -445,22 +445,22 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                 {
                     command.CommandType = CommandType.Text;
                     pos = 103;
-                    SqlDataReader read1 = command.ExecuteReader();
-                    if (read1.Read())
+                    SqlDataReader reader = command.ExecuteReader();
+                    if (reader.Read())
                     {
                         pos = 104;
                         
                         string timestr = string.Format("{0} ({1} {2}, {3}-{4}-{5} {6}:{7:00})",
                             new object[] { get_static_tekst(94), callingnamestr, callingstr, finishedtime.Day, finishedtime.Month, finishedtime.Year, finishedtime.Hour, finishedtime.Minute });
                         returnstr = string.Format("H{2} {0} {1}", timestr.Length, timestr, usercallsid);
-                        pos = MAXTEXT;
+                        pos = 105;
                         do
                         {
                             pos = 106;
-                            if ((read1.IsDBNull(0) == false) && (read1.IsDBNull(1) == false))
-                                returnstr += string.Format("I{0} {1} {2}", read1.GetInt32(0), read1.GetString(1).Length, read1.GetString(1));
+                            if ((reader.IsDBNull(0) == false) && (reader.IsDBNull(1) == false))
+                                returnstr += string.Format("I{0} {1} {2}", reader.GetInt32(0), reader.GetString(1).Length, reader.GetString(1));
                             pos = 107;
-                        } while (read1.Read());
+                        } while (reader.Read());
                         pos = 108;
                         returnstr += string.Format("F0 {0} {1}", get_static_tekst(99).Length, get_static_tekst(99));
                         if (defaultcategory > 0 && aftercalltimemode != 3)
@@ -472,7 +472,7 @@ public partial class uservg : System.Web.UI.Page, IRequiresSessionState
                         returnstr += string.Format("N0 {0} {1}", s1.Length, s1);
                         pos = 109;
                     }
-                    read1.Close();
+                    reader.Close();
                 }
                 pos = 100;
                 VGglobal.global_log_to_file("user", string.Format("svg_sp_getcategoriesforlastcall returning {0} ", returnstr), 884231, 4);

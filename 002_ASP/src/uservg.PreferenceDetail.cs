@@ -26,7 +26,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 	{
 		// Counts rows read so far. The first row of the result set is a header row holding the
 		// waiting-time thresholds; only later rows describe queues.
-		Int64 mainswerve = 0;
+		Int64 rowsread = 0;
 
 
 		// Threshold seconds for call-strategy codes 2 to 6. The defaults apply only if the header
@@ -94,7 +94,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 					if(results.Read())
 					do
 					{
-						if (mainswerve == 0)
+						if (rowsread == 0)
 						{
 
                             // Header row: column 1 is skipped, and columns 2 to 5 feed codes 3 to
@@ -128,36 +128,36 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 						{
 							// Queue row: each NULL column falls back to a default before the
 							// struct is added to the list.
-							FULLCRITERIA uvow = default(FULLCRITERIA);
+							FULLCRITERIA row = default(FULLCRITERIA);
 
                             if (results.IsDBNull(0))
-                                uvow.campaignid = 0;
+                                row.campaignid = 0;
                             else
-                                uvow.campaignid = results.GetInt32(0);
+                                row.campaignid = results.GetInt32(0);
 
                             if (results.IsDBNull(1))
-                                uvow.campaignname = string.Empty;
+                                row.campaignname = string.Empty;
                             else
-                                uvow.campaignname = results.GetString(1);
+                                row.campaignname = results.GetString(1);
 
                             // A NULL Mode makes both shared values "differ", so the all-queues
                             // view shows the generic texts.
                             if (results.IsDBNull(2))
                             {
-                                uvow.Mode = 0;
+                                row.Mode = 0;
                                 common_mode = -1;
                                 common_cs = -1;
                             }
                             else
                             {
-                                uvow.Mode = results.GetInt32(2);
+                                row.Mode = results.GetInt32(2);
                                 if (common_mode != -1)
                                 {
                                     // Mode packs two settings. The last two digits divided by 2
                                     // give the notification count, and the hundreds give the
                                     // call-strategy code. For example, Mode 306 gives 306 % 100 =
                                     // 6, halved to 3, and 306 / 100 = 3.
-                                    int mode = uvow.Mode % 100;
+                                    int mode = row.Mode % 100;
                                     mode /= 2;
                                     if (common_mode == -2)
                                         common_mode = mode;
@@ -166,7 +166,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 }
                                 if (common_cs != -1)
                                 {
-                                    int cs = uvow.Mode / 100;
+                                    int cs = row.Mode / 100;
                                     if (common_cs == -2)
                                         common_cs = cs;
                                     else if (cs != common_cs)
@@ -178,100 +178,100 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             if (results.IsDBNull(3))
                             {
                                 common_prior = -1;
-                                uvow.priority = 5;
+                                row.priority = 5;
                             }
                             else
                             {
-                                uvow.priority = results.GetInt32(3);
+                                row.priority = results.GetInt32(3);
                                 if (common_prior == -2)
-                                    common_prior = uvow.priority;
-                                else if (common_prior != uvow.priority)
+                                    common_prior = row.priority;
+                                else if (common_prior != row.priority)
                                     common_prior = -1;
                             }
                             if (results.IsDBNull(4))
-                                uvow.notifynrcrit = 0;
+                                row.notifynrcrit = 0;
                             else
-                                uvow.notifynrcrit = results.GetInt32(4);
+                                row.notifynrcrit = results.GetInt32(4);
                             if (results.IsDBNull(5))
-                                uvow.notifytimecrit = 0;
+                                row.notifytimecrit = 0;
                             else
-                                uvow.notifytimecrit = results.GetInt32(5);
+                                row.notifytimecrit = results.GetInt32(5);
                             if (results.IsDBNull(6))
-                                uvow.greencolourbg = 0;
+                                row.greencolourbg = 0;
                             else
-                                uvow.greencolourbg = results.GetInt32(6);
+                                row.greencolourbg = results.GetInt32(6);
                             if (results.IsDBNull(7))
-                                uvow.greencolourfg = 0;
+                                row.greencolourfg = 0;
                             else
-                                uvow.greencolourfg = results.GetInt32(7);
+                                row.greencolourfg = results.GetInt32(7);
                             if (results.IsDBNull(8))
-                                uvow.redcolourbg = 0;
+                                row.redcolourbg = 0;
                             else
-                                uvow.redcolourbg = results.GetInt32(8);
+                                row.redcolourbg = results.GetInt32(8);
                             if (results.IsDBNull(9))
-                                uvow.redcolourfg = 0;
+                                row.redcolourfg = 0;
                             else
-                                uvow.redcolourfg = results.GetInt32(9);
+                                row.redcolourfg = results.GetInt32(9);
 
                             if (results.IsDBNull(12))
-                                uvow.rgbcolor = 0;
+                                row.rgbcolor = 0;
                             else
-                                uvow.rgbcolor = results.GetInt32(12);
+                                row.rgbcolor = results.GetInt32(12);
                             // A NULL permission counts as allowed.
                             if (results.IsDBNull(14))
                             {
-                                uvow.allowuserstochangepreferences = true;
+                                row.allowuserstochangepreferences = true;
                                 allowpref = true;
                             }
                             else
                             {
-                                uvow.allowuserstochangepreferences = results.GetBoolean(14);
-                                if (uvow.allowuserstochangepreferences)
+                                row.allowuserstochangepreferences = results.GetBoolean(14);
+                                if (row.allowuserstochangepreferences)
                                     allowpref = true;
                             }
                             // A NULL visual priority shows as 5 but, unlike priority, does not
                             // make the shared value mixed.
                             if (results.IsDBNull(15))
-                                uvow.visualpriority = 5;
+                                row.visualpriority = 5;
                             else
                             {
-                                uvow.visualpriority = results.GetInt32(15);
+                                row.visualpriority = results.GetInt32(15);
                                 if (common_vpr == -2)
-                                    common_vpr = uvow.visualpriority;
-                                else if (common_vpr != uvow.visualpriority)
+                                    common_vpr = row.visualpriority;
+                                else if (common_vpr != row.visualpriority)
                                     common_vpr = -1;
                             }
                             // -1 means no skill level and no call strategy. The edit gates below
                             // need skilllevel < 0 and callstrategy < 4.
                             if (results.IsDBNull(16))
                             {
-                                uvow.skilllevel = -1;
+                                row.skilllevel = -1;
                             }
                             else
                             {
-                                uvow.skilllevel = results.GetInt32(16);
+                                row.skilllevel = results.GetInt32(16);
                             }
                             if (results.IsDBNull(17))
                             {
-                                uvow.callstrategy = -1;
+                                row.callstrategy = -1;
                             }
                             else
                             {
-                                uvow.callstrategy = results.GetInt32(17);
+                                row.callstrategy = results.GetInt32(17);
                             }
 							
-                            uvoorkeurenlist.Add(uvow);
+                            uvoorkeurenlist.Add(row);
 						}
 						// Reported in the error text, so a failure can be placed before or after
 						// the first row.
 						pos=1;
 
-						if(mainswerve==1)
+						if(rowsread==1)
 						    templog += string.Format("<br /> inboundsec1 {0}  inboundsec1 {1}  inboundsec1 {2}",inboundsec_scnd,inboundsec_thd,inboundsec_fourth);
 
 
 
-						mainswerve +=1;
+						rowsread +=1;
 
 					}
 					while(results.Read());
@@ -287,15 +287,15 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 				{
 					try
 					{
-						Int32 hulp = Convert.ToInt32(wheelsum.Text);
-						if (hulp > maxwheel || hulp < 0)
+						Int32 viewindex = Convert.ToInt32(wheelsum.Text);
+						if (viewindex > maxwheel || viewindex < 0)
 						{
-							hulp = (hulp < 0) ? 0 : maxwheel;
-							wheelsum.Text = Convert.ToString(hulp);
-							wheelsetting = hulp;
+							viewindex = (viewindex < 0) ? 0 : maxwheel;
+							wheelsum.Text = Convert.ToString(viewindex);
+							wheelsetting = viewindex;
 						}
 						else
-							wheelsetting = hulp;
+							wheelsetting = viewindex;
 					}
 					catch (System.Exception)
 					{
@@ -342,38 +342,38 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 }
 
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(legend);
-                Button wheel = new Button();
+                Button queuebutton = new Button();
                 if (wheelsetting == 0)
-                    wheel.Text = get_tekst(23);
+                    queuebutton.Text = get_tekst(23);
                 else
-                    wheel.Text = uvoorkeurenlist[wheelsetting - 1].campaignname;
-                wheel.EnableViewState = false;
+                    queuebutton.Text = uvoorkeurenlist[wheelsetting - 1].campaignname;
+                queuebutton.EnableViewState = false;
                 if (wheelsetting == 0)
-                    wheel.CssClass = "leftblock , colorwhitel , height18 , padwidth60 , backcolordarkgreen";
+                    queuebutton.CssClass = "leftblock , colorwhitel , height18 , padwidth60 , backcolordarkgreen";
                 else
                 {
-                    wheel.CssClass = "leftblock , colorwhitel , height18 , padwidth60";
-                    wheel.BackColor = rgbcolor;
+                    queuebutton.CssClass = "leftblock , colorwhitel , height18 , padwidth60";
+                    queuebutton.BackColor = rgbcolor;
                 }
 
                 // The button and its icon share one handler, so a click on either one triggers the
                 // same action.
-                wheel.Click += new System.EventHandler(this.update_voorkeur_leeg);
-                UpdatePanel1.ContentTemplateContainer.Controls.Add(wheel);
+                queuebutton.Click += new System.EventHandler(this.update_voorkeur_leeg);
+                UpdatePanel1.ContentTemplateContainer.Controls.Add(queuebutton);
 
-                ImageButton wheelico = new ImageButton();
-                wheelico.ImageUrl = "images\\Streepjes_WIT_500.png";
-                wheelico.ID = "vk";
+                ImageButton queueicon = new ImageButton();
+                queueicon.ImageUrl = "images\\Streepjes_WIT_500.png";
+                queueicon.ID = "vk";
                 if (wheelsetting == 0)
-                    wheelico.CssClass = "leftblock , colorwhitel , height18 , padwidth60streepje , backcolordarkgreen";
+                    queueicon.CssClass = "leftblock , colorwhitel , height18 , padwidth60streepje , backcolordarkgreen";
                 else
                 {
-                    wheelico.CssClass = "leftblock , colorwhitel , height18 , padwidth60streepje";
-                    wheelico.BackColor = rgbcolor;
+                    queueicon.CssClass = "leftblock , colorwhitel , height18 , padwidth60streepje";
+                    queueicon.BackColor = rgbcolor;
                 }
-                wheelico.Click += new System.Web.UI.ImageClickEventHandler(this.update_voorkeur_leeg);
+                queueicon.Click += new System.Web.UI.ImageClickEventHandler(this.update_voorkeur_leeg);
 
-                UpdatePanel1.ContentTemplateContainer.Controls.Add(wheelico);
+                UpdatePanel1.ContentTemplateContainer.Controls.Add(queueicon);
 
                 // A zero-size block that clears the floats, so the next controls start a new line.
                 // The same pattern recurs below.
@@ -813,7 +813,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 		}
 		// Minus one for the header row, so this equals the number of queues read, or -1 when
 		// nothing was read.
-		return mainswerve-1;
+		return rowsread-1;
 	}
 
     private void check_CheckedChanged(object sender, EventArgs e)

@@ -189,22 +189,22 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 try
                 {
-                    int _topp = Convert.ToInt32(wheelsum.Text);
+                    int pageindex = Convert.ToInt32(wheelsum.Text);
                     // If the stored page starts at or past the end, it is moved to the last page. For
                     // example, 20 queues with 7 rows gives page (20-1)/7 = 2, which shows entries
                     // 14..19.
-                    if (sumrows <= (_topp * rows))
+                    if (sumrows <= (pageindex * rows))
                     {
-                        _topp = (sumrows - 1) / rows;
-                        wheelsum.Text = Convert.ToString(_topp);
+                        pageindex = (sumrows - 1) / rows;
+                        wheelsum.Text = Convert.ToString(pageindex);
 
-                        startpos = _topp * rows;
+                        startpos = pageindex * rows;
                         endpos = _screenqueue.Count - 1;
 
                     }
                     else
                     {
-                        startpos = _topp * rows;
+                        startpos = pageindex * rows;
                         // A page inside the range shows "rows" entries, cut off at the last queue.
                         endpos = startpos + rows - 1;
                         if (endpos >= _screenqueue.Count) endpos = _screenqueue.Count - 1;
@@ -217,17 +217,17 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             }
             for (int i = startpos; i <= endpos; i++)
             {
-                Color _col = Color.FromArgb(0, 0, 0);
+                Color rowcolor = Color.FromArgb(0, 0, 0);
                 // rgbcolor packs the colour as RRRGGGBBB in decimal. For example, 255128000 gives
                 // R=255, G=128, B=0. It is used only when check_rgb accepts it, and black is used
                 // otherwise.
-                if (check_rgb(_screenqueue[i].rgbcolor)) _col = Color.FromArgb(_screenqueue[i].rgbcolor / 1000000, _screenqueue[i].rgbcolor % 1000000 / 1000, _screenqueue[i].rgbcolor % 1000);
+                if (check_rgb(_screenqueue[i].rgbcolor)) rowcolor = Color.FromArgb(_screenqueue[i].rgbcolor / 1000000, _screenqueue[i].rgbcolor % 1000000 / 1000, _screenqueue[i].rgbcolor % 1000);
 
                 Label Spotstatuslabel = new Label();
                 Spotstatuslabel.Text = "";
                 Spotstatuslabel.EnableViewState = false;
                 Spotstatuslabel.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalinit ";
-                Spotstatuslabel.BackColor = _col;
+                Spotstatuslabel.BackColor = rowcolor;
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(Spotstatuslabel);
 
                 Button ButtonSpotstatus = new Button();
@@ -237,7 +237,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 ButtonSpotstatus.ID = "ppuqueue_" + Convert.ToString(i + 1);
                 ButtonSpotstatus.EnableViewState = false;
                 ButtonSpotstatus.CssClass = "leftblock , colorwhitel , height18 , padwidthtotal";
-                ButtonSpotstatus.BackColor = _col;
+                ButtonSpotstatus.BackColor = rowcolor;
                 ButtonSpotstatus.Click += new EventHandler(update_voorkeur_button);
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus);
 
@@ -250,7 +250,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                 timmeropimage.ID = "tpuqueue_" + Convert.ToString(i + 1);
                 timmeropimage.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalstreepje";
-                timmeropimage.BackColor = _col;
+                timmeropimage.BackColor = rowcolor;
                 timmeropimage.Click += new ImageClickEventHandler(update_voorkeur);
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage);
 
@@ -496,19 +496,19 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 try
                 {
-                    int _topp = Convert.ToInt32(wheelsum.Text);
-                    if (sumrows <= (_topp * rows))
+                    int pageindex = Convert.ToInt32(wheelsum.Text);
+                    if (sumrows <= (pageindex * rows))
                     {
-                        _topp = (sumrows - 1) / rows;
-                        wheelsum.Text = Convert.ToString(_topp);
+                        pageindex = (sumrows - 1) / rows;
+                        wheelsum.Text = Convert.ToString(pageindex);
 
-                        startpos = _topp * rows;
+                        startpos = pageindex * rows;
                         endpos = _screenqueue.Count - 1;
 
                     }
                     else
                     {
-                        startpos = _topp * rows;
+                        startpos = pageindex * rows;
                         endpos = startpos + rows - 1;
                         if (endpos >= _screenqueue.Count) endpos = _screenqueue.Count - 1;
                     }
@@ -521,22 +521,22 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             for (int i = startpos; i <= endpos; i++)
             {
 
-                Color _col = Color.FromArgb(0, 0, 0);
-                if (check_rgb(_screenqueue[i].rgbcolor)) _col = Color.FromArgb(_screenqueue[i].rgbcolor / 1000000, _screenqueue[i].rgbcolor % 1000000 / 1000, _screenqueue[i].rgbcolor % 1000);
+                Color rowcolor = Color.FromArgb(0, 0, 0);
+                if (check_rgb(_screenqueue[i].rgbcolor)) rowcolor = Color.FromArgb(_screenqueue[i].rgbcolor / 1000000, _screenqueue[i].rgbcolor % 1000000 / 1000, _screenqueue[i].rgbcolor % 1000);
 
 
                 Label Spotstatuslabel = new Label();
                 Spotstatuslabel.Text = "";
                 Spotstatuslabel.EnableViewState = false;
                 Spotstatuslabel.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalinit";
-                Spotstatuslabel.BackColor = _col;
+                Spotstatuslabel.BackColor = rowcolor;
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(Spotstatuslabel);
 
                 Button ButtonSpotstatus = new Button();
                 ButtonSpotstatus.Text = _screenqueue[i].campaignname;
                 ButtonSpotstatus.EnableViewState = false;
                 ButtonSpotstatus.CssClass = "leftblock , colorwhitel , height18 , padwidthtotal";
-                ButtonSpotstatus.BackColor = _col;
+                ButtonSpotstatus.BackColor = rowcolor;
                 // IDs are built from campaignid rather than the row position, so the handlers can
                 // identify the queue directly. As a result, two queues with the same ID would
                 // produce duplicate control IDs.
@@ -550,7 +550,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                 timmeropimage.ID = "totstati_" + Convert.ToString(_screenqueue[i].campaignid);
                 timmeropimage.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje ";
-                timmeropimage.BackColor = _col;
+                timmeropimage.BackColor = rowcolor;
                 timmeropimage.Click += new ImageClickEventHandler(update_queue_missedcalls);
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage);
 
@@ -567,11 +567,11 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0) ? true : false, (endpos < (_screenqueue.Count - 1)) ? true : false, (Int64)(-1), true , rows);
 
         }
-        catch (Exception eeaa)
+        catch (Exception ex)
         {
             // _status is cleared once rows are read, so this message is the only status that gets
             // logged.
-            _status = string.Format("Error in statistics details: {0}", eeaa.Message);
+            _status = string.Format("Error in statistics details: {0}", ex.Message);
             VGglobal.global_log_to_file("user", _status, 1091, 0);
         }
 

@@ -168,20 +168,20 @@ public partial class uservg : System.Web.UI.Page
                 {
                     try
                     {
-                        int totIndex = System.Convert.ToInt32(wheelsum.Text);
+                        int pageindex = System.Convert.ToInt32(wheelsum.Text);
                         // A page index at or past the end is pulled back to the last page. With rows 7
                         // and 20 queues, an index of 3 gives 20 < 21, so it becomes (20-1)/7 = 2,
                         // showing queues 14 to 19.
-                        if (rowcount <= (totIndex * rows))
+                        if (rowcount <= (pageindex * rows))
                         {
-                            totIndex = (rowcount - 1) / rows;
-                            wheelsum.Text = System.Convert.ToString(totIndex);
-                            start = totIndex * rows;
+                            pageindex = (rowcount - 1) / rows;
+                            wheelsum.Text = System.Convert.ToString(pageindex);
+                            start = pageindex * rows;
                             end = queuelijst.Count - 1;
                         }
                         else
                         {
-                            start = totIndex * rows;
+                            start = pageindex * rows;
                             // A partly filled last page is clipped to the list. With rows 7, 20
                             // queues and index 2, end goes from 20 to 19.
                             end = start + rows - 1;
@@ -264,14 +264,14 @@ public partial class uservg : System.Web.UI.Page
     {
         int queueid = 0;
         long userid = get_userid();
-        int rgb = 0;
+        int inboundmode = 0;
         string connection_string = VGglobal.get_registry_generalconnectionstring("user");
 
         ImageButton imgbut = (ImageButton)sender;
         if (imgbut.ImageUrl == "images\\Vink_UIT_500.png")
-            rgb = 1000;
+            inboundmode = 1000;
         else
-            rgb = 1001;
+            inboundmode = 1001;
 
         try
         {
@@ -280,7 +280,7 @@ public partial class uservg : System.Web.UI.Page
                 queueid = System.Convert.ToInt32(imgbut.ID.Substring(9));
 
             // This text goes only to the log. The call itself below passes typed parameters.
-            String sql = string.Format("update_queue_visible svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, queueid, rgb);
+            String sql = string.Format("update_queue_visible svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, queueid, inboundmode);
 
             VGglobal.global_log_to_file("user", sql, 1023, 4);
 
@@ -297,7 +297,7 @@ public partial class uservg : System.Web.UI.Page
                    cmd.Parameters.AddWithValue("@queuenameid", queueid);
                    cmd.Parameters[1].SqlDbType = System.Data.SqlDbType.Int;
                    cmd.Parameters[1].Direction = System.Data.ParameterDirection.Input;
-                   cmd.Parameters.AddWithValue("@inboundmode", rgb);
+                   cmd.Parameters.AddWithValue("@inboundmode", inboundmode);
                    cmd.Parameters[2].SqlDbType = System.Data.SqlDbType.Int;
                    cmd.Parameters[2].Direction = System.Data.ParameterDirection.Input;
     
@@ -323,20 +323,20 @@ public partial class uservg : System.Web.UI.Page
     private void update_queue_visible_button(Object sender, EventArgs e)
     {
         int queueid = 0;
-        int rgb = 0;
+        int inboundmode = 0;
         string connection_string = VGglobal.get_registry_generalconnectionstring("user");
 
         Button queuenamebutton = (Button)sender;
 
-        String nexbutid = "totqueue_" + queuenamebutton.ID.Substring(9);
+        String tickboxid = "totqueue_" + queuenamebutton.ID.Substring(9);
         // The lookup depends on the tick box having been re-added with the same id on this
         // request. The cast expects an ImageButton.
-        ImageButton vinkbut = (ImageButton)this.Page.FindControl(nexbutid);
+        ImageButton tickbox = (ImageButton)this.Page.FindControl(tickboxid);
 
-        if (vinkbut.ImageUrl == "images\\Vink_UIT_500.png")
-            rgb = 1000;
+        if (tickbox.ImageUrl == "images\\Vink_UIT_500.png")
+            inboundmode = 1000;
         else
-            rgb = 1001;
+            inboundmode = 1001;
 
         try
         {
@@ -344,7 +344,7 @@ public partial class uservg : System.Web.UI.Page
                 queueid = System.Convert.ToInt32(queuenamebutton.ID.Substring(9));
 
             // Logged only. The parameters below carry the values.
-            String sql = string.Format("Update queuevisible buttonfor queueid {0} to {1}.", queueid, rgb);
+            String sql = string.Format("Update queuevisible buttonfor queueid {0} to {1}.", queueid, inboundmode);
             VGglobal.global_log_to_file("user", sql, 44, 4);
 
             using (SqlConnection con = new SqlConnection(connection_string))
@@ -360,7 +360,7 @@ public partial class uservg : System.Web.UI.Page
                     cmd.Parameters.AddWithValue("@queuenameid", queueid);
                     cmd.Parameters[1].SqlDbType = System.Data.SqlDbType.Int;
                     cmd.Parameters[1].Direction = System.Data.ParameterDirection.Input;
-                    cmd.Parameters.AddWithValue("@inboundmode", rgb);
+                    cmd.Parameters.AddWithValue("@inboundmode", inboundmode);
                     cmd.Parameters[2].SqlDbType = System.Data.SqlDbType.Int;
                     cmd.Parameters[2].Direction = System.Data.ParameterDirection.Input;
 

@@ -258,17 +258,17 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 {
                     try
                     {
-                        int totIndex = System.Convert.ToInt32(wheelsum.Text);
-                        if (rowcount <= (totIndex * rows))
+                        int pageindex = System.Convert.ToInt32(wheelsum.Text);
+                        if (rowcount <= (pageindex * rows))
                         {
-                            totIndex = (rowcount - 1) / rows;
-                            wheelsum.Text = System.Convert.ToString(totIndex);
-                            start = totIndex * rows;
+                            pageindex = (rowcount - 1) / rows;
+                            wheelsum.Text = System.Convert.ToString(pageindex);
+                            start = pageindex * rows;
                             end = gebruikerslijst.Count - 1;
                         }
                         else
                         {
-                            start = totIndex * rows;
+                            start = pageindex * rows;
                             end = start + rows - 1;
                             if (end >= gebruikerslijst.Count)
                                 end = gebruikerslijst.Count - 1;

@@ -40,9 +40,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         int aftercallmode = 1;
         int aftercalltime = 8;
         long pos = 0;
-        int lm1 = 7;
+        int rows = 7;
 
-        //toevoegen voor aftercall
+        // aftercall modes:
         //  0 = geen aftercall
         //  1 = geen wachtrij, na afgelopen aftertimecall => oude instelling
         //  2 = voor het afgelopen zijn van AftercallTimeMode
@@ -54,17 +54,17 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
         try
         {
-            lm1 = System.Convert.ToInt32(Request.QueryString["rows"]);
+            rows = System.Convert.ToInt32(Request.QueryString["rows"]);
         }
         catch (Exception e5)
         {
-            lm1 = 7;
+            rows = 7;
         }
-        if (lm1 < 7)
-            lm1 = 7;
+        if (rows < 7)
+            rows = 7;
 
-        int startlm = 0;
-        int endlm = lm1 - 1;
+        int start = 0;
+        int end = rows - 1;
 
 
         string visiblequeueoutput = "Start routine server:";
@@ -98,7 +98,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 myConnection.Open();
 
 
-                // new addd for aftercalltime
+                // after-call time mode
                 try
                 {
                     sqlmsg = "select isnull(aftercalltimemode,0) from svg_ta_users where userid = @userid";
@@ -305,8 +305,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                                     {
                                                         if ((tmpcrit.notifytimecrit > 0) && (VQ[i].campaignid == tmpcrit.campaignid)) // wachttijd bepalend
                                                         {
-                                                            DateTime tnow = VQ[i].starttime;
-                                                            if (tnow.AddSeconds((double)tmpcrit.notifytimecrit) < datnow)
+                                                            DateTime callstarttime = VQ[i].starttime;
+                                                            if (callstarttime.AddSeconds((double)tmpcrit.notifytimecrit) < datnow)
                                                             {
                                                                 waitcount += 1;
                                                                 continue;
@@ -342,30 +342,30 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             }
 
 
-                            startlm = 0;
-                            endlm = (VQ.Count > lm1) ? (lm1 - 1) : (VQ.Count - 1);
+                            start = 0;
+                            end = (VQ.Count > rows) ? (rows - 1) : (VQ.Count - 1);
                             int maxcalls = VQ.Count;
-                            if (maxcalls <= lm1)
+                            if (maxcalls <= rows)
                                 wheelsum.Text = "";     // to scare away the scrollbar in IE8. FF is not a problem
                             else if (wheelsum.Text.Length > 0)
                             {
                                 try
                                 {
-                                    int myfpos = Convert.ToInt32(wheelsum.Text);
+                                    int pageindex = Convert.ToInt32(wheelsum.Text);
                                     // lm1 = aantal kommen
-                                    if (maxcalls <= myfpos * lm1)   // range is uit
+                                    if (maxcalls <= pageindex * rows)   // range is uit
                                     {
-                                        myfpos = (maxcalls - 1) / lm1;
-                                        wheelsum.Text = Convert.ToString(myfpos);
-                                        startlm = myfpos * lm1;
-                                        endlm = VQ.Count - 1;
+                                        pageindex = (maxcalls - 1) / rows;
+                                        wheelsum.Text = Convert.ToString(pageindex);
+                                        start = pageindex * rows;
+                                        end = VQ.Count - 1;
                                     }
                                     else
                                     {
-                                        startlm = myfpos * lm1;
-                                        endlm = startlm + lm1 - 1;
-                                        if (endlm >= VQ.Count)
-                                            endlm = VQ.Count - 1;
+                                        start = pageindex * rows;
+                                        end = start + rows - 1;
+                                        if (end >= VQ.Count)
+                                            end = VQ.Count - 1;
                                     }
 
 
@@ -375,7 +375,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             }
 
                             maxcalls = 0;
-                            for (ctr = startlm; ctr <= endlm; ctr++)
+                            for (ctr = start; ctr <= end; ctr++)
                             {
 
                                 int mergecolor = 0;
@@ -415,18 +415,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 switchingseperator.EnableViewState = false;
 
                                 if (mergecolor == 0)        // grijs
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcoloreven , colorletterl";
                                     else
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcoloroneven , colorletterl";
 
                                 if (mergecolor == 1)   // oranje
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcolororangeeven , colorletterl";
                                     else
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcolororangeoneven , colorletterl";
                                 if (mergecolor == 2)   // rood
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcolorredeven , colorletterl";
                                     else
                                         switchingseperator.CssClass = "leftblock , height18 , padwidthshortinit ,  backcolorredoneven , colorletterl";
@@ -440,18 +440,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 switchingqueue.EnableViewState = false;
 
                                 if (mergecolor == 0)        // grijs
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcoloreven , colorletterl";
                                     else
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcoloroneven , colorletterl";
 
                                 if (mergecolor == 1)   // oranje  
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcolororangeeven , colorletterlwhite";
                                     else
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcolororangeoneven , colorletterlwhite";
                                 if (mergecolor == 2)   // rood
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcolorredeven , colorletterlwhite";
                                     else
                                         switchingqueue.CssClass = "normalblocknomargin , height18 , padwidthshort ,  backcolorredoneven , colorletterlwhite";
@@ -472,7 +472,6 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 UpdatePanel1.ContentTemplateContainer.Controls.Add(switchingqueue);
 
 
-                                //hier toegevoegd voor de tweede kolom
                                 // convert 239 -> 3:59 : /60, %60
 
                                 tempspan = DateTime.Now - VQ[ctr].starttime;
@@ -504,18 +503,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 switchingwachttijd.EnableViewState = false;
 
                                 if (mergecolor == 0)        // grijs
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcoloreven , colorletter";
                                     else
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcoloroneven , colorletter";
 
                                 if (mergecolor == 1)   // oranje 
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcolororangeeven , colorletterwhite";
                                     else
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcolororangeoneven , colorletterwhite";
                                 if (mergecolor == 2)   // rood
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcolorredeven , colorletterwhite";
                                     else
                                         switchingwachttijd.CssClass = "leftblock , height18 , width72 ,  backcolorredoneven , colorletterwhite";
@@ -541,18 +540,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 switchingseperator2.EnableViewState = false;
 
                                 if (mergecolor == 0)        // grijs
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcoloreven , colorletterl";
                                     else
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcoloroneven , colorletterl";
 
                                 if (mergecolor == 1)   // oranje
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcolororangeeven , colorletterl";
                                     else
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcolororangeoneven , colorletterl";
                                 if (mergecolor == 2)   // rood
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcolorredeven , colorletterl";
                                     else
                                         switchingseperator2.CssClass = "normalblock , height18 , padwidthtripleinit ,  backcolorredoneven , colorletterl";
@@ -578,18 +577,18 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 switchingbelder.EnableViewState = false;
 
                                 if (mergecolor == 0)        // grijs
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcoloreven , colorletterl , nowrapstyle";
                                     else
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcoloroneven , colorletterl , nowrapstyle";
 
                                 if (mergecolor == 1)   // oranje
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcolororangeeven , colorletterlwhite , nowrapstyle";
                                     else
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcolororangeoneven , colorletterlwhite , nowrapstyle";
                                 if (mergecolor == 2)   // rood
-                                    if ((ctr - startlm) % 2 == 1)
+                                    if ((ctr - start) % 2 == 1)
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcolorredeven , colorletterlwhite , nowrapstyle";
                                     else
                                         switchingbelder.CssClass = "normalblocknomargin , height18 , padwidthtriple ,  backcolorredoneven , colorletterlwhite , nowrapstyle";
@@ -618,10 +617,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             // worker obtained VQ.Count wachtrij calls
 
 
-                            if (VQ.Count <= lm1)
-                                create_empty_callinfo_rows(lm1 - VQ.Count, false, false, VQ.Count, aftercallmode, aftercalltime, lm1);
+                            if (VQ.Count <= rows)
+                                create_empty_callinfo_rows(rows - VQ.Count, false, false, VQ.Count, aftercallmode, aftercalltime, rows);
                             else
-                                create_empty_callinfo_rows(lm1 - 1 - (endlm - startlm), (startlm > 0) ? true : false, (endlm < (VQ.Count - 1)) ? true : false, VQ.Count, aftercallmode, aftercalltime, lm1);
+                                create_empty_callinfo_rows(rows - 1 - (end - start), (start > 0) ? true : false, (end < (VQ.Count - 1)) ? true : false, VQ.Count, aftercallmode, aftercalltime, rows);
                         } // hebben calls
                         else
                         {
@@ -657,7 +656,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             UpdatePanel1.ContentTemplateContainer.Controls.Add(switchingspacer);
 
                             //the following procedure wil create lm1-1 emptyspot on the screen, which will be inserted in between our top and bottom row
-                            create_empty_callinfo_rows(lm1 - 1, false, false, 0, aftercallmode, aftercalltime, lm1);
+                            create_empty_callinfo_rows(rows - 1, false, false, 0, aftercallmode, aftercalltime, rows);
                         }
                     } // einde of SqlDataReader myReader  = myCommand.ExecuteReader()
                 } //einde using SqlCommand myCommand = new SqlCommand("svg_sp_visiblequeue", myConnection)
@@ -684,16 +683,16 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     }
     private void link_Click(object sender, System.EventArgs e)
     {
-        long aantal = 0;
+        long callid = 0;
 
         string myConnectionString = VGglobal.get_registry_generalconnectionstring("user");
         Button link = (Button)sender;
 
-        aantal = Convert.ToInt64(link.ID.Substring(4,link.ID.Length-4));
+        callid = Convert.ToInt64(link.ID.Substring(4,link.ID.Length-4));
 
         try
         {
-            aantal = System.Convert.ToInt64(link.ID.Substring(4,link.ID.Length-4));
+            callid = System.Convert.ToInt64(link.ID.Substring(4,link.ID.Length-4));
             using (SqlConnection myConnection = new SqlConnection(myConnectionString))
             {
                 myConnection.Open();
@@ -706,7 +705,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     myCommand.Parameters[0].Size = 256;
                     myCommand.Parameters[0].Direction = ParameterDirection.Input;
 
-                    myCommand.Parameters.AddWithValue("@callid", aantal);
+                    myCommand.Parameters.AddWithValue("@callid", callid);
                     myCommand.Parameters[1].SqlDbType = SqlDbType.Int;
                     myCommand.Parameters[1].Direction = ParameterDirection.Input;
 
@@ -755,11 +754,11 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                     myCommand.ExecuteNonQuery();
 
-                    string temp2 = String.Format("{0}", myCommand.Parameters[1].Value);
-                    HiddenField0D.Text = temp2;
+                    string useridtext = String.Format("{0}", myCommand.Parameters[1].Value);
+                    HiddenField0D.Text = useridtext;
                     this.UpdatePanel4.Update();
 
-                    tempuserid = (long)(Convert.ToInt64(temp2));
+                    tempuserid = (long)(Convert.ToInt64(useridtext));
                 }//einde usk
             }//einde using
         }

@@ -274,16 +274,16 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 int zoekelement = -1;
                 // Subfunc 0 means no single queue is chosen, and the header then shows the "all
                 // queues" text. A non-numeric subfuncinfo throws and lands in the outer catch.
-                int Subfunc = Convert.ToInt32(this.subfuncinfo.Text);
+                int campaignid = Convert.ToInt32(this.subfuncinfo.Text);
 
                 for (i = 0; i < queuenames.Count; i++)
-                    if (Subfunc == queuenames[i].campaignid)
+                    if (campaignid == queuenames[i].campaignid)
                         zoekelement = i;
 
                 int visualpriority_for_queue = -1;
                 // When Subfunc is not 0 and no row matched, zoekelement is still -1 and this index
                 // throws. The outer catch then swallows it and the page gets no rows at all.
-                if (Subfunc != 0) visualpriority_for_queue = queuenames[zoekelement].visualpriority;                
+                if (campaignid != 0) visualpriority_for_queue = queuenames[zoekelement].visualpriority;                
 
                 Label label = new Label();
                 label.Text = "";
@@ -293,7 +293,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                 label = new Label();
 
-                if (Subfunc == 0) 
+                if (campaignid == 0) 
                     label.Text = this.get_tekst(23) + " - " + this.get_tekst(96);
                 else
                     label.Text = queuenames[zoekelement].campaignname + " - " + this.get_tekst(96);
@@ -322,7 +322,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 // Zoekelement stays -1 when the queue in subfuncinfo is absent from the stored
                 // procedure's result, so nothing is drawn unless the queue was found or Subfunc is
                 // 0.
-                if (zoekelement >= 0 || Subfunc == 0)
+                if (zoekelement >= 0 || campaignid == 0)
                 {
                     if (this.wheelsum1.Text.Length > 0)
                     { 
@@ -344,7 +344,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         {
                         }
                     }
-                    else if (Subfunc != 0 && visualpriority_for_queue > rows)
+                    else if (campaignid != 0 && visualpriority_for_queue > rows)
                     {
                         current_start = 1;
                     }
@@ -459,13 +459,13 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         string userconnectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
-        ImageButton result = (ImageButton)sender;
+        ImageButton tickbox = (ImageButton)sender;
         try
         {
             int queuenameid = Convert.ToInt32(subfuncinfo.Text);
             // Substring(5) depends on the "vpri_" prefix set when the image was created.
-            int variable = Convert.ToInt32(result.ID.Substring(5));
-            VGglobal.global_log_to_file("user", string.Format("update_visprio queuenameid {0} and vispriority {1} and user {2} ", queuenameid, variable, get_userid()), 99989, 4);
+            int visualpriority = Convert.ToInt32(tickbox.ID.Substring(5));
+            VGglobal.global_log_to_file("user", string.Format("update_visprio queuenameid {0} and vispriority {1} and user {2} ", queuenameid, visualpriority, get_userid()), 99989, 4);
             using (SqlConnection userconn = new SqlConnection(userconnectionstring))
             {
                 userconn.Open();
@@ -478,7 +478,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     cmd.Parameters.AddWithValue("@queuenameid", queuenameid);
                     cmd.Parameters[1].SqlDbType = SqlDbType.Int;
                     cmd.Parameters[1].Direction = ParameterDirection.Input;
-                    cmd.Parameters.AddWithValue("@value", variable);
+                    cmd.Parameters.AddWithValue("@value", visualpriority);
                     cmd.Parameters[2].SqlDbType = SqlDbType.Int;
                     cmd.Parameters[2].Direction = ParameterDirection.Input;
                     cmd.ExecuteNonQuery();
@@ -511,12 +511,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         string userconnectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
-        Button result = (Button)sender;
+        Button button = (Button)sender;
         try
         {
             int queuenameid = Convert.ToInt32(subfuncinfo.Text);
-            int variable = Convert.ToInt32(result.ID.Substring(5));
-            VGglobal.global_log_to_file("user", string.Format("update_visprio_button queuenameid {0} and vispriority {1} and user {2} ", queuenameid, variable, get_userid()), 99988, 4);
+            int visualpriority = Convert.ToInt32(button.ID.Substring(5));
+            VGglobal.global_log_to_file("user", string.Format("update_visprio_button queuenameid {0} and vispriority {1} and user {2} ", queuenameid, visualpriority, get_userid()), 99988, 4);
             using (SqlConnection userconn = new SqlConnection(userconnectionstring))
             {
                 userconn.Open();
@@ -529,7 +529,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     cmd.Parameters.AddWithValue("@queuenameid", queuenameid);
                     cmd.Parameters[1].SqlDbType = SqlDbType.Int;
                     cmd.Parameters[1].Direction = ParameterDirection.Input;
-                    cmd.Parameters.AddWithValue("@value", variable);
+                    cmd.Parameters.AddWithValue("@value", visualpriority);
                     cmd.Parameters[2].SqlDbType = SqlDbType.Int;
                     cmd.Parameters[2].Direction = ParameterDirection.Input;
                     cmd.ExecuteNonQuery();

@@ -403,9 +403,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         try
         {
             pos = 1; // connect to computer
-            Microsoft.Win32.RegistryKey pc = Microsoft.Win32.Registry.LocalMachine;
+            Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
             pos = 2; // open subkey
-            Microsoft.Win32.RegistryKey rk = pc.OpenSubKey(@"SOFTWARE\Velvodex\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            Microsoft.Win32.RegistryKey rk = hklm.OpenSubKey(@"SOFTWARE\Velvodex\VisualGroups", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             pos = 3; // read value
             Object value = rk.GetValue("userinterval", String.Empty);
             pos = 4; // convert value to int
@@ -413,7 +413,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             pos = 5; // close subkey
             rk.Close();
             pos = 6; // close pc
-            pc.Close();
+            hklm.Close();
             pos = 7;
         }
         catch (Exception ex)
@@ -462,10 +462,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
     public static string get_static_tekst(long nr)
     {
-        string ExecuteString = string.Empty;
-        if (nr > 105)
+        string result = string.Empty;
+        if (nr > MAXTEXT)
         {
-            ExecuteString = "Geen tekst";
+            result = "Geen tekst";
             String fullUrl;
             int ndx;
             string language_format = String.Empty;
@@ -479,24 +479,24 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     switch (language_format)
                     {
                         case "NL-NL":
-                            ExecuteString = "Geen tekst";
+                            result = "Geen tekst";
                             break;
                         case "EN-GB":
-                            ExecuteString = "No text";
+                            result = "No text";
                             break;
                         case "DE-DE":
-                            ExecuteString = "Keine text";
+                            result = "Keine text";
                             break;
                         default:
-                            ExecuteString = "No text";
+                            result = "No text";
                             break;
                     }
                 }
-                return ExecuteString;
+                return result;
             }
             catch (Exception ex)
             {
-                return ExecuteString;
+                return result;
             }
         }
         else

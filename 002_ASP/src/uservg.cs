@@ -31,7 +31,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         Timer1.Enabled = false;
         int sum = 0;
         int functionid = 0;
-        int mycat = -1;
+        int activetab = -1;
         // Never set to true in this method, so the onclick and hover handlers guarded by it are
         // always attached.
         bool donotperform = false;
@@ -283,7 +283,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
            if (HiddenFieldfunction.Text != "1" && HiddenFieldfunction.Text != "2" && HiddenFieldfunction.Text != "3" && HiddenFieldfunction.Text != "4" && HiddenFieldfunction.Text != "10" && HiddenFieldfunction.Text != "11" && functionid < 1000 )
            { 
                myButton0.CssClass = "colorwhite  ,  width138 , height18 , backcolortabfocus , normalblocknomargin";
-               mycat = 0;
+               activetab = 0;
            }
            else
                myButton0.CssClass = "colorwhite  ,  width138 , height18 , backcolortabnofocus , normalblocknomargin";
@@ -321,10 +321,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 myButtonimage10.CssClass = "colorwhite  ,  width15 , height18 , backcolortabfocus , normalblocknomargin , plaatje";
                 
                 if (HiddenFieldfunction.Text == "10")
-                    mycat = 10;
+                    activetab = 10;
                 else
                 {
-                    mycat = 11;
+                    activetab = 11;
 
                     int gemist_filtered = 0;
                     string sqlstring = String.Empty;
@@ -412,7 +412,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             if (HiddenFieldfunction.Text == "3" || functionid >= 1000)
             {
                 mybutton2.CssClass = "colorwhite  ,  width72 , height18 , backcolortabfocus , normalblock";
-                mycat = 3;
+                activetab = 3;
             }
             else
                 mybutton2.CssClass = "colorwhite  ,  width72 , height18 , backcolortabnofocus , normalblock";
@@ -436,7 +436,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             if (HiddenFieldfunction.Text == "4")
            {
                myButton3.CssClass = "colorwhite  ,  width72 , height18 , backcolortabfocus , rightblock";
-               mycat = 4;
+               activetab = 4;
            }
             else
                 myButton3.CssClass = "colorwhite  ,  width72 , height18 , backcolortabnofocus , rightblock";
@@ -466,7 +466,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 VGglobal.global_log_to_file("user", "Statuswarning is on", 557, 4);
                 
                 
-                if (buttonfocus == "pan0" || mycat == 0)
+                if (buttonfocus == "pan0" || activetab == 0)
                     myPan2.CssClass = "backcolorstatuswarningfocus , leftblock , height3 , width153 , plaatje";
                 else
                     myPan2.CssClass = "backcolorstatuswarningnofocus , leftblock , height3 , width153 , plaatje";
@@ -485,7 +485,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 {
                     //all is well
                 
-                    if (buttonfocus == "pan0" || mycat == 0)
+                    if (buttonfocus == "pan0" || activetab == 0)
                         myPan2.CssClass = "backcolorgreenfocus , leftblock , height3 , width153 , plaatje";
                     else
                         myPan2.CssClass = "leftblock , height3 , width153 , plaatje";
@@ -501,7 +501,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 {
                     
                     //all is not well
-                    if (buttonfocus == "pan0" || mycat == 0)
+                    if (buttonfocus == "pan0" || activetab == 0)
                         myPan2.CssClass = "backcolorstatusorangewarningfocus , leftblock , height3 , width153 , plaatje";
                     else
                         myPan2.CssClass = "backcolorstatusorangewarningnofocus , leftblock , height3 , width153 , plaatje";
@@ -527,7 +527,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             myPan4.ID = "pan10";
             // The missed-calls underline is lit either by client focus or by the active function
             // (10 or 11).
-            if (buttonfocus == "pan10" || mycat == 10 || mycat == 11)
+            if (buttonfocus == "pan10" || activetab == 10 || activetab == 11)
                 myPan4.CssClass = "backcolorgreenfocus , normalblock , height3 , width72 , plaatje";
             else
                 myPan4.CssClass = "normalblock , height3 , width72 , plaatje";
@@ -542,7 +542,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             Panel myPan3 = new Panel();
             myPan3.ID = "pan3";
             myPan3.EnableViewState = false;
-            if (buttonfocus == "pan3" || mycat == 3)
+            if (buttonfocus == "pan3" || activetab == 3)
                 myPan3.CssClass = "normalblock , backcolorgreenfocus , height3 , width72";
             else
                 myPan3.CssClass = "normalblock , height3 , width72";
@@ -551,7 +551,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             
             //definiton of a middle section button area //
             Panel myPan5 = new Panel();
-            if (buttonfocus == "pan4" || mycat == 4)
+            if (buttonfocus == "pan4" || activetab == 4)
                 myPan5.CssClass = "rightblock , backcolorgreenfocus , height3 , width72";
             else
                 myPan5.CssClass = "rightblock , height3 , width72";
@@ -666,9 +666,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                myButton0dash.CssClass = "colorwhite  ,  width138 , height18 , backcolortabfocus , normalblocknomargin";
                
                if (HiddenFieldfunction.Text == "8")
-                 mycat = 8;
+                 activetab = 8;
                else
-                  mycat = 9;
+                  activetab = 9;
                
             }
             else
@@ -706,10 +706,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 myButtonimage10dash.CssClass = "colorwhite  ,  width15 , height18 , backcolortabfocus , normalblocknomargin , plaatje";
                 
                 if (HiddenFieldfunction.Text == "10")
-                    mycat = 10;
+                    activetab = 10;
                 else
                 {
-                    mycat = 11;
+                    activetab = 11;
 
                     int gemist_filtered = 0;
                     string sqlstring = String.Empty;
@@ -791,7 +791,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             
             Panel myPan2dash = new Panel();
             myPan2dash.ID = "pan8";
-            if (buttonfocus == "pan8" || mycat == 8 || mycat == 9)
+            if (buttonfocus == "pan8" || activetab == 8 || activetab == 9)
                 myPan2dash.CssClass = "backcolorgreenfocus , leftblock , height3 , width153 , plaatje";
             else
                 myPan2dash.CssClass = "leftblock , height3 , width153 , plaatje";
@@ -803,7 +803,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             Panel myPan4dashb = new Panel();
             myPan4dashb.ID = "pan10";
 
-            if (buttonfocus == "pan10" || mycat == 10 || mycat == 11)
+            if (buttonfocus == "pan10" || activetab == 10 || activetab == 11)
                 myPan4dashb.CssClass = "backcolorgreenfocus , normalblock , height3 , width72 , plaatje";
             else
                 myPan4dashb.CssClass = "normalblock , height3 , width72 , plaatje";
@@ -880,28 +880,28 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 {
                     Timer1.Enabled = false;
                     
-                    string returnstringsql;
+                    string servername;
                     try
                     {
-                       returnstringsql = HiddenField0B.Text;
+                       servername = HiddenField0B.Text;
                       string velvodex1server2test = Request.QueryString["auto1server2"];
                        // A missing "auto1server2" parameter throws on Length and falls back to
                        // HiddenField0B, so the message always names some server.
                        if (velvodex1server2test.Length > 0)
-                           returnstringsql = velvodex1server2test;
+                           servername = velvodex1server2test;
                     }
                     catch (Exception)
                     {
-                      returnstringsql = HiddenField0B.Text;
+                      servername = HiddenField0B.Text;
                     }
 
                     // The server name is HTML-encoded because it comes from the request and is
                     // written through a Literal.
-                    string returntest1 = String.Format("<h4>Velvodex server {0} not registered in visible queue environment or invalid session reason {1}.</h4>", HttpUtility.HtmlEncode(returnstringsql), returncodesql);
-                    VGglobal.global_log_to_file("user", returntest1, 1002, 4);
+                    string message = String.Format("<h4>Velvodex server {0} not registered in visible queue environment or invalid session reason {1}.</h4>", HttpUtility.HtmlEncode(servername), returncodesql);
+                    VGglobal.global_log_to_file("user", message, 1002, 4);
 
                     Literal messagelitsql = new Literal();
-                    messagelitsql.Text = returntest1;
+                    messagelitsql.Text = message;
                     UpdatePanel1.ContentTemplateContainer.Controls.Add(messagelitsql);
 
 
@@ -922,7 +922,6 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         else
             ugent = get_userid();
-        //new iinterval
         Timer1.Interval = get_interval_registry();
         
         

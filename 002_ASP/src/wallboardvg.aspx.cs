@@ -79,10 +79,10 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
         int wallboardtype = 0;
         try{
             JavaScriptSerializer ser = new JavaScriptSerializer();
-            dynamic blogObject = ser.Deserialize<dynamic>(json);
-            language = Convert.ToInt32(blogObject["language"]);
-            authorisation = Convert.ToInt32(blogObject["authorisation"]);
-            wallboardtype = Convert.ToInt32(blogObject["wallboardtype"]);
+            dynamic wallboard = ser.Deserialize<dynamic>(json);
+            language = Convert.ToInt32(wallboard["language"]);
+            authorisation = Convert.ToInt32(wallboard["authorisation"]);
+            wallboardtype = Convert.ToInt32(wallboard["wallboardtype"]);
         }
         catch(Exception)
         {
@@ -118,10 +118,10 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
 
         if (!licensed || authorisation > 0)
         {
-            HtmlGenericControl Wallboardcontent1 = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
-            if (Wallboardcontent1 != null)
+            HtmlGenericControl wallboardcontent = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
+            if (wallboardcontent != null)
             {
-                Wallboardcontent1.Style.Add("display", "none");
+                wallboardcontent.Style.Add("display", "none");
 
                 create_login_panel(language, authorisation, wallboardtype, licensed);
                 return;
@@ -135,7 +135,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
     {
         string username = string.Empty;
         string password = string.Empty;
-        int swyxuserid = 0;
+        int serviceuserid = 0;
         string filedir = VGglobal.get_registry_installationpath("wallboard") + "\\iisfiles\\avatars\\";
         try
         {
@@ -150,7 +150,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                 else
                 {
                     VGglobal.global_log_to_file("wallboard", string.Format("Going to cds Velvodex user "), 0, 4);
-                    VGglobal.get_swyxuserinfo("wallboard", ref swyxuserid, ref username, ref password);
+                    VGglobal.get_swyxuserinfo("wallboard", ref serviceuserid, ref username, ref password);
                     _SWConfigMan.AuthenticationMode = SWConfigDataClientLib.SProxyObject.AuthenticationMode.BasicAuthentication;
                     _SWConfigMan.Username = username;
                     _SWConfigMan.Password = password;
@@ -162,31 +162,31 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                 string[] categories = new string[] { SWConfigDataClientLib.Proxies.Files.PreDefinedFileCategory.UserAvatar.ToString() };
 
                 string connectionstring = VGglobal.get_registry_generalconnectionstring("admin");
-                using (SqlConnection gatm = new SqlConnection(connectionstring))
+                using (SqlConnection conn = new SqlConnection(connectionstring))
                 {
-                    gatm.Open();
-                    using (SqlConnection gatm2 = new SqlConnection(connectionstring))
+                    conn.Open();
+                    using (SqlConnection updateconn = new SqlConnection(connectionstring))
                     {
-                        gatm2.Open();
+                        updateconn.Open();
                         string sql = "select userid, swyxuserid, name from  [dbo].[svg_ta_users]";
-                        using (SqlCommand com = new SqlCommand(sql, gatm))
+                        using (SqlCommand com = new SqlCommand(sql, conn))
                         {
                             com.CommandType = CommandType.Text;
-                            using (SqlDataReader r = com.ExecuteReader())
+                            using (SqlDataReader reader = com.ExecuteReader())
                             {
-                                if (r.Read())
+                                if (reader.Read())
                                 {
                                     do
                                     {
-                                        if (!r.IsDBNull(0) && !r.IsDBNull(1) && !r.IsDBNull(2))
+                                        if (!reader.IsDBNull(0) && !reader.IsDBNull(1) && !reader.IsDBNull(2))
                                         {
-                                            int userid = r.GetInt32(0);
-                                            int swyxuserid1 = r.GetInt32(1);
-                                            string displayname = r.GetString(2);
+                                            int userid = reader.GetInt32(0);
+                                            int swyxuserid = reader.GetInt32(1);
+                                            string displayname = reader.GetString(2);
                                             try
                                             {
                                                 string avatarname = null;
-                                                SWConfigDataClientLib.Proxies.Files.FileListPrimaryCollection fileList = filesFacade.GetFileList("%", SWConfigDataClientLib.Proxies.Files.FileScope.TargetTalkingObject, categories, swyxuserid1, false);
+                                                SWConfigDataClientLib.Proxies.Files.FileListPrimaryCollection fileList = filesFacade.GetFileList("%", SWConfigDataClientLib.Proxies.Files.FileScope.TargetTalkingObject, categories, swyxuserid, false);
 
                                                 // get for swyxuserid
                                                 if (fileList.Count == 0)
@@ -199,24 +199,24 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                                                 else
                                                 {
                                                     VGglobal.global_log_to_file("wallboard", string.Format("Avatar bitmap for {0}: {1}", userid, fileList[0].Name, fileList[0]), 100, 0);
-                                                    SWConfigDataClientLib.Proxies.Files.FileListEntry FLE = fileList[0];
-                                                    using (FileStream f = File.OpenRead(filesFacade.GetIpPbxFile(FLE)))
+                                                    SWConfigDataClientLib.Proxies.Files.FileListEntry avatarfile = fileList[0];
+                                                    using (FileStream pbxfile = File.OpenRead(filesFacade.GetIpPbxFile(avatarfile)))
                                                     {
                                                         byte[] buffer = new byte[1024];
                                                         // Write to wallboard dir - creates or empties the file with this name
-                                                        using (FileStream f2 = File.Create(filedir + FLE.Name))
+                                                        using (FileStream avatarcopy = File.Create(filedir + avatarfile.Name))
                                                         {
                                                             int read;
-                                                            while ((read = f.Read(buffer, 0, buffer.Length)) > 0)
+                                                            while ((read = pbxfile.Read(buffer, 0, buffer.Length)) > 0)
                                                             {
-                                                                f2.Write(buffer, 0, read);
+                                                                avatarcopy.Write(buffer, 0, read);
                                                             }
                                                         }
                                                     }
-                                                    avatarname = FLE.Name;
+                                                    avatarname = avatarfile.Name;
                                                     sql = string.Format("Update [dbo].[svg_ta_users] set avatar = @avatar where userid = {0}", userid);
                                                 }
-                                                using (SqlCommand com2 = new SqlCommand(sql, gatm2))
+                                                using (SqlCommand com2 = new SqlCommand(sql, updateconn))
                                                 {
                                                     if (avatarname != null)
                                                         com2.Parameters.AddWithValue("@avatar", avatarname);
@@ -228,8 +228,8 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                                                 VGglobal.global_log_to_file("wallboard", string.Format("Error in get_avatarbitmaps inner function {0} for userid {1}", e.Message, userid), 1200, 0);
                                             }
                                         }
-                                    } while (r.Read());
-                                    r.Close();
+                                    } while (reader.Read());
+                                    reader.Close();
                                 }
                             }
                         }
@@ -259,21 +259,21 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
 
         add_breaks(pan, 2);
 
-        Label lab = new Label();
-        lab.Text = string.Format("<h1>{0}</h1>", get_tekst(language, 10));
-        lab.ID = "lab0";
+        Label welcomelabel = new Label();
+        welcomelabel.Text = string.Format("<h1>{0}</h1>", get_tekst(language, 10));
+        welcomelabel.ID = "lab0";
 
-        pan.Controls.Add(lab);
+        pan.Controls.Add(welcomelabel);
 
         add_breaks(pan, 2);
 
 
         if (licensed)
         {
-            Label laberror = new Label();
-            laberror.Text = get_tekst(language, 11);
-            laberror.ID = "lab00";
-            pan.Controls.Add(laberror);
+            Label loginprompt = new Label();
+            loginprompt.Text = get_tekst(language, 11);
+            loginprompt.ID = "lab00";
+            pan.Controls.Add(loginprompt);
 
             add_breaks(pan, 2);
 
@@ -299,26 +299,26 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
 
             add_breaks(pan, 2);
 
-            Button b = new Button();
-            b.Text = get_tekst(language, 16);
-            b.ID = "but0";
-            b.CssClass = "navbuttons";
-            b.Click += delegate(object s, EventArgs e)
+            Button loginbutton = new Button();
+            loginbutton.Text = get_tekst(language, 16);
+            loginbutton.ID = "but0";
+            loginbutton.CssClass = "navbuttons";
+            loginbutton.Click += delegate(object s, EventArgs e)
             {
                 cdslogin(s, e, language, authorisation, wallboardtype);
             };
-            pan.Controls.Add(b);
+            pan.Controls.Add(loginbutton);
 
             add_breaks(pan, 2);
         }
-        Label laberror2 = new Label();
+        Label errorlabel = new Label();
         if( licensed)
-            laberror2.Text = "";
+            errorlabel.Text = "";
         else
-            laberror2.Text = get_tekst(language, 15);
-        laberror2.CssClass = "errormessage";
-        laberror2.ID = "laberror";
-        pan.Controls.Add(laberror2);
+            errorlabel.Text = get_tekst(language, 15);
+        errorlabel.CssClass = "errormessage";
+        errorlabel.ID = "laberror";
+        pan.Controls.Add(errorlabel);
 
         loginpanel.Controls.Add(pan);
         UpdatePanel1.ContentTemplateContainer.Controls.Add(loginpanel);
@@ -348,17 +348,17 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
         int waiting = 0;
         int busy = 0;
         int available = 0;
-        int speakingtime = 0;
+        int avwaitingtime = 0;
         int servicelevel = 0;
         int missed = 0;
 
-        int longestwaiting_parameter = 0;
-        int speakingtime_parameter = 0;
+        int waiting_parameter = 0;
+        int avgwaitingtime_parameter = 0;
         int agentsbusy_parameter = 0;
         int agentsavailable_parameter = 0;
         int servicelevel_parameter = 0;
         int missed_parameter = 0;
-        int longestwaiting_war = 0;
+        int waiting_war = 0;
         int agentsbusy_war = 0;
         int agav_war = 0;
         int avwati_war = 0;
@@ -372,21 +372,21 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
         try
         {
             string connectionstring = VGglobal.get_registry_generalconnectionstring("wallboard");
-            using (SqlConnection gatm = new SqlConnection(connectionstring))
+            using (SqlConnection conn = new SqlConnection(connectionstring))
             {
-                gatm.Open();
+                conn.Open();
 
                 if (wallboardid <= 0)
                 {
                     string sql4 = "select isnull(min(wallboardid) , 0) from svg_ta_wallboardconfigurations ";
-                    using (SqlCommand com4 = new SqlCommand(sql4, gatm))
+                    using (SqlCommand com4 = new SqlCommand(sql4, conn))
                     {
                         com4.CommandType = CommandType.Text;
                         wallboardid = (int)com4.ExecuteScalar();
                     }
                 }
 
-                using (SqlCommand com = new SqlCommand("svg_sp_wallboardinfo", gatm))
+                using (SqlCommand com = new SqlCommand("svg_sp_wallboardinfo", conn))
                 {
                     com.CommandType = CommandType.StoredProcedure;
                     com.Parameters.AddWithValue("@wallboardid", wallboardid);
@@ -495,9 +495,9 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     if (com.Parameters[0] != null)
                     {
                         if (com.Parameters[5] != null)
-                            longestwaiting_parameter = Convert.ToInt32(com.Parameters[5].Value);
+                            waiting_parameter = Convert.ToInt32(com.Parameters[5].Value);
                         else
-                            longestwaiting_parameter = -9999;
+                            waiting_parameter = -9999;
                         if (com.Parameters[6] != null)
                             agentsbusy_parameter = Convert.ToInt32(com.Parameters[6].Value);
                         else
@@ -509,9 +509,9 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                             agentsavailable_parameter = -9999;
 
                         if (com.Parameters[8] != null)
-                            speakingtime_parameter = Convert.ToInt32(com.Parameters[8].Value);
+                            avgwaitingtime_parameter = Convert.ToInt32(com.Parameters[8].Value);
                         else
-                            speakingtime_parameter = -9999;
+                            avgwaitingtime_parameter = -9999;
 
                         if (com.Parameters[9] != null)
                             servicelevel_parameter = Convert.ToInt32(com.Parameters[9].Value);
@@ -526,7 +526,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                         waiting = Convert.ToInt32(com.Parameters[16].Value);
                         busy = Convert.ToInt32(com.Parameters[19].Value);
                         available = Convert.ToInt32(com.Parameters[18].Value);
-                        speakingtime = Convert.ToInt32(com.Parameters[14].Value);
+                        avwaitingtime = Convert.ToInt32(com.Parameters[14].Value);
                         servicelevel = Convert.ToInt32(com.Parameters[13].Value);
                         missed = Convert.ToInt32(com.Parameters[12].Value);
                         try
@@ -538,14 +538,14 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                             language = 0;
                         }
 
-                        if (longestwaiting_parameter == -9999)
-                            longestwaiting_war = -1;
+                        if (waiting_parameter == -9999)
+                            waiting_war = -1;
                         else
-                            if (waiting >= longestwaiting_parameter)
-                                longestwaiting_war = 2;
+                            if (waiting >= waiting_parameter)
+                                waiting_war = 2;
                             else
-                                if (waiting >= (longestwaiting_parameter+1)/2)
-                                    longestwaiting_war = 1;
+                                if (waiting >= (waiting_parameter+1)/2)
+                                    waiting_war = 1;
 
                         if (agentsbusy_parameter == -9999)
                             agentsbusy_war = -1;
@@ -566,13 +566,13 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                                 if (available <= ((agentsavailable_parameter == 1) ? 2 : ((agentsavailable_parameter == 0) ? 1 : agentsavailable_parameter * 1.3 + 0.5)))
                                     agav_war = 1;
 
-                        if (speakingtime_parameter == -9999)
+                        if (avgwaitingtime_parameter == -9999)
                             avwati_war = -1;
                         else
-                            if (speakingtime >= speakingtime_parameter)
+                            if (avwaitingtime >= avgwaitingtime_parameter)
                                 avwati_war = 2;
                             else
-                                if (speakingtime >= speakingtime_parameter * 0.75 + 0.5)
+                                if (avwaitingtime >= avgwaitingtime_parameter * 0.75 + 0.5)
                                     avwati_war = 1;
 
                         if (servicelevel_parameter == -9999)
@@ -593,14 +593,14 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                                 if (missed >= ((missed_parameter + 1) / 2))
                                     missed_war = 1;
 
-                        if (longestwaiting_parameter >= -102 && longestwaiting_parameter <= -100)
-                             longestwaiting_war = ((longestwaiting_parameter + 100) * -1);
+                        if (waiting_parameter >= -102 && waiting_parameter <= -100)
+                             waiting_war = ((waiting_parameter + 100) * -1);
                         if (agentsbusy_parameter >= -102 && agentsbusy_parameter <= -100)
                             agentsbusy_war = ((agentsbusy_parameter + 100) * -1);
                         if (agentsavailable_parameter >= -102 && agentsavailable_parameter <= -100)
                             agav_war = ((agentsavailable_parameter + 100) * -1);
-                        if (speakingtime_parameter >= -102 && speakingtime_parameter <= -100)
-                            avwati_war = ((speakingtime_parameter + 100) * -1);
+                        if (avgwaitingtime_parameter >= -102 && avgwaitingtime_parameter <= -100)
+                            avwati_war = ((avgwaitingtime_parameter + 100) * -1);
                         if (servicelevel_parameter >= -102 && servicelevel_parameter <= -100)
                             sele_war = ((servicelevel_parameter + 100) * -1);
                         if (missed_parameter >= -102 && missed_parameter <= -100)
@@ -609,7 +609,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                         displayname = VGglobal.adjust_string_for_json(displayname);
                         wallboardinfo = string.Format("{{\"displayname\":\"{0}\",\"design\":\"{1}\",\"language\":\"{2}\",\"refreshinseconds\":\"{3}\",\"waiting_parameter\":\"{4}\",\"agentsbusy_parameter\":\"{5}\",\"agentsavailable_parameter\":\"{6}\",\"averagewaitingtime_parameter\":\"{7}\",\"servicelevel_parameter\":\"{8}\",\"missed_parameter\":\"{9}\",\"answered\":\"{10}\",\"missed\":\"{11}\",\"servicelevel\":\"{12}\",\"avwaitingtime\":\"{13}\",\"avspeakingtime\":\"{14}\",\"waiting\":\"{15}\",\"longestwaiting\":\"{16}\",\"available\":\"{17}\",\"busy\":\"{18}\",\"waiting_war\":\"{19}\",\"agentsbusy_war\":\"{20}\",\"agav_war\":\"{21}\",\"avwati_war\":\"{22}\",\"sele_war\":\"{23}\",\"missed_war\":\"{24}\",\"wallboardtype\":\"{25}\",\"authorisation\":\"{26}\" {27}",
                             displayname, com.Parameters[2].Value, com.Parameters[3].Value, com.Parameters[4].Value, com.Parameters[5].Value, com.Parameters[6].Value, com.Parameters[7].Value, com.Parameters[8].Value, com.Parameters[9].Value, com.Parameters[10].Value, com.Parameters[11].Value,
-                            com.Parameters[12].Value, servicelevel, com.Parameters[14].Value, com.Parameters[15].Value, com.Parameters[16].Value, com.Parameters[17].Value, com.Parameters[18].Value, com.Parameters[19].Value, longestwaiting_war, agentsbusy_war, agav_war, avwati_war, sele_war, missed_war,
+                            com.Parameters[12].Value, servicelevel, com.Parameters[14].Value, com.Parameters[15].Value, com.Parameters[16].Value, com.Parameters[17].Value, com.Parameters[18].Value, com.Parameters[19].Value, waiting_war, agentsbusy_war, agav_war, avwati_war, sele_war, missed_war,
                             com.Parameters[20].Value, com.Parameters[21].Value, com.Parameters[22].Value
                             );
                         for (int i = 0; i < 10; i++)
@@ -622,7 +622,7 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     }
                     else
                         wallboardinfo = "{ \"wallboardinfo:\" { \"noinfo\":\"1\" } }";
-                    gatm.Close();
+                    conn.Close();
                 }
             }
         }
@@ -656,10 +656,10 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
         return tekst;
     }
 
-    virtual protected void cdslogin(object sender22, EventArgs e, int language, int authorisation, int wallboardtype)
+    virtual protected void cdslogin(object sender, EventArgs e, int language, int authorisation, int wallboardtype)
     {
         VGglobal.global_log_to_file("wallboard", "cdslogin handler", 66, 4);
-        int dummy = 1;
+        int pos = 1;
         string password = string.Empty;
         string username = string.Empty;
         string message = string.Empty;
@@ -694,37 +694,37 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     isAdmin = false;
 
 
-                dummy = 10;
+                pos = 10;
                 VGglobal.global_log_to_file("wallboard", string.Format("after getgroupenum: {0}", 55), 44, 4);
-                dummy = 100;
+                pos = 100;
 
                 SWConfigDataClientLib.Proxies.Security.RoleEnum roleEnum = _SWConfigMan.GetRoleEnum();
-                dummy = 101;
+                pos = 101;
 
                 roleEnum.ExecuteAllFilter(new SWConfigDataClientLib.Data.OrderByList());
-                dummy = 102;
+                pos = 102;
 
                 int adminroleid = 0;
-                dummy = 103;
+                pos = 103;
                 foreach (SWConfigDataClientLib.Proxies.Security.RoleEntry roleEntry in roleEnum.PrimaryCollection)
                 {
-                    dummy = 104;
+                    pos = 104;
                     if (string.Compare(roleEntry.Name, "UserAdminRW", StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
-                        dummy = 105;
+                        pos = 105;
                         adminroleid = roleEntry.RoleID;
                         break;
                     }
                 }
 
-                dummy = 106;
+                pos = 106;
                 VGglobal.global_log_to_file("wallboard", string.Format("Useradminprofileid = {0} for user {1}", adminroleid, username), 2233, 4);
                 if (authorisation == 2 && !isAdmin)
                 {
-                    System.Web.UI.WebControls.Label Errorlabel = (System.Web.UI.WebControls.Label)Page.FindControl("laberror");
-                    if( Errorlabel != null)
+                    System.Web.UI.WebControls.Label errorlabel = (System.Web.UI.WebControls.Label)Page.FindControl("laberror");
+                    if( errorlabel != null)
                     {
-                        Errorlabel.Text = get_tekst(language, 14);
+                        errorlabel.Text = get_tekst(language, 14);
                         UpdatePanel1.Update();
                     }
                     else
@@ -735,12 +735,12 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
 
                 // it seems we are in 
                 Session["wallboard_authorisation"] = authorisation;
-                System.Web.UI.WebControls.Panel Logpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
-                if (Logpanel != null)
-                    Logpanel.Style.Add("display", "none");
-                HtmlGenericControl Wallboardcontent1 = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
-                if (Wallboardcontent1 != null)
-                    Wallboardcontent1.Style.Add("display", "block");
+                System.Web.UI.WebControls.Panel loginpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
+                if (loginpanel != null)
+                    loginpanel.Style.Add("display", "none");
+                HtmlGenericControl wallboardcontent = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
+                if (wallboardcontent != null)
+                    wallboardcontent.Style.Add("display", "block");
                 UpdatePanel1.Update();
 
                 string clientScript1 = string.Format("getdata();");
@@ -757,12 +757,12 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                     if (VGglobal.check_velvodex_userlogin("wallboard", username, password))
                     {
                         Session["wallboard_authorisation"] = authorisation;
-                        System.Web.UI.WebControls.Panel Logpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
-                        if (Logpanel != null)
-                            Logpanel.Style.Add("display", "none");
-                        HtmlGenericControl Wallboardcontent1 = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
-                        if (Wallboardcontent1 != null)
-                            Wallboardcontent1.Style.Add("display", "block");
+                        System.Web.UI.WebControls.Panel loginpanel = (System.Web.UI.WebControls.Panel)Page.FindControl("login30");
+                        if (loginpanel != null)
+                            loginpanel.Style.Add("display", "none");
+                        HtmlGenericControl wallboardcontent = (HtmlGenericControl)Page.FindControl("Wallboardcontent");
+                        if (wallboardcontent != null)
+                            wallboardcontent.Style.Add("display", "block");
                         UpdatePanel1.Update();
                         string clientScript1 = string.Format("getdata();");
                         ScriptManager.RegisterStartupScript(this.Page, typeof(long), "clientScriptLength", clientScript1, true);
@@ -773,16 +773,16 @@ public partial class wallboardvg : LangHelperPage, System.Web.SessionState.IRequ
                 { VGglobal.global_log_to_file("wallboard", string.Format("Error in checking normal user with {0}", error2.Message), 775, 0); }
             }
 
-            System.Web.UI.WebControls.Label Errorlabel = (System.Web.UI.WebControls.Label)Page.FindControl("laberror");
-            if (Errorlabel != null)
+            System.Web.UI.WebControls.Label errorlabel = (System.Web.UI.WebControls.Label)Page.FindControl("laberror");
+            if (errorlabel != null)
             {
-                Errorlabel.Text = get_tekst(language, 14);
+                errorlabel.Text = get_tekst(language, 14);
                 UpdatePanel1.Update();
             }
             else
                 VGglobal.global_log_to_file("wallboard", "laberror not found", 8, 0);
 
-            VGglobal.global_log_to_file("wallboard", string.Format("{1} Error in cds routine {0}, logging in not succesful", error.Message, dummy), 8, 4);
+            VGglobal.global_log_to_file("wallboard", string.Format("{1} Error in cds routine {0}, logging in not succesful", error.Message, pos), 8, 4);
             message = error.Message;
             int idx = message.IndexOf("Username or password is incorrect", StringComparison.InvariantCultureIgnoreCase);
         }

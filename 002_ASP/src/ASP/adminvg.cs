@@ -58,12 +58,12 @@ namespace ASP
 
         protected void loginfunc(object sender, EventArgs e)
         {
-            string check = HiddenCheckfunction.Text;
+            string logintext = HiddenCheckfunction.Text;
             // Cleared so that posting the same login again is a change again.
             HiddenCheckfunction.Text = string.Empty;
-            int sep = check.IndexOf(';');
-            string username = sep >= 0 ? check.Substring(0, sep) : check;
-            string password = sep >= 0 ? check.Substring(sep + 1) : string.Empty;
+            int sep = logintext.IndexOf(';');
+            string username = sep >= 0 ? logintext.Substring(0, sep) : logintext;
+            string password = sep >= 0 ? logintext.Substring(sep + 1) : string.Empty;
             bool loggedin = false;
             try
             {

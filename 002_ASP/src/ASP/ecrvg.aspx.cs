@@ -63,7 +63,7 @@ public class ecrvg_aspx : System.Web.UI.Page
         string ldappassword;
         int ldap;
         string ldap_org;
-        string ldap_city;
+        string ldap_dc;
         string ldap_company;
         string ldap_cn;
 
@@ -548,11 +548,10 @@ public class ecrvg_aspx : System.Web.UI.Page
                                         ldapusername = string.Empty;
                                         ldapport = 0;
                                         ldapauthorisation = 0;
-                                        ldapusername = string.Empty;
                                         ldappassword = string.Empty;
                                         ldap_cn = string.Empty;
                                         ldap_org = string.Empty;
-                                        ldap_city = string.Empty;
+                                        ldap_dc = string.Empty;
                                         ldap_company = string.Empty;
                                         sqlexpression = string.Format("SELECT isnull(settingvalue, 0) from svg_ta_globalsettings where settingname = 'ldapenableldap'"
                                                 , queueid);
@@ -628,7 +627,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                                             {
                                                 ptr_dc_close = ldapsearchstring.IndexOf(")", ptr_dc_open);
                                                 if (ptr_dc_close >= 0)
-                                                    ldap_city = ldapsearchstring.Substring(ptr_dc_open + 4, ptr_dc_close - ptr_dc_open - 4);
+                                                    ldap_dc = ldapsearchstring.Substring(ptr_dc_open + 4, ptr_dc_close - ptr_dc_open - 4);
                                             }
                                             if (ptr_org_open >= 0)
                                             {
@@ -648,7 +647,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                                                             , ldapserver
                                                             , ldapport
                                                             , ldap_org
-                                                            , ldap_city);
+                                                            , ldap_dc);
                                                         newsearchstring = newsearchstring.Substring(0, ptr_dc_open) + newsearchstring.Substring(ptr_dc_close + 1);
                                                         newsearchstring = newsearchstring.Substring(0, ptr_org_open) + newsearchstring.Substring(ptr_org_close + 1);
 
@@ -659,7 +658,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                                                             , ldapserver
                                                             , ldapport
                                                             , ldap_org
-                                                            , ldap_city);
+                                                            , ldap_dc);
                                                         newsearchstring = newsearchstring.Substring(0, ptr_org_open) + newsearchstring.Substring(ptr_org_close + 1);
                                                         newsearchstring = newsearchstring.Substring(0, ptr_dc_open) + newsearchstring.Substring(ptr_dc_close + 1);
                                                     }
@@ -684,7 +683,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                                                     basedn = string.Format("LDAP://{0}:{1}/dc={2}"
                                                         , ldapserver
                                                         , ldapport
-                                                        , ldap_city
+                                                        , ldap_dc
                                                             );
                                                     newsearchstring = newsearchstring.Substring(0, ptr_dc_open) + newsearchstring.Substring(ptr_dc_close + 1);
                                                 }
@@ -722,8 +721,7 @@ public class ecrvg_aspx : System.Web.UI.Page
                                                 entry.AuthenticationType = AuthenticationTypes.Encryption;
 
                                             DirectorySearcher Searcher = new DirectorySearcher(entry);
-                                            TimeSpan tout = new TimeSpan(0, 0, 8);
-                                            Searcher.ClientTimeout = tout;
+                                            Searcher.ClientTimeout = new TimeSpan(0, 0, 8);
                                             Searcher.Filter = newsearchstring;
 
                                             Searcher.SearchScope = SearchScope.Subtree;
