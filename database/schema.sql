@@ -1,5 +1,5 @@
--- Schema of the VisualGroups database used by the reporting service (001_EvvaNia) and the web
--- pages (002_ASP): tables, example settings and the svg_sp_* procedures they call.
+-- Schema of the VisualGroups database used by the reporting service (EvvaNia) and the web
+-- pages (VisualGroupsWeb): tables, example settings and the svg_sp_* procedures they call.
 --
 -- svg_ta_queue.result: 0 waiting, 1 call-back proposal, 2 offered to an agent (deactivated),
 -- 11 missed (caller hung up), 12 missed (left by special routing), 13/14 the same after the

@@ -14,7 +14,7 @@ if [ ! -d "$MONO_REGISTRY_PATH" ]; then
         sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" -e "s#@SQLPORT@#$SQLPORT#g" "$ROOT/config/registry/$f" > "$MONO_REGISTRY_PATH/$f"
     done
 fi
-cp -n "$ROOT"/001_EvvaNia/images/*.png "$RUN/install/images/"
+cp -n "$ROOT"/EvvaNia/images/*.png "$RUN/install/images/"
 [ -d "$RUN/pbx" ] || cp -r "$ROOT/config/pbx" "$RUN/"
 # The first built copy of a program: exe NAME
 exe() { ls "$ROOT"/$1/bin/*/net48/$2 2>/dev/null | head -1; }

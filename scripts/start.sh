@@ -18,11 +18,11 @@ ldap)
     echo $! > "$RUN/ldap.pid"
     for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/3389) 2>/dev/null && break; sleep 0.2; done ;;
 service)
-    mono-service -l:"$RUN/service.lock" -d:"$RUN" "$(exe 001_EvvaNia EvvaNia.exe)" ;;
+    mono-service -l:"$RUN/service.lock" -d:"$RUN" "$(exe EvvaNia EvvaNia.exe)" ;;
 web)
     mkdir -p "$RUN/nginx"
     sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" -e "s#@WEBPORT@#$WEBPORT#g" -e "s#@FCGIPORT@#$FCGIPORT#g" "$ROOT/config/nginx.conf" > "$RUN/nginx/nginx.conf"
-    fastcgi-mono-server4 /applications=/:"$ROOT/002_ASP/src" /socket=tcp:127.0.0.1:$FCGIPORT > "$RUN/log/fastcgi.out" 2>&1 &
+    fastcgi-mono-server4 /applications=/:"$ROOT/VisualGroupsWeb/src" /socket=tcp:127.0.0.1:$FCGIPORT > "$RUN/log/fastcgi.out" 2>&1 &
     echo $! > "$RUN/fastcgi.pid"
     nginx -p "$RUN/nginx" -c "$RUN/nginx/nginx.conf" -e "$RUN/log/nginx-error.log" > "$RUN/log/nginx.out" 2>&1 &
     echo $! > "$RUN/nginx.pid"
