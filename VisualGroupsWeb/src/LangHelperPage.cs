@@ -23,7 +23,7 @@ public class LangHelperPage : System.Web.UI.Page
         }
         catch (Exception e)
         {
-            VGglobal.global_log_to_file("wallboard", string.Format("Error reading {0}: {1}", filename, e.Message), 1100, 4);
+            VGglobal.global_log_to_file("wallboard", string.Format("Error reading {0}: {1}", filename, e.Message), 1100, VGglobal.Loglevels.LogLevelDebug);
         }
         return content;
     }

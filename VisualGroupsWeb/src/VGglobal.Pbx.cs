@@ -66,13 +66,13 @@ public static partial class VGglobal
                 _SWConfigMan.Username = username;
                 _SWConfigMan.Password = password;
                 int pbxuserid = _SWConfigMan.GetCurrentUserId();
-                global_log_to_file(module, string.Format("PBX login of {0} accepted (PBX user {1})", username, pbxuserid), 1310, 4);
+                global_log_to_file(module, string.Format("PBX login of {0} accepted (PBX user {1})", username, pbxuserid), 1310, Loglevels.LogLevelDebug);
                 return true;
             }
         }
         catch (Exception e)
         {
-            global_log_to_file(module, string.Format("PBX login of {0} refused: {1}", username, e.Message), 1311, 0);
+            global_log_to_file(module, string.Format("PBX login of {0} refused: {1}", username, e.Message), 1311, Loglevels.LogLevelNormal);
             return false;
         }
     }
@@ -114,11 +114,11 @@ public static partial class VGglobal
                 _SWConfigMan.WSBaseUrl = get_registry_swyxadmin("user");
                 _SWConfigMan.UpdateGroupMembership(groupname, swyxuserid, actstatus != 0);
             }
-            global_log_to_file("user", string.Format("Group {0} (queue {1}): PBX user {2} {3} (actstatus {4}, site {5})", groupname, queuenameid, swyxuserid, actstatus != 0 ? "member" : "removed", actstatus, callsite), 1320, 4);
+            global_log_to_file("user", string.Format("Group {0} (queue {1}): PBX user {2} {3} (actstatus {4}, site {5})", groupname, queuenameid, swyxuserid, actstatus != 0 ? "member" : "removed", actstatus, callsite), 1320, Loglevels.LogLevelDebug);
         }
         catch (Exception e)
         {
-            global_log_to_file("user", string.Format("Error in update_velvodex_group_parallel queue {0} group {1} PBX user {2} site {3}: {4}", queuenameid, groupname, swyxuserid, callsite, e.Message), 1321, 0);
+            global_log_to_file("user", string.Format("Error in update_velvodex_group_parallel queue {0} group {1} PBX user {2} site {3}: {4}", queuenameid, groupname, swyxuserid, callsite, e.Message), 1321, Loglevels.LogLevelNormal);
         }
     }
 
@@ -138,7 +138,7 @@ public static partial class VGglobal
         }
         catch (Exception e)
         {
-            global_log_to_file(module, string.Format("Error in getting registryvalue {0}: {1}", name, e.Message), 1330, 0);
+            global_log_to_file(module, string.Format("Error in getting registryvalue {0}: {1}", name, e.Message), 1330, Loglevels.LogLevelNormal);
         }
         return value;
     }

@@ -300,7 +300,7 @@ public static partial class VGglobal
         }
         catch (Exception e)
         {
-            global_log_to_file(callingmodule, string.Format("Error in getting registryvalue sql password pos {0} error {1}", pos, e.Message), 1039, 0);
+            global_log_to_file(callingmodule, string.Format("Error in getting registryvalue sql password pos {0} error {1}", pos, e.Message), 1039, Loglevels.LogLevelNormal);
         }
         if (strconnectionstring == string.Empty)
         {
@@ -324,10 +324,10 @@ public static partial class VGglobal
             }
             catch (Exception e)
             {
-                global_log_to_file(callingmodule, string.Format("Error in getting registryvalue queuegeneralcon pos {0} error {1}", pos, e.Message), 1039, 0);
+                global_log_to_file(callingmodule, string.Format("Error in getting registryvalue queuegeneralcon pos {0} error {1}", pos, e.Message), 1039, Loglevels.LogLevelNormal);
             }
         }
-        global_log_to_file(callingmodule, Regex.Replace(strconnectionstring, @"(?i)(password|pwd)\s*=\s*('[^']*'|[^;]*)", "$1=*****"), 1369, 4);
+        global_log_to_file(callingmodule, Regex.Replace(strconnectionstring, @"(?i)(password|pwd)\s*=\s*('[^']*'|[^;]*)", "$1=*****"), 1369, Loglevels.LogLevelDebug);
 
         return strconnectionstring;
     }
@@ -356,7 +356,7 @@ public static partial class VGglobal
         }
         catch (Exception r)
         {
-            global_log_to_file(callingmodule, string.Format("Error in getting registryvalue installationpath pos {0} error {1}", position, r.Message), 600, 0);
+            global_log_to_file(callingmodule, string.Format("Error in getting registryvalue installationpath pos {0} error {1}", position, r.Message), 600, Loglevels.LogLevelNormal);
         }
 
         return installationpath;
@@ -452,7 +452,7 @@ public static partial class VGglobal
         }
         catch (Exception ex)
         {
-            global_log_to_file(callingmodule, string.Format("Error in decrypt_password (pos = {0}): {1}", pos, ex.Message), 7443L, 0L);
+            global_log_to_file(callingmodule, string.Format("Error in decrypt_password (pos = {0}): {1}", pos, ex.Message), 7443L, Loglevels.LogLevelNormal);
         }
         return password_decrypted;
     }

@@ -24,7 +24,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         {
             // subfuncinfo holds the queue id that every database call in this handler uses.
             // Non-numeric text throws and is only logged.
-            int subfunc = Convert.ToInt32(subfuncinfo.Text);
+            int campaignid = Convert.ToInt32(subfuncinfo.Text);
 
             // The sender's ID holds a five-character prefix and then a number. An ID that is
             // shorter or has a non-numeric tail throws here, which is caught below and only
@@ -35,8 +35,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 // The ID suffix after the five-letter prefix is the mode number, and this branch
                 // stores it offset by 2000. For example, "gedr_3" is stored as inboundmode 2003.
-                String dgbl = String.Format(" update_wachtenden gedr svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 2000);
-                VGglobal.global_log_to_file("user", dgbl, 1023, 4);
+                String logtext = String.Format(" update_wachtenden gedr svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber + 2000);
+                VGglobal.global_log_to_file("user", logtext, 1023, 4);
              
                 // A separate connection is opened per branch and disposed at the end of the using
                 // block, even when the procedure throws.
@@ -53,7 +53,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         // wrong parameter.
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@queuenameid", subfunc);
+                        mccm.Parameters.AddWithValue("@queuenameid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@inboundmode", modenumber + 2000);
@@ -67,8 +67,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 // Unlike the gedr_ branch, the number is sent unchanged, as the value of notify
                 // item 1 for this queue.
-                String dgbl = String.Format(" update_wachtenden icod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber);
-                VGglobal.global_log_to_file("user", dgbl, 1024, 4);
+                String logtext = String.Format(" update_wachtenden icod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber);
+                VGglobal.global_log_to_file("user", logtext, 1024, 4);
 
                 using (SqlConnection con = new SqlConnection(connectionstring))
                 {
@@ -80,7 +80,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         mccm.Parameters.AddWithValue("@userid", userid);
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@campaignid", subfunc);
+                        mccm.Parameters.AddWithValue("@campaignid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@item", 1);
@@ -109,8 +109,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         {
             // Errors are logged only. No message reaches the agent, and the panel and timer steps
             // above are skipped.
-            String dgbl = String.Format("error in update wachtenden {0} ", f.Message);
-            VGglobal.global_log_to_file("user", dgbl, 1058);
+            String logtext = String.Format("error in update wachtenden {0} ", f.Message);
+            VGglobal.global_log_to_file("user", logtext, 1058);
         }
     }
 
@@ -124,15 +124,15 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
          try
         {
-            int subfunc = Convert.ToInt32(subfuncinfo.Text);
+            int campaignid = Convert.ToInt32(subfuncinfo.Text);
 
             // Same ID scheme as the image-button handler: a five-character prefix, then a number.
             int modenumber = Convert.ToInt32(button.ID.Substring(5));  
 
               if (button.ID.Substring(0, 5) == "bedr_")
             {
-                String dgbl = String.Format(" update_wachtenden_button bedr svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 2000);
-                VGglobal.global_log_to_file("user", dgbl, 1025, 4);
+                String logtext = String.Format(" update_wachtenden_button bedr svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber + 2000);
+                VGglobal.global_log_to_file("user", logtext, 1025, 4);
              
                 using (SqlConnection con = new SqlConnection(connectionstring))
                 {
@@ -144,7 +144,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         mccm.Parameters.AddWithValue("@userid", get_userid());
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@queuenameid", subfunc);
+                        mccm.Parameters.AddWithValue("@queuenameid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@inboundmode", modenumber + 2000);
@@ -157,8 +157,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             // The number is passed unchanged as the value of notify item 1, with no 2000 offset.
             if (button.ID.Substring(0, 5) == "bcod_")
             {
-                String dgbl = String.Format(" update_wachtenden_button bcod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber);
-                VGglobal.global_log_to_file("user", dgbl, 1026, 4);
+                String logtext = String.Format(" update_wachtenden_button bcod svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber);
+                VGglobal.global_log_to_file("user", logtext, 1026, 4);
 
                 using (SqlConnection con = new SqlConnection(connectionstring))
                 {
@@ -170,7 +170,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         mccm.Parameters.AddWithValue("@userid", get_userid());
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@campaignid", subfunc);
+                        mccm.Parameters.AddWithValue("@campaignid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@item", 1);
@@ -193,8 +193,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception f)
         {
-            String dgbl = String.Format("error in update wachtenden {0} ", f.Message);
-            VGglobal.global_log_to_file("user", dgbl, 1059);
+            String logtext = String.Format("error in update wachtenden {0} ", f.Message);
+            VGglobal.global_log_to_file("user", logtext, 1059);
         }
     }
 
@@ -208,7 +208,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
         try
         {
-            int subfunc = Convert.ToInt32(subfuncinfo.Text);
+            int campaignid = Convert.ToInt32(subfuncinfo.Text);
 
             int modenumber = Convert.ToInt32(imgb.ID.Substring(5));
 
@@ -219,8 +219,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             {
                 // Times are stored offset by 3000, which keeps them apart from the 2000-range
                 // modes set by the other handlers.
-                String dgbl = String.Format(" update_tijd tijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 3000);
-                VGglobal.global_log_to_file("user", dgbl, 1027, 4);
+                String logtext = String.Format(" update_tijd tijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber + 3000);
+                VGglobal.global_log_to_file("user", logtext, 1027, 4);
 
                 using (SqlConnection con = new SqlConnection(connectionstring))
                 {
@@ -232,7 +232,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         mccm.Parameters.AddWithValue("@userid", get_userid());
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@queuenameid", subfunc);
+                        mccm.Parameters.AddWithValue("@queuenameid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@inboundmode", modenumber + 3000);
@@ -253,8 +253,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception f)
         {
-            String dgbl = String.Format("error in update wachtenden {0} ", f.Message);
-            VGglobal.global_log_to_file("user", dgbl, 1060);
+            String logtext = String.Format("error in update wachtenden {0} ", f.Message);
+            VGglobal.global_log_to_file("user", logtext, 1060);
         }
     }
 
@@ -268,7 +268,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
         try
         {
-            int subfunc = Convert.ToInt32(subfuncinfo.Text);
+            int campaignid = Convert.ToInt32(subfuncinfo.Text);
 
             int modenumber = Convert.ToInt32(button.ID.Substring(5));
 
@@ -278,8 +278,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
             if (button.ID.Substring(0, 5) == "bijd_")
             {
-                String dgbl = String.Format(" update_tijd_button bijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, subfunc, modenumber + 3000);
-                VGglobal.global_log_to_file("user", dgbl, 1027, 4);
+                String logtext = String.Format(" update_tijd_button bijd_ svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, modenumber + 3000);
+                VGglobal.global_log_to_file("user", logtext, 1027, 4);
 
                 using (SqlConnection con = new SqlConnection(connectionstring))
                 {
@@ -291,7 +291,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         mccm.Parameters.AddWithValue("@userid", userid);
                         mccm.Parameters[0].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[0].Direction = System.Data.ParameterDirection.Input;
 
-                        mccm.Parameters.AddWithValue("@queuenameid", subfunc);
+                        mccm.Parameters.AddWithValue("@queuenameid", campaignid);
                         mccm.Parameters[1].SqlDbType = System.Data.SqlDbType.Int; mccm.Parameters[1].Direction = System.Data.ParameterDirection.Input;
 
                         mccm.Parameters.AddWithValue("@inboundmode", modenumber + 3000);
@@ -312,8 +312,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception f)
         {
-            String dgbl = String.Format("error in update wachtenden {0} ", f.Message);
-            VGglobal.global_log_to_file("user", dgbl, 1061);
+            String logtext = String.Format("error in update wachtenden {0} ", f.Message);
+            VGglobal.global_log_to_file("user", logtext, 1061);
         }
     }
 
@@ -330,7 +330,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         bool hasvink = true;
         String connectionstring = VGglobal.get_registry_generalconnectionstring("user");
 
-        String dgbl = "Start routine server:";
+        String logtext = "Start routine server:";
 
         int number_rows = 7;
         try
@@ -366,7 +366,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     if (MyReader.Read())
                     {
                         myqueue.Clear();
-                        dgbl = String.Empty;
+                        logtext = String.Empty;
                         int cntr = 0;
                         do
                         {
@@ -524,8 +524,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
             // Any failure while building the rows is only logged. The rows already added stay in
             // the panel.
-            dgbl = String.Format("Error in statistics details: {0}", f.Message);
-            VGglobal.global_log_to_file("user", dgbl, 1063);
+            logtext = String.Format("Error in statistics details: {0}", f.Message);
+            VGglobal.global_log_to_file("user", logtext, 1063);
         }
         // This runs outside the try, so the panel is refreshed even after an error.
         UpdatePanel1.Update();

@@ -23,7 +23,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         int firstline = -1;
         DateTime currenttime = DateTime.Now;
         string connectionstring = VGglobal.get_registry_generalconnectionstring("user");
-        long hang = 7;
+        long waittime = 7;
         // bepaal maximale lengte 7
         try
         {
@@ -159,12 +159,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                     if (reader.IsDBNull(10)) q.disconnectiontime = DateTime.Now; else q.disconnectiontime = reader.GetDateTime(10);
                                     if (reader.IsDBNull(11)) q.queuenameid = 0; else q.queuenameid = reader.GetInt32(11);
                                     pos = 10;
-                                    TimeSpan hangl = DateTime.Now - q.starttime;
-                                    double hang2 = hangl.TotalSeconds;
+                                    TimeSpan waitspan = DateTime.Now - q.starttime;
+                                    double waitseconds = waitspan.TotalSeconds;
                                     pos = 11;
                                         debugtxt = string.Format("{0}.{1:00} {2}",
-                                            (Convert.ToInt64(hang2) / 60), (Convert.ToInt64(hang2) % 60), q.queuename);
-                                        string sduur = string.Format("{0}.{1:00}", (Convert.ToInt64(hang2) / 60), (Convert.ToInt64(hang2) % 60));
+                                            (Convert.ToInt64(waitseconds) / 60), (Convert.ToInt64(waitseconds) % 60), q.queuename);
+                                        string sduur = string.Format("{0}.{1:00}", (Convert.ToInt64(waitseconds) / 60), (Convert.ToInt64(waitseconds) % 60));
                                     if (q.callingname.Length > 0)
                                             debugtxt += string.Format(" {0} {1}", q.callingname, q.calling);
                                     else
@@ -298,8 +298,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                     UpdatePanel1.ContentTemplateContainer.Controls.Add(b1);
 
 
-                                        hang = (int)(DateTime.Now - queue[qpos].starttime).TotalSeconds;
-                                        string sduur = string.Format("{0}.{1:00}", (Convert.ToInt64(hang) / 60), (Convert.ToInt64(hang) % 60));
+                                        waittime = (int)(DateTime.Now - queue[qpos].starttime).TotalSeconds;
+                                        string sduur = string.Format("{0}.{1:00}", (Convert.ToInt64(waittime) / 60), (Convert.ToInt64(waittime) % 60));
                                         if (queue[qpos].result == 11 || queue[qpos].result == 12)
                                         {
                                             Label ij = new Label();
@@ -319,17 +319,17 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                             UpdatePanel1.ContentTemplateContainer.Controls.Add(ib);
                                         }
 
-                                        long bedeltijd = 0;
+                                        long callduration = 0;
                                         try
                                         {
                                             // The whole span counts, so a call over midnight keeps its length.
-                                            bedeltijd = (long)(queue[qpos].disconnectiontime - queue[qpos].starttime).TotalSeconds;
+                                            callduration = (long)(queue[qpos].disconnectiontime - queue[qpos].starttime).TotalSeconds;
                                         }
-                                        catch (Exception) { bedeltijd = 0;  }
+                                        catch (Exception) { callduration = 0;  }
                                         Button b2 = new Button();
                                         b2.ID = "mis2" + Convert.ToString(queue[qpos].queueid);
                                         b2.Text = sduur;
-                                        b2.Text = string.Format("{0,2:00}:{1,2:00}:{2,2:00}", bedeltijd / 3600, (bedeltijd % 3600) / 60, bedeltijd % 60);
+                                        b2.Text = string.Format("{0,2:00}:{1,2:00}:{2,2:00}", callduration / 3600, (callduration % 3600) / 60, callduration % 60);
                                         b2.EnableViewState = false;
                                         if ((qpos - start) % 2 == 1) b2.CssClass = "leftblock , height18 , width72 ,  backcoloreven , colorletter";
                                         else b2.CssClass = "leftblock , height18 , width72 ,  backcoloroneven , colorletter";
@@ -606,10 +606,10 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         bool ok = false;
         try
         {
-            int pbr = wantedcolor / 1000000;
-            int pbg = (wantedcolor % 1000000) / 1000;
-            int pbb = wantedcolor % 1000;
-            if (pbr >= 0 && pbr <= 255 & (pbg >= 0 && pbg <= 255) & (pbb >= 0 && pbb <= 255)) ok = true;
+            int red = wantedcolor / 1000000;
+            int green = (wantedcolor % 1000000) / 1000;
+            int blue = wantedcolor % 1000;
+            if (red >= 0 && red <= 255 & (green >= 0 && green <= 255) & (blue >= 0 && blue <= 255)) ok = true;
         }
         catch (Exception) { }
         return ok;
@@ -620,8 +620,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         int waarde = 1;
         try
         {
-            string qp = Request.QueryString["preferences"];
-            if (qp.Length > 0) waarde = Convert.ToInt32(qp);
+            string preferences = Request.QueryString["preferences"];
+            if (preferences.Length > 0) waarde = Convert.ToInt32(preferences);
         }
         catch (Exception)
         {
@@ -635,8 +635,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         string txt = text;
         try
         {
-            int x = Convert.ToInt32(text);
-            if (x <= MAXTEXT) txt = get_tekst(x);
+            int textnumber = Convert.ToInt32(text);
+            if (textnumber <= MAXTEXT) txt = get_tekst(textnumber);
         }
         catch
         {
@@ -654,8 +654,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             int j;
             if ((j = query.IndexOf("language=", StringComparison.CurrentCultureIgnoreCase)) >= 0)
             {
-                string test = query.Substring(j + 9, 2);
-                switch (test)
+                string languagecode = query.Substring(j + 9, 2);
+                switch (languagecode)
                 {
                     case "en": case "eN": case "En": case "EN":
                         result = 1;
@@ -682,15 +682,15 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         if (nr > MAXTEXT)
         {
             result = "Geen tekst";
-            string query, test;
+            string query, languagecode;
             try
             {
                 query = Convert.ToString(Request.Url);
                 int j;
                 if ((j = query.IndexOf("language=", StringComparison.CurrentCultureIgnoreCase)) >= 0)
                 {
-                    test = query.Substring(j + 9, 5).ToUpper();
-                    switch (test)
+                    languagecode = query.Substring(j + 9, 5).ToUpper();
+                    switch (languagecode)
                     {
                         case "NL-NL":
                             result = "Geen tekst";
@@ -718,8 +718,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             int j;
             if ((j = query.IndexOf("language=", StringComparison.CurrentCultureIgnoreCase)) >= 0)
             {
-                string test = query.Substring(j + 9, 5).ToUpper();
-                switch (test)
+                string languagecode = query.Substring(j + 9, 5).ToUpper();
+                switch (languagecode)
                 {
                     case "DE-DE": return deutsch[nr];
                     case "NL-NL": return dutch[nr];

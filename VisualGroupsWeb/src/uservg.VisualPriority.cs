@@ -498,8 +498,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception exc)
         {
-            string ls_dummy = string.Format("error in update_visprio: {0} ", exc.Message);
-            VGglobal.global_log_to_file("user", ls_dummy, 1058);
+            string logtext = string.Format("error in update_visprio: {0} ", exc.Message);
+            VGglobal.global_log_to_file("user", logtext, 1058);
         }
     }
 
@@ -548,8 +548,8 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         }
         catch (Exception exc)
         {
-            string ls_dummy = string.Format("error in update_visprio_button: {0} ", exc.Message);
-            VGglobal.global_log_to_file("user", ls_dummy, 1059);
+            string logtext = string.Format("error in update_visprio_button: {0} ", exc.Message);
+            VGglobal.global_log_to_file("user", logtext, 1059);
         }
     }
 

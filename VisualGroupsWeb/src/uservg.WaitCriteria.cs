@@ -374,17 +374,17 @@ public partial class uservg : Page, IRequiresSessionState
                 }
 
                 rowst = 0;
-                int crit = -1;
+                int queueindex = -1;
                 // An empty or non-numeric subfuncinfo throws here and the outer catch ends
                 // rendering with nothing added; 0 means no campaign is chosen.
-                int current = Convert.ToInt32(subfuncinfo.Text);
+                int campaignid = Convert.ToInt32(subfuncinfo.Text);
                 ccln = 0;
                 // If several campaigns share the id, the last one wins; if none matches, crit
                 // stays -1.
                 foreach (FULLCRITERIA attr in allcriteria)
                 {
-                    if (current == attr.campaignid)
-                        crit = ccln;
+                    if (campaignid == attr.campaignid)
+                        queueindex = ccln;
                     ccln++;
                 }
                 int f = -1;
@@ -394,12 +394,12 @@ public partial class uservg : Page, IRequiresSessionState
                 // choice used in create_tijd.
                 if (mode == 1)
                 {
-                    if (current != 0)
+                    if (campaignid != 0)
                     {
                         // With a nonzero campaign id that is not in the list, crit is -1 and this
                         // index throws, so the catch stops rendering after nothing further is
                         // drawn.
-                        f = allcriteria[crit].Mode;
+                        f = allcriteria[queueindex].Mode;
                         f %= 100;
                         f /= 2;
                     }
@@ -408,8 +408,8 @@ public partial class uservg : Page, IRequiresSessionState
                 {
                     // In the other mode the stored notifynrcrit value is used as is, without
                     // unpacking.
-                    if (current != 0)
-                        f = allcriteria[crit].notifynrcrit;
+                    if (campaignid != 0)
+                        f = allcriteria[queueindex].notifynrcrit;
                 }
 
                 Label empty;
@@ -423,10 +423,10 @@ public partial class uservg : Page, IRequiresSessionState
                 paddy3 = new Label();
                 // Header reads "<campaign or general text> - <mode text>"; the general text is
                 // used when no campaign is chosen.
-                if (current == 0)
+                if (campaignid == 0)
                     paddy3.Text = get_tekst(23) + (mode == 1 ? (" - " + get_tekst(25)) : (" - " + get_tekst(26)));
                 else
-                    paddy3.Text = allcriteria[crit].campaignname + (mode == 1 ? (" - " + get_tekst(25)) : (" - " + get_tekst(26)));
+                    paddy3.Text = allcriteria[queueindex].campaignname + (mode == 1 ? (" - " + get_tekst(25)) : (" - " + get_tekst(26)));
                 paddy3.EnableViewState = false;
                 paddy3.CssClass = "leftblock , height18pad , padwidthtotal2 , backcolorheader";
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(paddy3);
@@ -449,7 +449,7 @@ public partial class uservg : Page, IRequiresSessionState
                 // rowcount is 0 here, so any stored scroll position above 1 is clamped to 1 and
                 // written back to wheelsum1.
                 rowcount = 0;
-                if ((crit >= 0) || (current == 0))
+                if ((queueindex >= 0) || (campaignid == 0))
                 {
                     // wheelsum1 holds the scroll position from the client; when it is present it
                     // decides the page, otherwise the stored choice does.
@@ -475,7 +475,7 @@ public partial class uservg : Page, IRequiresSessionState
                     }
                     else
                     {
-                        if (current != 0)
+                        if (campaignid != 0)
                         {
                             // Without a scroll value, the list opens on the second page when the
                             // stored choice lies beyond the first page, e.g. f 9 with 7 rows per
@@ -793,20 +793,20 @@ public partial class uservg : Page, IRequiresSessionState
                     sqlreader.Close();
                 }
 
-                int crit = -1;
-                int current = Convert.ToInt32(subfuncinfo.Text);
+                int queueindex = -1;
+                int campaignid = Convert.ToInt32(subfuncinfo.Text);
                 h1 = 0;
                 foreach (FULLCRITERIA attr in allcriteria)
                 {
-                    if (current == attr.campaignid)
-                        crit = h1;
+                    if (campaignid == attr.campaignid)
+                        queueindex = h1;
                     h1++;
                 }
                 int f = -1;
-                if (current != 0)
+                if (campaignid != 0)
                 {
                     // The waiting-time choice is the hundreds part of Mode, e.g. Mode 347 gives 3.
-                    f = allcriteria[crit].Mode;
+                    f = allcriteria[queueindex].Mode;
                     f /= 100;
                 }
 
@@ -819,10 +819,10 @@ public partial class uservg : Page, IRequiresSessionState
 
                 Label paddy3;
                 paddy3 = new Label();
-                if (current == 0)
+                if (campaignid == 0)
                     paddy3.Text = get_tekst(23) + " - " + get_tekst(25);
                 else
-                    paddy3.Text = allcriteria[crit].campaignname + " - " + get_tekst(25);
+                    paddy3.Text = allcriteria[queueindex].campaignname + " - " + get_tekst(25);
                 paddy3.EnableViewState = false;
                 paddy3.CssClass = "leftblock , height18pad , padwidthtotal2 , backcolorheader , verticalalign";
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(paddy3);
@@ -845,7 +845,7 @@ public partial class uservg : Page, IRequiresSessionState
                 // rowcount is 0, so a scroll value above 1 is clamped to 1 and written back; the 7
                 // rows are drawn regardless of it.
                 rowcount = 0;
-                if ((crit >= 0) || (current == 0))
+                if ((queueindex >= 0) || (campaignid == 0))
                 {
                     if (wheelsum1.Text.Length > 0)
                     {

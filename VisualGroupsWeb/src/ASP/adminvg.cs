@@ -71,7 +71,7 @@ namespace ASP
             }
             catch (Exception error)
             {
-                VGglobal.global_log_to_file("admin", string.Format("Error in checking user {0}: {1}", username, error.Message), 2001, 0);
+                VGglobal.global_log_to_file("admin", string.Format("Error in checking user {0}: {1}", username, error.Message), 2001, VGglobal.Loglevels.LogLevelNormal);
             }
             if (loggedin)
                 Session["adminvg_user"] = username;
@@ -79,12 +79,12 @@ namespace ASP
                 Session.Remove("adminvg_user");
             warningsign.Visible = !loggedin;
             Timer1.Enabled = loggedin;
-            VGglobal.global_log_to_file("admin", string.Format("login of {0}: {1}", username, loggedin), 2002, 4);
+            VGglobal.global_log_to_file("admin", string.Format("login of {0}: {1}", username, loggedin), 2002, VGglobal.Loglevels.LogLevelDebug);
         }
 
         protected void Logoff_Click(object sender, ImageClickEventArgs e)
         {
-            VGglobal.global_log_to_file("admin", string.Format("logoff of {0}", Session["adminvg_user"]), 2003, 4);
+            VGglobal.global_log_to_file("admin", string.Format("logoff of {0}", Session["adminvg_user"]), 2003, VGglobal.Loglevels.LogLevelDebug);
             Session.Remove("adminvg_user");
             Timer1.Enabled = false;
         }
