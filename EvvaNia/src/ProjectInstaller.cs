@@ -185,7 +185,7 @@ namespace EvvaNia
                         {
                             slash = logfile.LastIndexOf("\\");
                             // This strips the folder and the ".log" suffix. For C:\t\rep.log the
-                            // length is 12 and last is 4, so Substring(5, 3) gives "rep".
+                            // length is 12 and slash is 4, so Substring(5, 3) gives "rep".
                             modulename = logfile.Substring(slash + 1, logfile.Length - 5 - slash);
                             path = logfile.Substring(0, logfile.LastIndexOf("\\"));
                             Directory.CreateDirectory(path);

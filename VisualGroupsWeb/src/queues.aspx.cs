@@ -119,13 +119,13 @@ public partial class uservg : System.Web.UI.Page
             campaignid = Convert.ToInt64(dl.ID.Substring(5));
         string tempstr = string.Format("change_notifydrop {0} value {1}", dl.ID, dl.SelectedIndex);
         VGglobal.global_log_to_file("user", tempstr, 1019, (long)VGglobal.debuglevel.Debugstring);
-        string h = VGglobal.get_registry_generalconnectionstring("user");
+        string connectionstring = VGglobal.get_registry_generalconnectionstring("user");
         try
         {
-            using (SqlConnection strCon = new SqlConnection(h))
+            using (SqlConnection conn = new SqlConnection(connectionstring))
             {
-                strCon.Open();
-                using (SqlCommand cmd = new SqlCommand("svg_sp_setagentnotifyvalue", strCon))
+                conn.Open();
+                using (SqlCommand cmd = new SqlCommand("svg_sp_setagentnotifyvalue", conn))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@userid", get_userid());
@@ -161,7 +161,7 @@ public partial class uservg : System.Web.UI.Page
         int campaignid = 0;
         long item = 0;
         int value = 0;
-        string h = VGglobal.get_registry_generalconnectionstring("user");
+        string connectionstring = VGglobal.get_registry_generalconnectionstring("user");
         TextBox tb = (TextBox)sender;
         try
         {
@@ -249,10 +249,10 @@ public partial class uservg : System.Web.UI.Page
             }
             // One stored procedure stores every notification item, keyed by user, campaign and
             // item number.
-            using (SqlConnection strCon = new SqlConnection(h))
+            using (SqlConnection conn = new SqlConnection(connectionstring))
             {
-                strCon.Open();
-                using (SqlCommand cmd = new SqlCommand("svg_sp_setagentnotifyvalue", strCon))
+                conn.Open();
+                using (SqlCommand cmd = new SqlCommand("svg_sp_setagentnotifyvalue", conn))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@userid", get_userid());
@@ -286,16 +286,16 @@ public partial class uservg : System.Web.UI.Page
     void update_inbound(long campaignid, long inboundmode)
     {
         long userid = get_userid();
-        string strCon = VGglobal.get_registry_generalconnectionstring("user");
+        string connectionstring = VGglobal.get_registry_generalconnectionstring("user");
         // Logged before the database call, so the entry appears even if the save fails.
         string tempstr = string.Format("update_inbound svg_sp_setuserinboundmode userid {0}  queuenameid {1} inboundmode {2}", userid, campaignid, inboundmode);
         VGglobal.global_log_to_file("user", tempstr, 1022, (long)VGglobal.debuglevel.Debugstring);
         try
         {
-            using (SqlConnection sc = new SqlConnection(strCon))
+            using (SqlConnection conn = new SqlConnection(connectionstring))
             {
-                sc.Open();
-                using (SqlCommand cmd = new SqlCommand("svg_sp_setuserinboundmode", sc))
+                conn.Open();
+                using (SqlCommand cmd = new SqlCommand("svg_sp_setuserinboundmode", conn))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     // get_userid() is called again here instead of reusing userid. The logged

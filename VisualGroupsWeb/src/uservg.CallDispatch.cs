@@ -58,7 +58,7 @@ public partial class uservg : System.Web.UI.Page
                     SqlDataReader dr = cmd.ExecuteReader();
                     if ( dr.Read() ) do
                     {
-                            // Because of this, Measuretab index 0 holds the procedure's second
+                            // Because of this, allcriteria index 0 holds the procedure's second
                             // row, not its first.
                             if( inf == 0)
                             {

@@ -90,7 +90,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
 
 					// The do/while only runs once Read has returned a row, so an empty result set
-					// leaves the list empty and mainswerve at 0.
+					// leaves the list empty and rowsread at 0.
 					if(results.Read())
 					do
 					{

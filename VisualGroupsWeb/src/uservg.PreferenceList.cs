@@ -117,12 +117,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus);
 
-                ImageButton timmeropimage = new ImageButton();
-                timmeropimage.ImageUrl = "";
-                timmeropimage.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
-                timmeropimage.ID = "tpuqueue_" + Convert.ToString(0);
+                ImageButton openicon = new ImageButton();
+                openicon.ImageUrl = "";
+                openicon.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
+                openicon.ID = "tpuqueue_" + Convert.ToString(0);
 
-                UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage);
+                UpdatePanel1.ContentTemplateContainer.Controls.Add(openicon);
 
                 Panel breaker = new Panel();
                 breaker.CssClass = "bothblock , height0 , width0";
@@ -150,12 +150,12 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             ButtonSpotstatus2.Click += new EventHandler(update_voorkeur_button);
             UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus2);
 
-            ImageButton timmeropimage2 = new ImageButton();
-            if (FoundVisible) timmeropimage2.ImageUrl = "images\\Streepjes_WIT_500.png"; else timmeropimage2.ImageUrl = "";
-            timmeropimage2.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalstreepje , backcolordarkgreen";
-            timmeropimage2.ID = "tpuqueue_" + Convert.ToString(0);
-            if (FoundVisible) timmeropimage2.Click += new ImageClickEventHandler(update_voorkeur);
-            UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage2);
+            ImageButton openicon2 = new ImageButton();
+            if (FoundVisible) openicon2.ImageUrl = "images\\Streepjes_WIT_500.png"; else openicon2.ImageUrl = "";
+            openicon2.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalstreepje , backcolordarkgreen";
+            openicon2.ID = "tpuqueue_" + Convert.ToString(0);
+            if (FoundVisible) openicon2.Click += new ImageClickEventHandler(update_voorkeur);
+            UpdatePanel1.ContentTemplateContainer.Controls.Add(openicon2);
 
             Panel breaker2 = new Panel();
             breaker2.CssClass = "bothblock , height0 , width0";
@@ -242,17 +242,17 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus);
 
 
-                ImageButton timmeropimage = new ImageButton();
-                if (_screenqueue[i].visible) timmeropimage.ImageUrl = "images\\Vink_AAN_500.png"; else timmeropimage.ImageUrl = "images\\Vink_UIT_500.png";
+                ImageButton openicon = new ImageButton();
+                if (_screenqueue[i].visible) openicon.ImageUrl = "images\\Vink_AAN_500.png"; else openicon.ImageUrl = "images\\Vink_UIT_500.png";
                 // This line overwrites the image chosen just above, so every row shows the same
                 // image whatever the visible value is.
-                if (_screenqueue[i].allowuserstochangepreferences) timmeropimage.ImageUrl = "images\\Streepjes_WIT_500.png"; else timmeropimage.ImageUrl = "images\\Streepjes_WIT_500.png";
+                if (_screenqueue[i].allowuserstochangepreferences) openicon.ImageUrl = "images\\Streepjes_WIT_500.png"; else openicon.ImageUrl = "images\\Streepjes_WIT_500.png";
 
-                timmeropimage.ID = "tpuqueue_" + Convert.ToString(i + 1);
-                timmeropimage.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalstreepje";
-                timmeropimage.BackColor = rowcolor;
-                timmeropimage.Click += new ImageClickEventHandler(update_voorkeur);
-                UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage);
+                openicon.ID = "tpuqueue_" + Convert.ToString(i + 1);
+                openicon.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalstreepje";
+                openicon.BackColor = rowcolor;
+                openicon.Click += new ImageClickEventHandler(update_voorkeur);
+                UpdatePanel1.ContentTemplateContainer.Controls.Add(openicon);
 
                 Panel breaker = new Panel();
                 breaker.CssClass = "bothblock , height0 , width0";
@@ -459,13 +459,13 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             ButtonSpotstatus2.Click += new EventHandler(update_queue_missedcalls_button);
             UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus2);
 
-            ImageButton timmeropimage2 = new ImageButton();
-            if (!FoundVisible) timmeropimage2.ImageUrl = "images\\Vink_UIT_500.png"; else timmeropimage2.ImageUrl = "images\\Vink_AAN_500.png";
+            ImageButton alltickbox = new ImageButton();
+            if (!FoundVisible) alltickbox.ImageUrl = "images\\Vink_UIT_500.png"; else alltickbox.ImageUrl = "images\\Vink_AAN_500.png";
 
-            timmeropimage2.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
-            timmeropimage2.ID = "totstati_" + Convert.ToString(0);
-            timmeropimage2.Click += new ImageClickEventHandler(update_queue_missedcalls);
-            UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage2);
+            alltickbox.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
+            alltickbox.ID = "totstati_" + Convert.ToString(0);
+            alltickbox.Click += new ImageClickEventHandler(update_queue_missedcalls);
+            UpdatePanel1.ContentTemplateContainer.Controls.Add(alltickbox);
 
             Panel breaker2 = new Panel();
             breaker2.CssClass = "bothblock , height0 , width0";
@@ -545,14 +545,14 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(ButtonSpotstatus);
 
 
-                ImageButton timmeropimage = new ImageButton();
-                if (_screenqueue[i].visible) timmeropimage.ImageUrl = "images\\Vink_AAN_500.png"; else timmeropimage.ImageUrl = "images\\Vink_UIT_500.png";
+                ImageButton tickbox = new ImageButton();
+                if (_screenqueue[i].visible) tickbox.ImageUrl = "images\\Vink_AAN_500.png"; else tickbox.ImageUrl = "images\\Vink_UIT_500.png";
 
-                timmeropimage.ID = "totstati_" + Convert.ToString(_screenqueue[i].campaignid);
-                timmeropimage.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje ";
-                timmeropimage.BackColor = rowcolor;
-                timmeropimage.Click += new ImageClickEventHandler(update_queue_missedcalls);
-                UpdatePanel1.ContentTemplateContainer.Controls.Add(timmeropimage);
+                tickbox.ID = "totstati_" + Convert.ToString(_screenqueue[i].campaignid);
+                tickbox.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje ";
+                tickbox.BackColor = rowcolor;
+                tickbox.Click += new ImageClickEventHandler(update_queue_missedcalls);
+                UpdatePanel1.ContentTemplateContainer.Controls.Add(tickbox);
 
                 Panel breaker = new Panel();
                 breaker.CssClass = "bothblock , height0 , width0";

@@ -352,7 +352,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                 try
                                 {
                                     int pageindex = Convert.ToInt32(wheelsum.Text);
-                                    // lm1 = aantal kommen
+                                    // rows = aantal kommen
                                     if (maxcalls <= pageindex * rows)   // range is uit
                                     {
                                         pageindex = (maxcalls - 1) / rows;
@@ -655,7 +655,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             switchingspacer.EnableViewState = false;
                             UpdatePanel1.ContentTemplateContainer.Controls.Add(switchingspacer);
 
-                            //the following procedure wil create lm1-1 emptyspot on the screen, which will be inserted in between our top and bottom row
+                            //the following procedure wil create rows-1 emptyspot on the screen, which will be inserted in between our top and bottom row
                             create_empty_callinfo_rows(rows - 1, false, false, 0, aftercallmode, aftercalltime, rows);
                         }
                     } // einde of SqlDataReader myReader  = myCommand.ExecuteReader()

@@ -272,7 +272,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
 
                 current_start = 0;
                 int zoekelement = -1;
-                // Subfunc 0 means no single queue is chosen, and the header then shows the "all
+                // campaignid 0 means no single queue is chosen, and the header then shows the "all
                 // queues" text. A non-numeric subfuncinfo throws and lands in the outer catch.
                 int campaignid = Convert.ToInt32(this.subfuncinfo.Text);
 
@@ -281,7 +281,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                         zoekelement = i;
 
                 int visualpriority_for_queue = -1;
-                // When Subfunc is not 0 and no row matched, zoekelement is still -1 and this index
+                // When campaignid is not 0 and no row matched, zoekelement is still -1 and this index
                 // throws. The outer catch then swallows it and the page gets no rows at all.
                 if (campaignid != 0) visualpriority_for_queue = queuenames[zoekelement].visualpriority;                
 
@@ -320,7 +320,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 int maxoffset = 0;
 
                 // Zoekelement stays -1 when the queue in subfuncinfo is absent from the stored
-                // procedure's result, so nothing is drawn unless the queue was found or Subfunc is
+                // procedure's result, so nothing is drawn unless the queue was found or campaignid is
                 // 0.
                 if (zoekelement >= 0 || campaignid == 0)
                 {
@@ -355,75 +355,75 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     // gives priorities 8, 9 and 10) and is empty once rows reaches 10.
                     for (i = (current_start == 0 ? 0 : rows); i < (current_start == 0 ? Math.Min(rows, 10) : 10); i++)
                     {
-                        Label newlabel = new Label();
-                        newlabel.Text = "";
+                        Label colorcell = new Label();
+                        colorcell.Text = "";
 
-                        newlabel.EnableViewState = false;
+                        colorcell.EnableViewState = false;
 
                         // Colours repeat every seven rows, so row index 7 (priority 8) gets
                         // backcolor1 again. The label, button and image of one row must keep the
                         // same case so the row shows as one band.
                         switch (i % 7)
                         {
-                            case 0: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor1"; break;
-                            case 1: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor2"; break;
-                            case 2: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor3"; break;
-                            case 3: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor4"; break;
-                            case 4: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor5"; break;
-                            case 5: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor6"; break;
-                            case 6: newlabel.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor7"; break;
+                            case 0: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor1"; break;
+                            case 1: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor2"; break;
+                            case 2: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor3"; break;
+                            case 3: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor4"; break;
+                            case 4: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor5"; break;
+                            case 5: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor6"; break;
+                            case 6: colorcell.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor7"; break;
                         }
-                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(newlabel);
+                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(colorcell);
 
 
-                        Button newlabel2 = new Button();
+                        Button prioritybutton = new Button();
 
-                        newlabel2.Text = get_tekst(97) + " " + Convert.ToString(i + 1);
-                        newlabel2.EnableViewState = false;
+                        prioritybutton.Text = get_tekst(97) + " " + Convert.ToString(i + 1);
+                        prioritybutton.EnableViewState = false;
                         switch (i % 7)
                         {
-                            case 0: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor1"; break;
-                            case 1: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor2"; break;
-                            case 2: newlabel2.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3"; break;
-                            case 3: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor4"; break;
-                            case 4: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor5"; break;
-                            case 5: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor6"; break;
-                            case 6: newlabel2.CssClass = "leftblock , height18 , padwidthtotal , backcolor7"; break;
+                            case 0: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor1"; break;
+                            case 1: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor2"; break;
+                            case 2: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3"; break;
+                            case 3: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor4"; break;
+                            case 4: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor5"; break;
+                            case 5: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor6"; break;
+                            case 6: prioritybutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor7"; break;
                         }
                         // The text after the five-character prefix "vprl_" is the 1-based
                         // priority. The click handler reads it back with Substring(5), so the
                         // prefix length and the number format have to stay in step.
-                        newlabel2.ID = "vprl_" + Convert.ToString(i + 1);
+                        prioritybutton.ID = "vprl_" + Convert.ToString(i + 1);
                         // These controls are built while the page is created, so the click reaches
                         // its handler only if create_visualpriority runs again on the postback and
                         // builds a control with the same ID.
-                        newlabel2.Click += new EventHandler(update_visprio_button);
-                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(newlabel2);
+                        prioritybutton.Click += new EventHandler(update_visprio_button);
+                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(prioritybutton);
 
-                        ImageButton newlabel3 = new ImageButton();
+                        ImageButton tickbox = new ImageButton();
 
                         // Only the row whose 1-based number equals the stored priority gets the
-                        // ticked image. When Subfunc is 0 the value stays -1 and no row is ticked.
+                        // ticked image. When campaignid is 0 the value stays -1 and no row is ticked.
                         if ((i + 1) == visualpriority_for_queue)
-                            newlabel3.ImageUrl = "images\\Vink_AAN_500.png";
+                            tickbox.ImageUrl = "images\\Vink_AAN_500.png";
                         else
-                            newlabel3.ImageUrl = "images\\Vink_UIT_500.png";
+                            tickbox.ImageUrl = "images\\Vink_UIT_500.png";
 
                         // Same rule as the button ID: five-character prefix "vpri_", then the
                         // priority that update_visprio parses.
-                        newlabel3.ID = "vpri_" + Convert.ToString((i + 1));
+                        tickbox.ID = "vpri_" + Convert.ToString((i + 1));
                         switch (i % 7)
                         {
-                            case 0: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1"; break;
-                            case 1: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2"; break;
-                            case 2: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3"; break;
-                            case 3: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4"; break;
-                            case 4: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5"; break;
-                            case 5: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6"; break;
-                            case 6: newlabel3.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7"; break;
+                            case 0: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1"; break;
+                            case 1: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2"; break;
+                            case 2: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3"; break;
+                            case 3: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4"; break;
+                            case 4: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5"; break;
+                            case 5: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6"; break;
+                            case 6: tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7"; break;
                         }
-                        newlabel3.Click += new ImageClickEventHandler(update_visprio);
-                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(newlabel3);
+                        tickbox.Click += new ImageClickEventHandler(update_visprio);
+                        this.UpdatePanel1.ContentTemplateContainer.Controls.Add(tickbox);
 
                         Panel newpanel = new Panel();
                         newpanel.CssClass = "bothblock , height0 , width0";

@@ -240,7 +240,7 @@ public partial class uservg : Page, IRequiresSessionState
     /// </summary>
     private void create_wachtenden(int mode)
     {
-        int ll;
+        int optionrow;
         string connstring;
         int rowst;
         int rowcount;
@@ -379,7 +379,7 @@ public partial class uservg : Page, IRequiresSessionState
                 // rendering with nothing added; 0 means no campaign is chosen.
                 int campaignid = Convert.ToInt32(subfuncinfo.Text);
                 ccln = 0;
-                // If several campaigns share the id, the last one wins; if none matches, crit
+                // If several campaigns share the id, the last one wins; if none matches, queueindex
                 // stays -1.
                 foreach (FULLCRITERIA attr in allcriteria)
                 {
@@ -396,7 +396,7 @@ public partial class uservg : Page, IRequiresSessionState
                 {
                     if (campaignid != 0)
                     {
-                        // With a nonzero campaign id that is not in the list, crit is -1 and this
+                        // With a nonzero campaign id that is not in the list, queueindex is -1 and this
                         // index throws, so the catch stops rendering after nothing further is
                         // drawn.
                         f = allcriteria[queueindex].Mode;
@@ -488,15 +488,15 @@ public partial class uservg : Page, IRequiresSessionState
                     // First page draws option rows 0 to rowsactual-1, at most the 10 options;
                     // second page draws rowsactual up to 9. With 7 rows that is 0..6 and then
                     // 7..9; with 10 or more rows the second page draws nothing.
-                    ll = rowst == 0 ? 0 : rowsactual;
+                    optionrow = rowst == 0 ? 0 : rowsactual;
 
-                    while (ll < (rowst == 0 ? Math.Min(rowsactual, 10) : 10))
+                    while (optionrow < (rowst == 0 ? Math.Min(rowsactual, 10) : 10))
                     {
                         paddy = new Label();
                         paddy.Text = "";
                         paddy.EnableViewState = false;
                         // Row colours cycle every 7 rows, so row 7 shares its colour with row 0.
-                        switch (ll % 7)
+                        switch (optionrow % 7)
                         {
                             case 0:
                                 paddy.CssClass = "leftblock , height18 , padwidthtotalinit , backcolor1";
@@ -522,103 +522,103 @@ public partial class uservg : Page, IRequiresSessionState
                         }
                         UpdatePanel1.ContentTemplateContainer.Controls.Add(paddy);
 
-                        Button naamgesprek;
-                        naamgesprek = new Button();
-                        // Row 0 has its own label; later rows show their one-based number, e.g. ll
+                        Button optionbutton;
+                        optionbutton = new Button();
+                        // Row 0 has its own label; later rows show their one-based number, e.g. optionrow
                         // 2 shows 3.
-                        if (ll == 0)
-                            naamgesprek.Text = get_tekst(28);
+                        if (optionrow == 0)
+                            optionbutton.Text = get_tekst(28);
                         else
-                            naamgesprek.Text = string.Format(get_tekst(29) + " {0} {1}", ll + 1, get_tekst(30));
+                            optionbutton.Text = string.Format(get_tekst(29) + " {0} {1}", optionrow + 1, get_tekst(30));
 
-                        naamgesprek.EnableViewState = false;
-                        switch (ll % 7)
+                        optionbutton.EnableViewState = false;
+                        switch (optionrow % 7)
                         {
                             case 0:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor1";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor1";
                                 break;
                             case 1:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor2";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor2";
                                 break;
                             case 2:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3";
                                 break;
                             case 3:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor4";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor4";
                                 break;
                             case 4:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor5";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor5";
                                 break;
                             case 5:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor6";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor6";
                                 break;
                             case 6:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor7";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor7";
                                 break;
                         }
-                        // IDs skip 1: row 0 gets suffix 0 and row ll gets ll+1, e.g. "bedr_0",
+                        // IDs skip 1: row 0 gets suffix 0 and row optionrow gets optionrow+1, e.g. "bedr_0",
                         // "bedr_2", "bedr_3". The handlers receive these IDs, so changing the
                         // numbering changes what is saved. The IDs also have to be identical on
                         // every request for the click events to be matched to the recreated
                         // controls.
                         if (mode == 1)
-                            naamgesprek.ID = "bedr_" + Convert.ToString(ll == 0 ? ll : (ll + 1));
+                            optionbutton.ID = "bedr_" + Convert.ToString(optionrow == 0 ? optionrow : (optionrow + 1));
                         else
-                            naamgesprek.ID = "bcod_" + Convert.ToString(ll == 0 ? ll : (ll + 1));
-                        naamgesprek.Click += new EventHandler(update_wachtenden_button);
-                        UpdatePanel1.ContentTemplateContainer.Controls.Add(naamgesprek);
+                            optionbutton.ID = "bcod_" + Convert.ToString(optionrow == 0 ? optionrow : (optionrow + 1));
+                        optionbutton.Click += new EventHandler(update_wachtenden_button);
+                        UpdatePanel1.ContentTemplateContainer.Controls.Add(optionbutton);
 
-                        ImageButton fulljailfirst;
-                        fulljailfirst = new ImageButton();
+                        ImageButton tickbox;
+                        tickbox = new ImageButton();
                         // A choice of 0 or 1 both tick row 0; any other choice ticks the row whose
-                        // ll+1 equals it, e.g. f 3 ticks ll 2. f -1 (no campaign) ticks nothing.
-                        if (((f == 0) || (f == 1)) && (ll == 0))
-                            fulljailfirst.ImageUrl = "images\\Vink_AAN_500.png";
-                        else if (f == ll + 1)
-                            fulljailfirst.ImageUrl = "images\\Vink_AAN_500.png";
+                        // optionrow+1 equals it, e.g. f 3 ticks optionrow 2. f -1 (no campaign) ticks nothing.
+                        if (((f == 0) || (f == 1)) && (optionrow == 0))
+                            tickbox.ImageUrl = "images\\Vink_AAN_500.png";
+                        else if (f == optionrow + 1)
+                            tickbox.ImageUrl = "images\\Vink_AAN_500.png";
                         else
-                            fulljailfirst.ImageUrl = "images\\Vink_UIT_500.png";
+                            tickbox.ImageUrl = "images\\Vink_UIT_500.png";
                         // Same numbering as the button IDs, with a different prefix per mode so
                         // both modes' controls keep distinct IDs.
                         if (mode == 1)
-                            fulljailfirst.ID = "gedr_" + Convert.ToString(ll == 0 ? ll : (ll + 1));
+                            tickbox.ID = "gedr_" + Convert.ToString(optionrow == 0 ? optionrow : (optionrow + 1));
                         else
-                            fulljailfirst.ID = "icod_" + Convert.ToString(ll == 0 ? ll : (ll + 1));
-                        switch (ll % 7)
+                            tickbox.ID = "icod_" + Convert.ToString(optionrow == 0 ? optionrow : (optionrow + 1));
+                        switch (optionrow % 7)
                         {
                             case 0:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1";
                                 break;
                             case 1:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2";
                                 break;
                             case 2:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
                                 break;
                             case 3:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
                                 break;
                             case 4:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
                                 break;
                             case 5:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
                                 break;
                             case 6:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
                                 break;
                         }
                         // The checkmark and the row label go to different handlers, so both must
                         // stay wired for a click on either to take effect.
-                        fulljailfirst.Click += new ImageClickEventHandler(update_wachtenden);
-                        UpdatePanel1.ContentTemplateContainer.Controls.Add(fulljailfirst);
+                        tickbox.Click += new ImageClickEventHandler(update_wachtenden);
+                        UpdatePanel1.ContentTemplateContainer.Controls.Add(tickbox);
 
                         lineny = new Panel();
                         lineny.CssClass = "bothblock , height0 , width0";
                         lineny.EnableViewState = false;
                         UpdatePanel1.ContentTemplateContainer.Controls.Add(lineny);
 
-                        ll++;
+                        optionrow++;
                     }
 
                     // Empty rows are padded after the options. On the first page with fewer than
@@ -895,98 +895,98 @@ public partial class uservg : Page, IRequiresSessionState
                         }
                         UpdatePanel1.ContentTemplateContainer.Controls.Add(paddy);
 
-                        Button naamgesprek;
-                        naamgesprek = new Button();
+                        Button optionbutton;
+                        optionbutton = new Button();
                         // Row 0 has its own label, rows 1 to 5 show the five thresholds from the
                         // user row, and row 6 has its own closing label.
                         if (h1 == 0)
-                            naamgesprek.Text = get_tekst(32);
+                            optionbutton.Text = get_tekst(32);
                         else
                         {
                             if (h1 == 1)
-                                naamgesprek.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil, get_tekst(35));
+                                optionbutton.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil, get_tekst(35));
                             if (h1 == 2)
-                                naamgesprek.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil2, get_tekst(35));
+                                optionbutton.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil2, get_tekst(35));
                             if (h1 == 3)
-                                naamgesprek.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil3, get_tekst(35));
+                                optionbutton.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil3, get_tekst(35));
                             if (h1 == 4)
-                                naamgesprek.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil4, get_tekst(35));
+                                optionbutton.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil4, get_tekst(35));
                             if (h1 == 5)
-                                naamgesprek.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil5, get_tekst(35));
+                                optionbutton.Text = string.Format("{0} {1} {2}", get_tekst(33), verschil5, get_tekst(35));
                             if (h1 == 6)
-                                naamgesprek.Text = get_tekst(57);
+                                optionbutton.Text = get_tekst(57);
                         }
 
-                        naamgesprek.EnableViewState = false;
+                        optionbutton.EnableViewState = false;
                         switch (h1 % 7)
                         {
                             case 0:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor1";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor1";
                                 break;
                             case 1:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor2";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor2";
                                 break;
                             case 2:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal ,  backcolor3";
                                 break;
                             case 3:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor4";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor4";
                                 break;
                             case 4:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor5";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor5";
                                 break;
                             case 5:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor6";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor6";
                                 break;
                             case 6:
-                                naamgesprek.CssClass = "leftblock , height18 , padwidthtotal , backcolor7";
+                                optionbutton.CssClass = "leftblock , height18 , padwidthtotal , backcolor7";
                                 break;
                         }
-                        naamgesprek.Click += new EventHandler(update_tijd_button);
+                        optionbutton.Click += new EventHandler(update_tijd_button);
                         // Button IDs run bijd_1..bijd_7 with row 4 mapped to 0 instead, so suffix
                         // 5 never occurs; update_tijd_button receives these IDs.
-                        naamgesprek.ID = "bijd_" + Convert.ToString((h1 == 4) ? 0 : (h1 + 1));
-                        UpdatePanel1.ContentTemplateContainer.Controls.Add(naamgesprek);
+                        optionbutton.ID = "bijd_" + Convert.ToString((h1 == 4) ? 0 : (h1 + 1));
+                        UpdatePanel1.ContentTemplateContainer.Controls.Add(optionbutton);
 
-                        ImageButton fulljailfirst;
-                        fulljailfirst = new ImageButton();
+                        ImageButton tickbox;
+                        tickbox = new ImageButton();
                         // A choice of 0 or 7 both tick the last row; otherwise f ticks row f-1,
                         // e.g. f 3 ticks row 2.
                         if (((f == 0) || (f == 7)) && (h1 == 6))
-                            fulljailfirst.ImageUrl = "images\\Vink_AAN_500.png";
+                            tickbox.ImageUrl = "images\\Vink_AAN_500.png";
                         else if (f == h1 + 1)
-                            fulljailfirst.ImageUrl = "images\\Vink_AAN_500.png";
+                            tickbox.ImageUrl = "images\\Vink_AAN_500.png";
                         else
-                            fulljailfirst.ImageUrl = "images\\Vink_UIT_500.png";
+                            tickbox.ImageUrl = "images\\Vink_UIT_500.png";
                         // Checkmark IDs follow the button IDs: row 4 gets 0 (saved as 5 by
                         // update_tijd), the last row 7.
-                        fulljailfirst.ID = "tijd_" + Convert.ToString((h1 == 4) ? 0 : (h1 + 1));
+                        tickbox.ID = "tijd_" + Convert.ToString((h1 == 4) ? 0 : (h1 + 1));
                         switch (h1 % 7)
                         {
                             case 0:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor1";
                                 break;
                             case 1:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor2";
                                 break;
                             case 2:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor3";
                                 break;
                             case 3:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor4";
                                 break;
                             case 4:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor5";
                                 break;
                             case 5:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor6";
                                 break;
                             case 6:
-                                fulljailfirst.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
+                                tickbox.CssClass = "leftblock , height18 , padwidthtotalvinkje , backcolor7";
                                 break;
                         }
-                        fulljailfirst.Click += new ImageClickEventHandler(update_tijd);
-                        UpdatePanel1.ContentTemplateContainer.Controls.Add(fulljailfirst);
+                        tickbox.Click += new ImageClickEventHandler(update_tijd);
+                        UpdatePanel1.ContentTemplateContainer.Controls.Add(tickbox);
 
                         lineny = new Panel();
                         lineny.CssClass = "bothblock , height0 , width0";

@@ -412,7 +412,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             ret = Convert.ToInt32(value.ToString());
             pos = 5; // close subkey
             rk.Close();
-            pos = 6; // close pc
+            pos = 6; // close hklm
             hklm.Close();
             pos = 7;
         }

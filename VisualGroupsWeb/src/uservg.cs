@@ -187,7 +187,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
         string buttonfocus;
 
         // Focus comes from HiddenField101 only when HiddenField100 has content. Otherwise no
-        // underline panel is highlighted by focus, only by the active category in mycat.
+        // underline panel is highlighted by focus, only by the active category in activetab.
         if (HiddenField100.Text.Length > 0)
             buttonfocus = HiddenField101.Text;
         else
@@ -259,7 +259,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             
             myButtonimage0.ID = "Queuepic";
             // The queue tab is the focused one whenever no other tab number is set and no
-            // sub-screen (1000 and up) is active. In that case mycat 0 also marks its underline
+            // sub-screen (1000 and up) is active. In that case activetab 0 also marks its underline
             // panel.
             if (HiddenFieldfunction.Text != "1" && HiddenFieldfunction.Text != "2" && HiddenFieldfunction.Text != "3" && HiddenFieldfunction.Text != "4" && HiddenFieldfunction.Text != "10" && HiddenFieldfunction.Text != "11" && functionid < 1000)
                 myButtonimage0.CssClass = "colorwhite  ,  width15 , height18 , backcolortabfocus , normalblocknomargin , plaatje";
@@ -634,7 +634,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             
             myButtonimage0dash.ID = "Statpic";
             // The statistics tab is focused for every function except 10 and 11. Function 8 sets
-            // mycat 8, and anything else, including empty, sets mycat 9.
+            // activetab 8, and anything else, including empty, sets activetab 9.
             if (HiddenFieldfunction.Text != "10" && HiddenFieldfunction.Text != "11")
                 myButtonimage0dash.CssClass = "colorwhite  ,  width15 , height18 , backcolortabfocus , normalblocknomargin , plaatje";
             else
