@@ -412,7 +412,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             lb2.CssClass = "leftblock , colorwhitel , height18 , padwidthtotal , backcolordarkgreen";
             // The header controls use id 0. The per-queue rows use the campaign id, so the click
             // handlers can tell the header from a queue by the suffix.
-            lb2.ID = "potstati_" + Convert.ToString("0");
+            lb2.ID = "potstati_" + "0";
             lb2.Click += new EventHandler(update_queue_dashboard_button);
             UpdatePanel1.ContentTemplateContainer.Controls.Add(lb2);
 
@@ -420,7 +420,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             if (hasvink == false) ib.ImageUrl = "images\\Vink_UIT_500.png";
             else ib.ImageUrl = "images\\Vink_AAN_500.png";
             ib.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
-            ib.ID = "totstati_" + Convert.ToString("0");
+            ib.ID = "totstati_" + "0";
             ib.Click += new ImageClickEventHandler(update_queue_dashboard);
             UpdatePanel1.ContentTemplateContainer.Controls.Add(ib);
 
@@ -518,7 +518,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             // navigation, hence the extra -1. For example, queues 14 to 19 of 7 rows give 7 - 1 -
             // 5 = 1 filler row. The two flags say whether earlier and later pages exist.
             if (myqueue.Count <= number_rows) create_empty_longrows((number_rows - myqueue.Count), false, false, -1, true, number_rows);
-            else create_empty_longrows((number_rows - 1 - (end - start)), ((start > 0) ? true : false), ((end < myqueue.Count - 1) ? true : false), -1, true, number_rows);
+            else create_empty_longrows((number_rows - 1 - (end - start)), (start > 0), (end < myqueue.Count - 1), -1, true, number_rows);
         }
         catch (Exception f) {
 

@@ -129,7 +129,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                 breaker.EnableViewState = false;
                 UpdatePanel1.ContentTemplateContainer.Controls.Add(breaker);
 
-                create_empty_longrows((rows- _screenqueue.Count), false, false, (Int64)(-1), true , rows);
+                create_empty_longrows((rows- _screenqueue.Count), false, false, -1, true , rows);
 
                 return;
 
@@ -266,9 +266,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             // earlier or later pages exist. For example, page 2 of 20 rows shows 6 entries, so
             // 7-1-5 = 1 empty row is added, with the earlier flag true and the later flag false.
             if (_screenqueue.Count <= rows)
-                create_empty_longrows(rows - _screenqueue.Count, false, false, (Int64)(-1), true , rows);
+                create_empty_longrows(rows - _screenqueue.Count, false, false, -1, true , rows);
             else
-                create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0) ? true : false, (endpos < (_screenqueue.Count - 1)) ? true : false, (Int64)(-1), true , rows);
+                create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0), (endpos < (_screenqueue.Count - 1)), -1, true , rows);
         
         }
         catch (Exception ex)
@@ -562,9 +562,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             }
 
             if (_screenqueue.Count <= rows)
-                create_empty_longrows(rows - _screenqueue.Count, false, false, (Int64)(-1), true , rows);
+                create_empty_longrows(rows - _screenqueue.Count, false, false, -1, true , rows);
             else
-                create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0) ? true : false, (endpos < (_screenqueue.Count - 1)) ? true : false, (Int64)(-1), true , rows);
+                create_empty_longrows(rows - 1 - (endpos - startpos), (startpos > 0), (endpos < (_screenqueue.Count - 1)), -1, true , rows);
 
         }
         catch (Exception ex)

@@ -118,7 +118,7 @@ public partial class uservg : System.Web.UI.Page
             Button AllInOut = new Button();
             AllInOut.Text = get_tekst(23);
             // The master toggle uses id suffix 0. Its click handlers therefore save queue id 0.
-            AllInOut.ID = "potqueue_" + System.Convert.ToString("0");
+            AllInOut.ID = "potqueue_" + "0";
             AllInOut.EnableViewState = false;
             AllInOut.CssClass = "leftblock , colorwhitel , height18 , padwidthtotal , backcolordarkgreen";
             AllInOut.Click += new System.EventHandler(update_queue_visible_button);
@@ -130,7 +130,7 @@ public partial class uservg : System.Web.UI.Page
             else
                 vinkjeAllInOut.ImageUrl = "images\\Vink_AAN_500.png";
             vinkjeAllInOut.CssClass = "leftblock , colorwhitel , height18 , padwidthtotalvinkje , backcolordarkgreen";
-            vinkjeAllInOut.ID = "totqueue_" + System.Convert.ToString("0");
+            vinkjeAllInOut.ID = "totqueue_" + "0";
             // The master tick box uses the same handler as the queue boxes, with queue id 0.
             vinkjeAllInOut.Click += new ImageClickEventHandler(update_queue_visible);
             UpdatePanel1.ContentTemplateContainer.Controls.Add(vinkjeAllInOut);

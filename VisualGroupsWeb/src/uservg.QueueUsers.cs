@@ -317,7 +317,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             if (gebruikerslijst.Count <= rows)
                 create_empty_gebruikersrows(rows - gebruikerslijst.Count, false, false, -1, rows);
             else
-                create_empty_gebruikersrows(rows - 1 - (end - start), (start > 0 ? true : false), (end < gebruikerslijst.Count - 1 ? true : false), -1, rows);
+                create_empty_gebruikersrows(rows - 1 - (end - start), (start > 0), (end < gebruikerslijst.Count - 1), -1, rows);
         }
         catch (System.Exception ex)
         {

@@ -306,7 +306,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                                                         if ((tmpcrit.notifytimecrit > 0) && (VQ[i].campaignid == tmpcrit.campaignid)) // wachttijd bepalend
                                                         {
                                                             DateTime callstarttime = VQ[i].starttime;
-                                                            if (callstarttime.AddSeconds((double)tmpcrit.notifytimecrit) < datnow)
+                                                            if (callstarttime.AddSeconds(tmpcrit.notifytimecrit) < datnow)
                                                             {
                                                                 waitcount += 1;
                                                                 continue;
@@ -620,7 +620,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             if (VQ.Count <= rows)
                                 create_empty_callinfo_rows(rows - VQ.Count, false, false, VQ.Count, aftercallmode, aftercalltime, rows);
                             else
-                                create_empty_callinfo_rows(rows - 1 - (end - start), (start > 0) ? true : false, (end < (VQ.Count - 1)) ? true : false, VQ.Count, aftercallmode, aftercalltime, rows);
+                                create_empty_callinfo_rows(rows - 1 - (end - start), (start > 0), (end < (VQ.Count - 1)), VQ.Count, aftercallmode, aftercalltime, rows);
                         } // hebben calls
                         else
                         {
@@ -758,7 +758,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                     HiddenField0D.Text = useridtext;
                     this.UpdatePanel4.Update();
 
-                    tempuserid = (long)(Convert.ToInt64(useridtext));
+                    tempuserid = Convert.ToInt64(useridtext);
                 }//einde usk
             }//einde using
         }
@@ -781,7 +781,7 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
             try
             {
 
-                tempuserid = (long)(Convert.ToInt64(HiddenField0D.Text));
+                tempuserid = Convert.ToInt64(HiddenField0D.Text);
                 VGglobal.global_log_to_file("user", string.Format("get_userid 2 returning {0}", tempuserid), 4, 4);
             }
             catch (Exception e)

@@ -336,9 +336,9 @@ public partial class uservg : System.Web.UI.Page, System.Web.SessionState.IRequi
                             {
                                 currentoffset = maxoffset + 1;        /* grenslijn */
                                 this.wheelsum1.Text = Convert.ToString(currentoffset);
-                                current_start = (int)currentoffset;
+                                current_start = currentoffset;
                             }
-                            else current_start = (int)currentoffset;
+                            else current_start = currentoffset;
                         }
                         catch (Exception)
                         {
